@@ -1,0 +1,30 @@
+using SelfEvaluation.Domain.Entities;
+
+namespace SelfEvaluation.Plugins.Elrerex
+{
+    ///<summary>
+    ///Navigation plugin class.
+    ///</summary>
+    public class NavigationPlugin : INavigationPlugin
+    {
+        public string GetStartPage(User user)
+        {
+            string startPage = "~/FacultyProfile.aspx";
+
+            if (user.UserType == "System Administrator" || user.UserType == "Faculty Administrator")
+            {
+                startPage = "~/Admin/Home.aspx";
+            }
+            else if (user.UserType == "Department Chair" || user.UserType == "Division Chief" || user.UserType == "Subdivision Chief")
+            {
+                startPage = "~/DelegateQueue.aspx";
+            }
+            else if (user.UserType == "Faculty" && user.CanBeLinkedUser)
+            {
+                startPage = "~/DelegateQueue.aspx";
+            }
+
+            return startPage;
+        }
+    }
+}

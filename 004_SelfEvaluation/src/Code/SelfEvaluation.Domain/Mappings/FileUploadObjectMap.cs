@@ -1,0 +1,15 @@
+using System.Linq;
+using FluentNHibernate.Mapping;
+using SelfEvaluation.Domain.Entities.FormObjects;
+
+namespace SelfEvaluation.Domain.Mappings
+{
+    public class FileUploadObjectMap : SubclassMap<FileUploadObject>
+    {
+        public FileUploadObjectMap()
+        {
+            HasOne(x => x.Field).PropertyRef(x => x.FormObject).Cascade.All();
+            Map(x => x.PropertiesJson).Column("PropertiesJson");
+        }
+    }
+}

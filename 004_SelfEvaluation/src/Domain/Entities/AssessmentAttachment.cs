@@ -1,0 +1,18 @@
+using System;
+using System.Data.SqlClient;
+
+namespace SelfEvaluation.Domain.Entities
+{
+    public class AssessmentAttachment
+    {
+        public virtual int AssessmentValueId { get; set; }
+        public virtual string Filename { get; set; }
+        public virtual string Extension { get; set; }
+        public virtual string Type { get; set; }
+        public virtual int Size { get; set; }
+        public virtual byte[] Data { get; set; }
+        public virtual DateTime CreatedAt { get; set; }
+        public virtual DateTime UpdatedAt { get; set; }
+        public virtual AssessmentValue AssessmentValue { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelfEvaluation.Domain.Entities.FormObjects
+{
+    public enum FormSection
+    {
+        None,
+        Evaluation,
+        Assessment
+    }
+}

@@ -1,0 +1,11 @@
+namespace SelfEvaluation.Domain.Repositories
+{
+	public class TitleRespository : NHiberanteRepository<Entities.Title>
+	{
+		public TitleRespository()
+			: base()
+		{
+
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace SelfEvaluation.Forms.Partials
+{
+    public partial class CheckboxesView
+    {
+        protected global::System.Web.UI.WebControls.PlaceHolder phField;
+    }
+}

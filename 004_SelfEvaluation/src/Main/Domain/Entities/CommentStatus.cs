@@ -1,0 +1,11 @@
+using System.Web;
+
+namespace SelfEvaluation.Domain.Entities
+{
+    public enum CommentStatus
+    {
+        None,
+        Saved,
+        Submitted
+    }
+}

@@ -1,0 +1,14 @@
+using NHibernate.Criterion;
+using SelfEvaluation.Domain.Entities;
+
+namespace SelfEvaluation.Domain.Repositories
+{
+    public class EmailTemplateRespository : NHiberanteRepository<EmailTemplate>
+    {
+        public EmailTemplate GetByKey(string key)
+        {
+            EmailTemplate template = Session.CreateCriteria<EmailTemplate>().Add(Restrictions.Eq("Key", key)).UniqueResult<EmailTemplate>();
+            return template;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System.Data.SqlClient;
+
+namespace SelfEvaluation.Domain.Entities
+{
+    public class Division : IEntity
+    {
+        public virtual int Id { get; set; }
+
+        public virtual string Name { get; set; }
+
+        public virtual bool Active { get; set; }
+        
+        public virtual Department Department { get; set; }
+        
+        public virtual Iesi.Collections.Generic.ISet<Subdivision> Subdivisions { get; set; }
+        
+        public Division()
+        {
+            Subdivisions = new Iesi.Collections.Generic.OrderedSet<Subdivision>();
+        }
+        
+        public virtual void Save(SqlCommand command)
+        {
+        }
+
+        public virtual void Delete(SqlCommand command)
+        {
+        }
+    }
+}

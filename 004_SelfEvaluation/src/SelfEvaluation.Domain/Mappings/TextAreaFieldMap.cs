@@ -1,0 +1,13 @@
+using FluentNHibernate.Mapping;
+using SelfEvaluation.Domain.Entities.FormObjects;
+
+namespace SelfEvaluation.Domain.Mappings
+{
+    public class TextAreaFieldMap : SubclassMap<TextAreaField>
+    {
+        public TextAreaFieldMap()
+        {
+            Map(x => x.PropertiesJson).Column("Properties");
+        }
+    }
+}

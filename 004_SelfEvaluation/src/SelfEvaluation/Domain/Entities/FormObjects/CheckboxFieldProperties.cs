@@ -1,0 +1,9 @@
+using SelfEvaluation.Admin.UserControls;
+
+namespace SelfEvaluation.Domain.Entities.FormObjects
+{
+    public class CheckboxFieldProperties : IFormFieldProperties
+    {
+        public string LabelText { get; set; }
+    }
+}

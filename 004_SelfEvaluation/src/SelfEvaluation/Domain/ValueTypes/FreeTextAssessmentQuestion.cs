@@ -1,0 +1,8 @@
+namespace SelfEvaluation.Domain.ValueTypes
+{
+    public class FreeTextAssessmentQuestion : IAssessmentQuestion
+    {
+        public string QuestionText { get; set; }
+        public string DefaultAnswer { get; set; }
+    }
+}
