@@ -8,7 +8,6 @@ using SelfEvaluation.Helpers;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Entities.FormObjects;
 using SelfEvaluation.Domain.Repositories;
-using SelfEvaluation.Domain.CustomerProvider;
 using SelfEvaluation.Domain;
 using SelfEvaluation.Domain.Commands;
 using Newtonsoft.Json.Linq;

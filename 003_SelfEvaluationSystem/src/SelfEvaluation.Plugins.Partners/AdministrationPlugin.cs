@@ -5,7 +5,6 @@ using SelfEvaluation.Domain;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Commands;
 using SelfEvaluation.Domain.Repositories;
-using SelfEvaluation.Domain.Contracts;
 using SelfEvaluation.Domain.Queries;
 using SelfEvaluation.Plugins.Partners.Queries;
 using SelfEvaluation.Domain.ValueTypes;
@@ -306,8 +305,9 @@ namespace SelfEvaluation.Plugins.Partners
                 session.Commit();
             }
         }
-        public List<SendEmailResult> SendReminderToSubmitters(User user, int? departmentId, int? divisionId, int? subdivisionId, string bodyTemplate)
+        public List<SendEmailResult> SendReminderToSubmitters(User user, int? departmentId, int? divisionId, int? subdivisionId)
         {
+            string bodyTemplate = GetReminderToSubmittersTemplate();
             List<SendEmailResult> results = new List<SendEmailResult>();
 
             UserRepository repo = new UserRepository();
@@ -385,8 +385,9 @@ namespace SelfEvaluation.Plugins.Partners
                 session.Commit();
             }
         }
-        public List<SendEmailResult> SendReminderToReviewers(User user, int? departmentId, int? divisionId, int? subdivisionId, string bodyTemplateText)
+        public List<SendEmailResult> SendReminderToReviewers(User user, int? departmentId, int? divisionId, int? subdivisionId)
         {
+            string bodyTemplateText = GetReminderToReviewersTemplate();
             List<SendEmailResult> results = new List<SendEmailResult>();
 
             UserRepository repo = new UserRepository();
@@ -444,13 +445,13 @@ namespace SelfEvaluation.Plugins.Partners
             List<LookupListItem<int>> returnValue = repo.GetList(new YearsForDelegateQueueYearsFilterQuery());
             return returnValue;
         }  
-        public List<UserCountReportItem> GetUserCountReportItems(User user, int? departmentId, int? divisionId, int? subdivisionId, bool excludeSecondary)
+        public List<UserCountReportItem> GetUserCountReportItems(User user, int? departmentId, int? divisionId, int? subdivisionId, bool excludeSecondary, string reviewType)
         {
             EntityRepository<UserCountReportItem> repo = new EntityRepository<UserCountReportItem>();
             List<UserCountReportItem> returnValue = repo.GetList(new UserCountReportItemsQuery(departmentId, divisionId, subdivisionId, excludeSecondary));
             return returnValue;
         }
-        public List<WorkflowProgressReportItem> GetWorkflowProgressReportItems(User user, int? departmentId, int? divisionId, int? subdivisionId, bool excludeSecondary, int year)
+        public List<WorkflowProgressReportItem> GetWorkflowProgressReportItems(User user, int? departmentId, int? divisionId, int? subdivisionId, string reviewType, bool excludeSecondary, int year)
         {
             EntityRepository<WorkflowProgressReportItem> repo = new EntityRepository<WorkflowProgressReportItem>();
             List<WorkflowProgressReportItem> returnValue = repo.GetList(new WorkflowProgressReportItemsQuery(departmentId, divisionId, subdivisionId, excludeSecondary, year));
@@ -467,6 +468,24 @@ namespace SelfEvaluation.Plugins.Partners
             EntityRepository<QuantifiableQuestionsReportItem> repo = new EntityRepository<QuantifiableQuestionsReportItem>();
             List<QuantifiableQuestionsReportItem> returnValue = repo.GetList(new QuantifiableQuestionsReportItemsQuery(departmentId, divisionId, subdivisionId, excludeSecondary, formObjectIds));
             return returnValue; 
+        }
+        public List<OppeIndividualReportItem> GetOppeIndividualReportItems(User user, int year, int userId)
+        {
+            EntityRepository<OppeIndividualReportItem> repo = new EntityRepository<OppeIndividualReportItem>();
+            List<OppeIndividualReportItem> returnValue = repo.GetList(new Galrovia.Queries.OppeIndividualReportItemsQuery(year, userId));
+            return returnValue;
+        }
+        public List<OppeGroupedReportItem> GetOppeGroupedReportItems(User user, int? departmentId, int? divisionId, int? subdivisionId, bool excludeSecondary, int year)
+        {
+            EntityRepository<OppeGroupedReportItem> repo = new EntityRepository<OppeGroupedReportItem>();
+            List<OppeGroupedReportItem> returnValue = repo.GetList(new Galrovia.Queries.OppeGroupedReportItemsQuery(departmentId, divisionId, subdivisionId, excludeSecondary, year));
+            return returnValue;
+        }
+        public List<TeachingHoursReportItem> GetTeachingHoursReportItems(User user, int? departmentId, int year)
+        {
+            EntityRepository<TeachingHoursReportItem> repo = new EntityRepository<TeachingHoursReportItem>();
+            List<TeachingHoursReportItem> returnValue = repo.GetList(new Galrovia.Queries.TeachingHoursReportItemsQuery(departmentId, year));
+            return returnValue;
         }
 
         #endregion

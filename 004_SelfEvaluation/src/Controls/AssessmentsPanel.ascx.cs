@@ -4,7 +4,6 @@ using System.Linq;
 using SelfEvaluation.Domain;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Repositories;
-using SelfEvaluation.Domain.UserLifecycle;
 using SelfEvaluation.Domain.ValueTypes;
 using SelfEvaluation.Plugins;
 

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Repositories;
-using SelfEvaluation.Domain.UserLifecycle;
 using SelfEvaluation.Domain.ValueTypes;
 
 namespace SelfEvaluation.Controls

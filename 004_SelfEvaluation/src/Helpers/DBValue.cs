@@ -5,7 +5,7 @@ using System.Data.SqlTypes;
 
 namespace SelfEvaluation.Helpers
 {
-    public class DBValue
+    public static class DBValue
     {
         public static SqlDateTime FromDate(string dateToParse)
         {
@@ -48,7 +48,7 @@ namespace SelfEvaluation.Helpers
             }
         }
 
-        public static string ToNonNullString(object value)
+        public static string ToNonNullString(this object value)
         {
             if (value == null)
             {
@@ -89,6 +89,18 @@ namespace SelfEvaluation.Helpers
         }
 
         public static object FromNullableInt(int? value)
+        {
+            if (value.HasValue)
+            {
+                return value;
+            }
+            else
+            {
+                return DBNull.Value;
+            }
+        }
+
+        public static object FromNullableBool(bool? value)
         {
             if (value.HasValue)
             {

@@ -4,7 +4,7 @@ using System.Web;
 
 namespace SelfEvaluation.Helpers
 {
-    public class FormValue
+    public static class FormValue
     {
         public static bool ToBool(NameValueCollection fields, string fieldName)
         {
@@ -19,7 +19,7 @@ namespace SelfEvaluation.Helpers
             }
         }
 
-        public static int? ToNullableInt(NameValueCollection fields, string fieldName)
+        public static int? ToNullableInt(this NameValueCollection fields, string fieldName)
         {
             int intValue = 0;
             if (int.TryParse(fields[fieldName], out intValue))

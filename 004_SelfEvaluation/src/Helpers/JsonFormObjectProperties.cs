@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Web;
 
-using SelfEvaluation.Logic;
 using SelfEvaluation.Domain.Entities.FormObjects;
 
 namespace SelfEvaluation.Helpers

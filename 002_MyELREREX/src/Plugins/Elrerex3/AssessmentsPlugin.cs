@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using SelfEvaluation.Domain.Entities;
-using SelfEvaluation.Domain.Ado;
 using SelfEvaluation.Domain.Repositories;
 using SelfEvaluation.Domain.ValueTypes;
 using SelfEvaluation.Helpers;

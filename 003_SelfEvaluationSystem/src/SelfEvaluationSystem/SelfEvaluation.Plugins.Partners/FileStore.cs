@@ -26,6 +26,72 @@ namespace SelfEvaluation.Plugins.Partners
         }
 
         /// <summary>
+        /// Gets the form file info.
+        /// </summary>
+        /// <param name="formFile">The form file.</param>
+        /// <returns></returns>
+        public UploadedFileInfo GetFormFileFileInfo(FormFile formFile)
+        {
+            UploadedFileInfo fileInfo = new UploadedFileInfo();
+            fileInfo.Url = string.Format("~/FormFileDownload.ashx?id={0}", formFile.Id);
+            fileInfo.FileName = formFile.Filename;
+            return fileInfo;
+        }
+
+        /// <summary>
+        /// Saves the form file.
+        /// </summary>
+        /// <param name="formFile">The form file.</param>
+        /// <param name="uploadFileName">Name of the upload file.</param>
+        /// <param name="uploadFileStream">The upload file stream.</param>
+        /// <returns></returns>
+        public UploadedFileInfo SaveFormFile(FormFile formFile, string uploadFileName, Stream uploadFileStream)
+        {
+            formFile.Filename = uploadFileName;
+            formFile.Extension = Path.GetExtension(uploadFileName);
+            formFile.Type = MimeType(formFile.Extension);
+            formFile.Data = ReadToEnd(uploadFileStream);
+            formFile.Size = formFile.Data.Length;
+            formFile.CreatedAt = DateTime.Now;
+            formFile.UpdatedAt = DateTime.Now;
+
+            return GetFormFileFileInfo(formFile);
+        }
+
+        /// <summary>
+        /// Gets the response addendum file info.
+        /// </summary>
+        /// <param name="responseAddendum">The response addendum.</param>
+        /// <returns></returns>
+        public UploadedFileInfo GetResponseAddendumFileInfo(ResponseAddendum responseAddendum)
+        {
+            UploadedFileInfo fileInfo = new UploadedFileInfo();
+            fileInfo.Url = string.Format("~/ResponseAddendumDownload.ashx?responseId={0}&addendumId={1}", responseAddendum.Response.Id, responseAddendum.Id);
+            fileInfo.FileName = responseAddendum.Filename;
+            return fileInfo;
+        }
+
+        /// <summary>
+        /// Saves the response addendum.
+        /// </summary>
+        /// <param name="responseAddendum">The response addendum.</param>
+        /// <param name="uploadFileName">Name of the upload file.</param>
+        /// <param name="uploadFileStream">The upload file stream.</param>
+        /// <returns></returns>
+        public UploadedFileInfo SaveResponseAddendum(ResponseAddendum responseAddendum, string uploadFileName, Stream uploadFileStream)
+        {
+            responseAddendum.Filename = uploadFileName;
+            responseAddendum.Extension = Path.GetExtension(uploadFileName);
+            responseAddendum.Type = MimeType(responseAddendum.Extension);
+            responseAddendum.Data = ReadToEnd(uploadFileStream);
+            responseAddendum.Size = responseAddendum.Data.Length;
+            responseAddendum.CreatedAt = DateTime.Now;
+            responseAddendum.UpdatedAt = DateTime.Now;
+
+            return GetResponseAddendumFileInfo(responseAddendum);
+        }
+
+        /// <summary>
         /// Gets the curriculum vitae file info.
         /// </summary>
         /// <param name="response">The response.</param>

@@ -124,9 +124,9 @@ namespace SelfEvaluation.Plugins.Partners.Queries
             strSql.Append("GROUP BY ");
             strSql.Append("    subdiv.Id ");
 
-            command.Parameters.Add("@departmentId", SqlDbType.Int).Value = Helpers.DBValue.FromNullableInt(_departmentId);
-            command.Parameters.Add("@divisionId", SqlDbType.Int).Value = Helpers.DBValue.FromNullableInt(_divisionId);
-            command.Parameters.Add("@subdivisionId", SqlDbType.Int).Value = Helpers.DBValue.FromNullableInt(_subdivisionId);
+            command.Parameters.Add("@departmentId", SqlDbType.Int).Value = SelfEvaluation.Helpers.DBValue.FromNullableInt(_departmentId);
+            command.Parameters.Add("@divisionId", SqlDbType.Int).Value = SelfEvaluation.Helpers.DBValue.FromNullableInt(_divisionId);
+            command.Parameters.Add("@subdivisionId", SqlDbType.Int).Value = SelfEvaluation.Helpers.DBValue.FromNullableInt(_subdivisionId);
             command.Parameters.Add("@excludeSecondary", SqlDbType.Bit).Value = _excludeSecondary;
             command.CommandText = strSql.ToString();
 

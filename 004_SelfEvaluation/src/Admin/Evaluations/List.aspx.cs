@@ -9,7 +9,6 @@ using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Repositories;
 using SelfEvaluation.Domain;
 using SelfEvaluation.Helpers;
-using SelfEvaluation.Helpers.ModalWindow;
 
 namespace SelfEvaluation.Admin.Evaluations
 {

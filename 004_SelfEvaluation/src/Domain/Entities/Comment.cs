@@ -15,7 +15,10 @@ namespace SelfEvaluation.Domain.Entities
         public virtual Response Response { get; set; }
         public virtual User User { get; set; }
         public virtual CommentDirection Direction { get; set; }
+        public virtual CommentStatus Status { get; set; }
         public virtual string Text { get; set; }
+        public virtual bool VisibleToFacultyMember { get; set; }
+        public virtual System.Collections.Generic.IList<CommentRevision> Revisions { get; set; }
         public virtual DateTime? CreatedOn { get; set; }
         public virtual DateTime? ModifiedOn { get; set; }
 

@@ -11,14 +11,14 @@ namespace SelfEvaluation.Domain.Entities
 	{
 		public Department()
 		{
-			Divisions = new OrderedSet<Division>();
+			Divisions = new LinkedHashSet<Division>();
 		}
 
 		public virtual int Id { get; set; }
 		public virtual string Name { get; set; }
 		public virtual Boolean Active { get; set; }
 		
-		public virtual Iesi.Collections.Generic.ISet<Division> Divisions { get; set; }
+		public virtual ISet<Division> Divisions { get; set; }
 
 		public virtual void AddDivision(Division division)
 		{

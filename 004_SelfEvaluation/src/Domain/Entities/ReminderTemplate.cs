@@ -25,5 +25,14 @@ namespace SelfEvaluation.Domain.Entities
         {
         }
 
+        public virtual void Save(System.Data.SqlClient.SqlCommand command)
+        {
+            throw new NotImplementedException();
+        }
+
+        public virtual void Delete(System.Data.SqlClient.SqlCommand command)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -19,6 +19,7 @@ namespace SelfEvaluation.Domain.Entities
         public virtual Choice Choice { get; set; }
         public virtual string StringValue { get; set; }
         public virtual DateTime? DateTimeValue { get; set; }
+        public virtual ResponseAttachment FileValue { get; set; }
 
         #endregion
 

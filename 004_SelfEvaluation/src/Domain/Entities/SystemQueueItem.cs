@@ -18,6 +18,8 @@ namespace SelfEvaluation.Domain.Entities
         private string _status;
         private bool _canView;
 
+        public bool CanDelete { get; set; }
+
         public string DepartmentName
         {
             get { return _departmentName; }

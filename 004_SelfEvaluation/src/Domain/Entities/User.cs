@@ -23,7 +23,9 @@ namespace SelfEvaluation.Domain.Entities
         public virtual string PartnersUser { get; set; }
         public virtual string PasswordHash { get; set; }
         public virtual string FirstName { get; set; }
+        public virtual string MiddleName { get; set; }
         public virtual string LastName { get; set; }
+        public virtual string EmployeeNumber { get; set; }
         public virtual string DisplayName
         {
             get { return User.ParseDisplayName(this.FirstName, this.LastName); }
@@ -43,6 +45,9 @@ namespace SelfEvaluation.Domain.Entities
         public virtual bool ExcludeFromReminders { get; set; }
         public virtual string HospitalTitlePrefix { get; set; }
         public virtual string HospitalTitle { get; set; }
+        public virtual string ElrerexTitle { get; set; }
+        public virtual string TorrelioRank { get; set; }
+        public virtual string HmsRank { get; set; }
         public virtual string FullHospitalTitle
         {
             get { return ParseFullTitle(HospitalTitlePrefix, HospitalTitle); }
@@ -82,11 +87,11 @@ namespace SelfEvaluation.Domain.Entities
 
                     if (this.UserType == "Department Administrator")
                     {
-                        this.alias = xrepository.GetOne<DepartmentChairForDepartmentQuery>(new DepartmentChairForDepartmentQuery(this.Department.Id));
+                        this.alias = xrepository.GetOne(new DepartmentChairForDepartmentQuery(this.Department.Id));
                     }
                     else if (this.UserType == "Division Administrator")
                     {
-                        this.alias = xrepository.GetOne<DivisionChiefForDivisionQuery>(new DivisionChiefForDivisionQuery(this.PrimaryDivision.Id));
+                        this.alias = xrepository.GetOne(new DivisionChiefForDivisionQuery(this.PrimaryDivision.Id));
                     }
 
                     if (this.alias == null)
@@ -127,6 +132,13 @@ namespace SelfEvaluation.Domain.Entities
             int xdepartmentRoleCount = assignments.Count(x => x.Department != null && x.Division == null && x.Subdivision == null);
 
             return this.UserType == "System Administrator" || xdepartmentRoleCount > 0;
+        }
+
+        public virtual bool HasFacultyAdministratorPurview(User user)
+        {
+            Repositories.UserRepository xrepository = new Repositories.UserRepository();
+
+            return xrepository.GetUsersInFacultyAdministratorPurview(this.Id).Any(x => x.Id == user.Id);
         }
 
         #region IEntity Members

@@ -20,6 +20,7 @@ namespace SelfEvaluation.Domain.Entities
         public int? UserId { get; set; }
         public string UserDisplayName { get; set; }
         public string UserLogin { get; set; }
+        public string EmployeeNumber { get; set; }
         public string UserEmail { get; set; }
         public string UserType { get; set; }
 

@@ -17,6 +17,8 @@ namespace SelfEvaluation.Domain.Mappings
 
             References(x => x.Response).Column("ResponseId");
             References(x => x.User).Column("UserId");
+
+            HasMany(x => x.AssessmentValues).KeyColumn("AssessmentId").Inverse().Cascade.AllDeleteOrphan();
         }
     }
 }

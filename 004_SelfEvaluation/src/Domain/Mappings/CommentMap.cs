@@ -12,12 +12,16 @@ namespace SelfEvaluation.Domain.Mappings
             Table("Comments");
             Id(x => x.Id);
             Map(x => x.Direction).CustomType<CommentDirection>();
+            Map(x => x.Status).CustomType<CommentStatus>();
             Map(x => x.Text);
+            Map(x => x.VisibleToFacultyMember);
             Map(x => x.CreatedOn);
             Map(x => x.ModifiedOn);
             
             References(x => x.Response).Column("ResponseId");
             References(x => x.User).Column("UserId");
+
+            HasMany(x => x.Revisions).KeyColumn("CommentId").OrderBy("Timestamp DESC").Inverse().Cascade.AllDeleteOrphan();
         }
     }
 }

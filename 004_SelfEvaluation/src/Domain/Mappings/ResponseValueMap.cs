@@ -24,6 +24,7 @@ namespace SelfEvaluation.Domain.Mappings
             this.References(x => x.Choice).Column("ChoiceId");
             this.Map(x => x.StringValue).CustomType("StringClob");
             this.Map(x => x.DateTimeValue);
+            this.HasOne(x => x.FileValue).Cascade.All().LazyLoad();
         }
     }
 }

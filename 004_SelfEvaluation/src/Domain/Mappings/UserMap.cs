@@ -16,7 +16,9 @@ namespace SelfEvaluation.Domain.Mappings
             Map(x => x.PasswordHash);
             Map(x => x.Email);
             Map(x => x.FirstName);
+            Map(x => x.MiddleName);
             Map(x => x.LastName);
+            Map(x => x.EmployeeNumber);
             Map(x => x.UserType);
             Map(x => x.CanBeLinkedUser);
             Map(x => x.CanAssumeDelegateRole);
@@ -32,6 +34,9 @@ namespace SelfEvaluation.Domain.Mappings
             Map(x => x.ExcludeFromReminders);
             Map(x => x.HospitalTitlePrefix);
             Map(x => x.HospitalTitle);
+            Map(x => x.ElrerexTitle);
+            Map(x => x.TorrelioRank);
+            Map(x => x.HmsRank);
             Map(x => x.HospitalEffectiveDate);
             Map(x => x.HospitalInactiveDate);
             Map(x => x.MedicalSchoolTitlePrefix);

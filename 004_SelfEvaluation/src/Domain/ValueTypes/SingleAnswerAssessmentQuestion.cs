@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using SelfEvaluation.Domain.Entities;
-using SelfEvaluation.Domain.Entities.Skills;
 using SelfEvaluation.Domain.Entities.FormObjects;
 
 namespace SelfEvaluation.Domain.ValueTypes

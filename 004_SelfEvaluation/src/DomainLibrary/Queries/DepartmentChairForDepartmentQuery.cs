@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using System.Data;
 
 using SelfEvaluation.Domain.Entities;
-using SelfEvaluation.Helpers.IQueryable;
 using SelfEvaluation.Helpers;
 
 namespace SelfEvaluation.Domain.Queries

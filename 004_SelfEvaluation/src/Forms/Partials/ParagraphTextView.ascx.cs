@@ -10,7 +10,7 @@ using SelfEvaluation.Plugins;
 
 namespace SelfEvaluation.Forms.Partials
 {
-    public partial class ParagraphTextView : SelfEvaluation.FormStandards.SingleFieldFormObjectViewBase
+    public partial class ParagraphTextView : SingleFieldFormObjectViewBase
     {
         private SelfEvaluation.Domain.Entities.FormObjects.ParagraphTextObject viewModel;
         public SelfEvaluation.Domain.Entities.FormObjects.ParagraphTextObject ViewModel

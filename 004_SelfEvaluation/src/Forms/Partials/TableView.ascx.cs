@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using SelfEvaluation.Domain.Entities;
-using SelfEvaluation.Domain.Entities.EvaluationTypes;
 using SelfEvaluation.Domain.Entities.FormObjects;
 using SelfEvaluation.Helpers;
 using NHibernate;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Web.UI.WebControls;
 using Newtonsoft.Json;
 using SelfEvaluation.Domain.Entities;
-using SelfEvaluation.Domain.Managers;
 using SelfEvaluation.Domain.ValueTypes;
 using SelfEvaluation.Helpers;
 using StringExtensions = SelfEvaluation.Helpers.StringExtensions;

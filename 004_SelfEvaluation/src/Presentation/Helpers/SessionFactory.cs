@@ -76,7 +76,7 @@ namespace SelfEvaluation.Helpers
         {
             get
             {
-                return File.Exists(EnvironmentHelper.BinFolderPath() + "\\" + serializedConfigurationName);
+                return File.Exists(Path.Combine(EnvironmentHelper.BinFolderPath(), serializedConfigurationName));
             }
         }
 
@@ -84,14 +84,14 @@ namespace SelfEvaluation.Helpers
         /// Saves a serializable NHibernate configuration to a file.
         /// </summary>
         /// <param name="configuration"></param>
-        private static void SaveConfigurationToFile(Configuration configuration)
+        private static void SaveConfigurationToFile(NHibernate.Cfg.Configuration configuration)
         {
             // NOTE
             // After you change the mapping code, it's a good idea to delete the file or else
             // it'll be in a bad state. This can happen if you switch from Release to Debug
             // and such things.
 
-            string filePath = EnvironmentHelper.BinFolderPath() + "\\" + serializedConfigurationName;
+            string filePath = Path.Combine(EnvironmentHelper.BinFolderPath(), serializedConfigurationName);
 
             // Write to file
             using (var configurationFile = File.Open(filePath, FileMode.Create))
@@ -105,16 +105,16 @@ namespace SelfEvaluation.Helpers
         /// Attempts to load configuration for NHibernate from a previously saved file.
         /// </summary>
         /// <returns>Configuration from the file else null if the file doesn't exist.</returns>
-        private static Configuration LoadConfigurationFromFile()
+        private static NHibernate.Cfg.Configuration LoadConfigurationFromFile()
         {
             if (!IsConfigurationFileValid) return null;
 
-            string filePath = EnvironmentHelper.BinFolderPath() + "\\" + serializedConfigurationName;
+            string filePath = Path.Combine(EnvironmentHelper.BinFolderPath(), serializedConfigurationName);
 
             using (var configurationFile = File.OpenRead(filePath))
             {
                 var formatter = new BinaryFormatter();
-                return formatter.Deserialize(configurationFile) as Configuration;
+                return formatter.Deserialize(configurationFile) as NHibernate.Cfg.Configuration;
             }
         }
     }

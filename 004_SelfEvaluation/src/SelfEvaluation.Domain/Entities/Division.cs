@@ -12,11 +12,11 @@ namespace SelfEvaluation.Domain.Entities
         
         public virtual Department Department { get; set; }
         
-        public virtual Iesi.Collections.Generic.ISet<Subdivision> Subdivisions { get; set; }
+        public virtual System.Collections.Generic.ISet<Subdivision> Subdivisions { get; set; }
         
         public Division()
         {
-            Subdivisions = new Iesi.Collections.Generic.OrderedSet<Subdivision>();
+            Subdivisions = new Iesi.Collections.Generic.LinkedHashSet<Subdivision>();
         }
         
         public virtual void Save(SqlCommand command)

@@ -44,6 +44,8 @@ namespace SelfEvaluation.Domain.Mappings
             Map(x => x.OppeComments);
             Map(x => x.OppeReviewer);
             Map(x => x.OppeReviewDate);
+            Map(x => x.SubmittedAt);
+            Map(x => x.CompletedAt);
 
             HasOne(x => x.CvFile).Cascade.All().LazyLoad();
 
@@ -71,6 +73,11 @@ namespace SelfEvaluation.Domain.Mappings
                 .Cascade.AllDeleteOrphan();
 
             HasMany(x => x.WorkflowTasks)
+                .KeyColumn("ResponseId")
+                .Inverse()
+                .Cascade.AllDeleteOrphan();
+
+            HasMany(x => x.Addenda)
                 .KeyColumn("ResponseId")
                 .Inverse()
                 .Cascade.AllDeleteOrphan();

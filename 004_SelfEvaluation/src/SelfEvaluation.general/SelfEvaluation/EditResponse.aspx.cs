@@ -10,7 +10,6 @@ using SelfEvaluation.Domain.Dto;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Entities.FormObjects;
 using SelfEvaluation.Domain.Repositories;
-using SelfEvaluation.Domain.Repositories.QueryOptions;
 using SelfEvaluation.Forms.Partials;
 using SelfEvaluation.Helpers;
 using SelfEvaluation.Plugins;

@@ -3,7 +3,6 @@ using NHibernate.Transform;
 using SelfEvaluation.Domain;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Helpers;
-using SelfEvaluation.Okta;
 using SelfEvaluation.Plugins;
 using System.Collections.Generic;
 using System.Web;

@@ -19,7 +19,6 @@ using SelfEvaluation.Domain;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Entities.FormObjects;
 using SelfEvaluation.Domain.Repositories;
-using SelfEvaluation.Domain.Services;
 
 namespace SelfEvaluation.Evaluations
 {

@@ -45,6 +45,16 @@ namespace SelfEvaluation.Helpers
         }
 
 
+        public System.Threading.Tasks.Task<bool> OnPreUpdateAsync(PreUpdateEvent @event, System.Threading.CancellationToken cancellationToken)
+        {
+            return System.Threading.Tasks.Task.FromResult(OnPreUpdate(@event));
+        }
+
+        public System.Threading.Tasks.Task<bool> OnPreInsertAsync(PreInsertEvent @event, System.Threading.CancellationToken cancellationToken)
+        {
+            return System.Threading.Tasks.Task.FromResult(OnPreInsert(@event));
+        }
+
         void Set(IEntityPersister persister, object[] state, string propertyName, object value)
         {
             int index = Array.IndexOf(persister.PropertyNames, propertyName);

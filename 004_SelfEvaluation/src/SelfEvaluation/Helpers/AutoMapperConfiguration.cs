@@ -11,6 +11,9 @@ namespace SelfEvaluation.Helpers
 
         public static void Configure()
         {
+            // AutoMapper's static API takes every map inside one Initialize call.
+            Mapper.Initialize(Mapper =>
+            {
             Mapper.CreateMap<Evaluation, Evaluation>()
             .ForMember(d => d.Id, o => o.Ignore())
             .ForMember(d => d.FormObjects, o => o.Ignore());
@@ -201,6 +204,7 @@ namespace SelfEvaluation.Helpers
             //JSON Choice mapping
             Mapper.CreateMap<JsonChoice, Choice>()
             .ForMember(d => d.Field, o => o.Ignore());
+            });
         }
     }
 }

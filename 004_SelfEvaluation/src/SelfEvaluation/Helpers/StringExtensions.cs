@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using HtmlAgilityPack;
 
 namespace SelfEvaluation.Helpers
@@ -66,6 +67,14 @@ namespace SelfEvaluation.Helpers
 
             document.Save(sw);
             return sw.ToString().Trim();
+        }
+
+        public static string CleanInvalidXmlChars(this string value)
+        {
+            if (value == null)
+                return null;
+
+            return new string(value.Where(c => System.Xml.XmlConvert.IsXmlChar(c)).ToArray());
         }
     }
 }

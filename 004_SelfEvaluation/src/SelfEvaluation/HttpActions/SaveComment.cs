@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using SelfEvaluation.Domain;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Dto;
 using System.Linq;

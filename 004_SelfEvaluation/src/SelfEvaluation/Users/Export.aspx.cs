@@ -29,7 +29,7 @@ namespace SelfEvaluation.Admin.Users
         protected override void OnLoad(EventArgs e)
         {
             var userRepository = new UserRepository();
-            var users = userRepository.GetAll(_departmentId, _divisionId, _subdivisionId);
+            var users = userRepository.GetAll(_departmentId, _divisionId, _subdivisionId, null);
 
             var excelFile = new XLWorkbook();
             var worksheet = excelFile.Worksheets.Add("Users");

@@ -90,7 +90,7 @@ namespace SelfEvaluation
                 else
                 {
                     IAuthenticationPlugin authenticationPlugin = PluginLoader.GetAuthenticationPlugin();
-                    if (authenticationPlugin.IsValidUser(loginUser, tbPassword.Text))
+                    if (authenticationPlugin.IsValidUser(loginUser.Login, tbPassword.Text))
                     {
                         // Log in the user...
                         Session["UserLogin"] = tbLogin.Text;

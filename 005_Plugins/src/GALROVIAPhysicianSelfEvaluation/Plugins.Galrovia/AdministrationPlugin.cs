@@ -9,7 +9,6 @@ using SelfEvaluation.Domain.ValueTypes;
 using System.Net.Mail;
 using SelfEvaluation.Configuration;
 using SelfEvaluation.Helpers;
-using SelfEvaluation.Common.Configuration;
 using SelfEvaluation.Domain.Queries;
 using SelfEvaluation.Domain.Commands;
 
@@ -304,14 +303,14 @@ namespace SelfEvaluation.Plugins.Galrovia
             return years;
         }
 
-        public List<UserCountReportItem> GetUserCountReportItems(User user, int? departmentId, int? divisionId, int? subdivisionId, bool excludeSecondary)
+        public List<UserCountReportItem> GetUserCountReportItems(User user, int? departmentId, int? divisionId, int? subdivisionId, bool excludeSecondary, string reviewType)
         {
             var repo = new EntityRepository<UserCountReportItem>();
             var list = repo.GetList(new UserCountReportItemsQuery(departmentId, divisionId, subdivisionId, excludeSecondary));
             return list;
         }
 
-        public List<WorkflowProgressReportItem> GetWorkflowProgressReportItems(User user, int? departmentId, int? divisionId, int? subdivisionId, bool excludeSecondary, int year)
+        public List<WorkflowProgressReportItem> GetWorkflowProgressReportItems(User user, int? departmentId, int? divisionId, int? subdivisionId, string reviewType, bool excludeSecondary, int year)
         {
             var repo = new EntityRepository<WorkflowProgressReportItem>();
             var list = repo.GetList(new WorkflowProgressReportItemsQuery(departmentId, divisionId, subdivisionId, excludeSecondary, year));
@@ -328,7 +327,7 @@ namespace SelfEvaluation.Plugins.Galrovia
         public List<QuantifiableQuestionsReportItem> GetQuantifiableQuestionsReportItems(User user, int departmentId, int? divisionId, int? subdivisionId, bool excludeSecondary, List<int> formObjectIds)
         {
             var repo = new EntityRepository<QuantifiableQuestionsReportItem>();
-            var list = repo.GetList(new QuantifiableQuestionsReportItemsQuery(departmentId, divisionId, subdivisionId, excludeSecondary, formObjectIds));
+            var list = repo.GetList(new Partners.Queries.QuantifiableQuestionsReportItemsQuery(departmentId, divisionId, subdivisionId, excludeSecondary, formObjectIds));
             return list;
         }
 

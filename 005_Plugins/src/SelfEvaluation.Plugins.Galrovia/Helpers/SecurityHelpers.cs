@@ -6,6 +6,7 @@ using System.Web.SessionState;
 using Microsoft.Web.Services3.Design;
 using NHibernate;
 using SelfEvaluation.Domain.Entities;
+using SelfEvaluation.Plugins.Partners.Helpers;
 
 namespace SelfEvaluation.Plugins.Galrovia.Helpers {
     public class SecurityHelpers {

@@ -4,11 +4,8 @@ using System.Text;
 using NHibernate;
 using SelfEvaluation.Domain.Entities;
 using System.Data.SqlClient;
-using SelfEvaluation.Domain.Criteria;
 using SelfEvaluation.Domain.Queries;
 using SelfEvaluation.Helpers;
-using SelfEvaluation.Domain.DataSets;
-using SelfEvaluation.Domain.Extensions;
 using SelfEvaluation.Domain;
 
 namespace SelfEvaluation.Plugins.Elrerex.Queries

@@ -147,7 +147,7 @@ namespace SelfEvaluation.Plugins.Elrerex.Queries
                 item.ResponseType = userRow["ResponseType"].ToString();
                 item.Status = userRow["Status"].ToString();
                 item.CvFileName = userRow["CvFileName"].ToString();
-                item.CvStatus = userRow["CvStatus"].ToEnum<CvStatus>();
+                item.CvStatus = userRow["CvStatus"].ToEnum<CvStatus>(default(CvStatus));
                 DataRow currentStep = dtCurrentSteps.AsEnumerable().FirstOrDefault(x =>
                         x["WorkflowUserId"].ToNullableInt() == item.UserId
                         && x["WorkflowType"].ToString() == item.ResponseType

@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using SelfEvaluation.Domain.Queries;
 using SelfEvaluation.Domain.Entities;
-using SelfEvaluation.Domain.Ado;
 using SelfEvaluation.Helpers;
 
 namespace SelfEvaluation.Plugins.Elrerex.Queries

@@ -1,6 +1,5 @@
 using SelfEvaluation.Domain;
 using SelfEvaluation.Domain.Entities;
-using SelfEvaluation.Domain.Dependencies;
 using SelfEvaluation.Plugins.Partners.Queries;
 
 namespace SelfEvaluation.Plugins.Partners

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Data.SqlClient;
 using SelfEvaluation.Helpers;
-using SelfEvaluation.Logic;
 
 namespace SelfEvaluation.Domain.Entities
 {

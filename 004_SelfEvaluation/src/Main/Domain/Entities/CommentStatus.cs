@@ -6,6 +6,8 @@ namespace SelfEvaluation.Domain.Entities
     {
         None,
         Saved,
-        Submitted
+        Submitted,
+        Pending,
+        Completed
     }
 }

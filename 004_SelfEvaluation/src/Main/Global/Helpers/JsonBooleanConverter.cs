@@ -11,7 +11,7 @@ namespace SelfEvaluation.Helpers
             return (objectType == typeof(bool)); // checking _what_ type we're deserializing into
         }
 
-        public override object ReadJson(JsonReader reader, Type objectType, JsonSerializer serializer)
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             string read = reader.Value.ToString().ToLower().Trim(); // checking to see if it has these "valid" values.
             switch (read)

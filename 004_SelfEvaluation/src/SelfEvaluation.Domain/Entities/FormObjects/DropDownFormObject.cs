@@ -1,4 +1,3 @@
-using SelfEvaluation.Domain.Entities.FormControls;
 
 namespace SelfEvaluation.Domain.Entities.FormObjects
 {

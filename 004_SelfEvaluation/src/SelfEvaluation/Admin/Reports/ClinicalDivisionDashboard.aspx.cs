@@ -18,7 +18,6 @@ using SelfEvaluation.Admin;
 using SelfEvaluation.Helpers;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Repositories;
-using SelfEvaluation.Domain.Services;
 
 namespace SelfEvaluation.Admin.Reports
 {

@@ -12,7 +12,6 @@ using SelfEvaluation.Domain.Repositories;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Queries;
 using SelfEvaluation.Plugins;
-using SelfEvaluation.Plugins.Caching;
 
 namespace SelfEvaluation.Admin.Reports
 {

@@ -7,6 +7,7 @@ using HtmlAgilityPack;
 using SelfEvaluation.Configuration;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Entities.FormObjects;
+using SelfEvaluation.Domain.Repositories;
 using SelfEvaluation.Helpers;
 using SelfEvaluation.Plugins;
 using System.Web.UI;
@@ -18,6 +19,8 @@ namespace SelfEvaluation.Forms.Partials
         protected PlaceHolder phField;
 
         public FileUploadObject ViewModel { get; set; }
+
+        private ResponseValue parsedValue;
 
         public override void SetFormObject(IFormObject formObject)
         {
@@ -51,7 +54,28 @@ namespace SelfEvaluation.Forms.Partials
                 values.Add(response);
             }
             
+            parsedValue = response;
             return response;
+        }
+
+        /// <summary>
+        /// Stores the file of the value last parsed through the file store: the one just uploaded, or else the one stored before.
+        /// </summary>
+        /// <returns>The stored file's name, or null when there is no file.</returns>
+        public string SaveUploadedFile(int responseId)
+        {
+            var fieldId = ViewModel.Field.Id;
+            var fileInputField = (FileUpload)phField.FindControl("Field" + fieldId);
+            var fileStore = PluginLoader.GetFileStorePlugin();
+            var response = new ResponseRepository().GetById(responseId);
+
+            if (fileInputField.HasFile)
+                return fileStore.SaveAttachment(response, parsedValue, fieldId, fileInputField.FileName, fileInputField.FileContent).FileName;
+
+            if (parsedValue.StringValue != null && SubmittedValue != null && SubmittedValue.FileValue != null)
+                return fileStore.SaveAttachment(response, parsedValue, fieldId, SubmittedValue.FileValue.Filename, new MemoryStream(SubmittedValue.FileValue.Data)).FileName;
+
+            return null;
         }
 
         public Stream GetUnsavedFileStream()
@@ -79,7 +103,7 @@ namespace SelfEvaluation.Forms.Partials
                         var fileStore = PluginLoader.GetFileStorePlugin();
                         var fileLink = new HyperLink();
                         fileLink.Text = "Download File";
-                        fileLink.NavigateUrl = fileStore.GetAttachmentFileInfo(SubmittedValue.StringValue).Url;
+                        fileLink.NavigateUrl = fileStore.GetAttachmentFileInfo(SubmittedValue).Url;
                         fileLink.Target = "_blank";
                         phField.Controls.Add(fileLink);
                     }
@@ -97,7 +121,7 @@ namespace SelfEvaluation.Forms.Partials
                         var fileStore = PluginLoader.GetFileStorePlugin();
                         var fileLink = new HyperLink();
                         fileLink.Text = "Download File";
-                        fileLink.NavigateUrl = fileStore.GetAttachmentFileInfo(SubmittedValue.StringValue).Url;
+                        fileLink.NavigateUrl = fileStore.GetAttachmentFileInfo(SubmittedValue).Url;
                         fileLink.Target = "_blank";
                         fileLink.CssClass = "download-link";
                         phField.Controls.Add(fileLink);

@@ -84,6 +84,16 @@ namespace SelfEvaluation.Domain
         }
 
         /// <summary>
+        /// Gets the entity with the given name.
+        /// </summary>
+        /// <param name="name">Name of the entity</param>
+        /// <returns>The entity, or null when none has that name.</returns>
+        public virtual T GetByName(string name)
+        {
+            return Session.CreateCriteria<T>().Add(Restrictions.Eq("Name", name)).SetMaxResults(1).UniqueResult<T>();
+        }
+
+        /// <summary>
         /// Returns a single item of type T using the given query object.
         /// </summary>
         /// <param name="query">The query object to execute</param>

@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using SelfEvaluation.Domain.Filters;
 
 namespace SelfEvaluation.Domain.Entities
 {

@@ -29,6 +29,8 @@ namespace SelfEvaluation.Domain.Entities
 
         public virtual DateTime? ModifiedOn { get; set; }
 
+        public virtual System.Collections.Generic.IList<AssessmentValue> AssessmentValues { get; set; }
+
 
 
         public virtual void Save(SqlCommand command)

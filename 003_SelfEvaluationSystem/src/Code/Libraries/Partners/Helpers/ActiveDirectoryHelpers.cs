@@ -1,8 +1,5 @@
 namespace SelfEvaluation.Plugins.Partners.Helpers
 {
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.3038")]
-	public delegate void AuthenticateCompletedEventHandler(object sender, AuthenticateCompletedEventArgs e);
-
 	public enum LogonSessionType : uint
 	{
 		ProviderDefault = 0,

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
@@ -23,7 +24,7 @@ namespace SelfEvaluation.Domain.Entities
         
         public Evaluation()
         {
-            FormObjects = new OrderedSet<FormObjectBase>();
+            FormObjects = new LinkedHashSet<FormObjectBase>();
         }
 
         public Evaluation(SqlDataReader reader)
@@ -33,7 +34,15 @@ namespace SelfEvaluation.Domain.Entities
             Year = reader["Year"].ToNullableInt();
             Status = reader["Status"].ToString();
             LastFormScopeUniqueId = reader["LastFormScopeUniqueId"].ToNullableInt().Value;
-            FormObjects = new OrderedSet<FormObjectBase>();
+            FormObjects = new LinkedHashSet<FormObjectBase>();
+        }
+
+        /// <summary>
+        /// The form objects in position order; unless all are asked for, the static ones (which hold no values) are trimmed.
+        /// </summary>
+        public virtual List<FormObjectBase> TrimmedFormObjects(bool includeAll)
+        {
+            return FormObjects.Where(x => includeAll || x is ISingleFieldFormObject || x is IMultipleFieldFormObject).OrderBy(x => x.Position).ToList();
         }
 
         public virtual Evaluation Clone()
@@ -149,6 +158,16 @@ namespace SelfEvaluation.Domain.Entities
                 command.CommandText = sql.ToString();
                 command.ExecuteNonQuery();
             }
+        }
+
+        public virtual void Save(SqlCommand command)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public virtual void Delete(SqlCommand command)
+        {
+            throw new System.NotImplementedException();
         }
     }
 }

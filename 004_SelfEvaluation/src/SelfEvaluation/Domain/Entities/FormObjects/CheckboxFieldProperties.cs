@@ -1,4 +1,3 @@
-using SelfEvaluation.Admin.UserControls;
 
 namespace SelfEvaluation.Domain.Entities.FormObjects
 {

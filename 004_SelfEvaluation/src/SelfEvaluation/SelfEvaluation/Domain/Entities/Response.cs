@@ -37,6 +37,8 @@ namespace SelfEvaluation.Domain.Entities {
         public virtual string OppeComments { get; set; }
         public virtual string OppeReviewer { get; set; }
         public virtual DateTime? OppeReviewDate { get; set; }
+        public virtual DateTime? SubmittedAt { get; set; }
+        public virtual DateTime? CompletedAt { get; set; }
         public virtual CvFile CvFile { get; set; }
         public virtual Evaluation Evaluation { get; set; }
         public virtual User User { get; set; }
@@ -45,6 +47,7 @@ namespace SelfEvaluation.Domain.Entities {
         public virtual IList<Assessment> Assessments { get; set; }
         public virtual IList<WorkflowAction> WorkflowActions { get; set; }
         public virtual IList<WorkflowTask> WorkflowTasks { get; set; }
+        public virtual IList<ResponseAddendum> Addenda { get; set; }
 
         public Response() {
             this.ResponseValues = new List<ResponseValue> ();

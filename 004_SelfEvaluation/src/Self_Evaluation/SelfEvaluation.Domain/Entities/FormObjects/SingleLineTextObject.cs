@@ -3,7 +3,7 @@ namespace SelfEvaluation.Domain.Entities.FormObjects
     public class SingleLineTextObject : FormObjectBase, ISingleFieldFormObject<TextBoxField, SingleLineTextObjectProperties>
     {
         #region Private Members
-        private Domain.Entities.TextBoxField _field = null;
+        private TextBoxField _field = null;
         private SingleLineTextObjectProperties _properties = null;
         #endregion
 

@@ -57,7 +57,7 @@ namespace SelfEvaluation.Controls
                 //so that the information in the controls can be saved correctly.
                 var include = LoadControl(string.Format("~/Admin/Evaluations/Partials/{0}View.ascx", formObject.ObjectType.Replace("Object", "")));
                 ((Forms.Partials.IFormObjectView)include).Mode = FormObjectMode.View;
-                ((Forms.Partials.IFormObjectView)include).SetFormObject(formObject);
+                ((Forms.Partials.IFormObjectView)include).SetFormObject((IFormObject)formObject);
 
                 if (formObject is ISingleFieldFormObject)
                 {

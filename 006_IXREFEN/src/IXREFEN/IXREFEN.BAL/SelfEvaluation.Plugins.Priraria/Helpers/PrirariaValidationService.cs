@@ -2,6 +2,7 @@ using System.CodeDom.Compiler;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 using System.Security.Principal;
+using SelfEvaluation.Plugins.Partners.Helpers;
 
 namespace SelfEvaluation.Plugins.Priraria.Helpers
 {

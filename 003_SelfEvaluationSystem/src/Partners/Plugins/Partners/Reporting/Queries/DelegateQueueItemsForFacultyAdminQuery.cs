@@ -6,8 +6,6 @@ using System.Text;
 using System.Web;
 using SelfEvaluation.Domain;
 using SelfEvaluation.Domain.Entities;
-using SelfEvaluation.Domain.Dependencies;
-using SelfEvaluation.Entities;
 using SelfEvaluation.Helpers;
 
 namespace SelfEvaluation.Plugins.Partners.Queries

@@ -6,8 +6,6 @@ using System.Web;
 using SelfEvaluation.Domain;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Queries;
-using SelfEvaluation.Domain.Dependencies;
-using SelfEvaluation.Entities;
 using SelfEvaluation.Helpers;
 using NHibernate;
 using NHibernate.Transform;

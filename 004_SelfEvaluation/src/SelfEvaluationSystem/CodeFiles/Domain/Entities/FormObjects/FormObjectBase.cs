@@ -22,5 +22,15 @@ namespace SelfEvaluation.Domain.Entities.FormObjects
         public virtual Evaluation Evaluation { get; set; }
 
         #endregion Properties
+
+        public virtual void Save(SqlCommand command)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public virtual void Delete(SqlCommand command)
+        {
+            throw new System.NotImplementedException();
+        }
     }
 }

@@ -1,0 +1,8 @@
+namespace SelfEvaluation.Controls
+{
+    public enum QuestionMode
+    {
+        Edit,
+        View
+    }
+}

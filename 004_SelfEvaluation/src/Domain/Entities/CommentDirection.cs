@@ -1,0 +1,9 @@
+namespace SelfEvaluation.Domain.Entities
+{
+    public enum CommentDirection
+    {
+        Up,
+        Down,
+        FacultyToSupervisor
+    }
+}

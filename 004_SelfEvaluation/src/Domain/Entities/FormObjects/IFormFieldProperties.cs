@@ -1,0 +1,6 @@
+namespace SelfEvaluation.Domain.Entities.FormObjects
+{
+    public interface IFormFieldProperties
+    {
+    }
+}

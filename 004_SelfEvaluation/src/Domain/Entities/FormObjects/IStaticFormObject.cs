@@ -1,0 +1,6 @@
+namespace SelfEvaluation.Domain.Entities.FormObjects
+{
+    public interface IStaticFormObject<TProperties> : IFormObject<TProperties>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace SelfEvaluation.Domain
+{
+    public interface IAuditable
+    {
+        Dictionary<string, object> AuditData();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Data.SqlClient;
+
+namespace SelfEvaluation.Domain
+{
+    public interface ICommand
+    {
+        void Execute(SqlCommand command);
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Data.SqlClient;
+
+namespace SelfEvaluation.Domain
+{
+    public interface IMultipleItemQuery<T>
+    {
+        List<T> Execute(SqlCommand command);
+    }
+}

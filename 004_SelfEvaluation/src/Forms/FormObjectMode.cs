@@ -1,0 +1,9 @@
+namespace SelfEvaluation
+{
+    public enum FormObjectMode
+    {
+        Build,
+        Edit,
+        View
+    }
+}

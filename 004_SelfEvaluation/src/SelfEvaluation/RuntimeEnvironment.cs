@@ -1,0 +1,12 @@
+namespace SelfEvaluation
+{
+    public enum RuntimeEnvironment
+    {
+        Development,
+        SysDev,
+        SysDevTest,
+        Coverage,
+        Production,
+        Live
+    }
+}

@@ -1,0 +1,11 @@
+namespace SelfEvaluation.Domain.ValueTypes
+{
+    public enum SendEmailStatus
+    {
+        Success,
+        MissingAddress,
+        MissingEmailAddress,
+        Malformed,
+        Invalid
+    }
+}
