@@ -3,42 +3,51 @@
 #   ./run.sh start [--plugins Partners|Galrovia] [--env Development|Production]   start everything; Ctrl+C stops it
 #   ./run.sh test                                                                   build, start for a test run, run tests, stop
 #   ./run.sh build                                                                  build only
+# Ports can be set with SITE_PORT, FASTCGI_PORT and SQL_PORT.
 set -euo pipefail
 ROOT="$(cd "$(dirname "$0")" && pwd)"
-WEB="$ROOT/004_SelfEvaluation/web"
-SITE_PORT=8080; FASTCGI_PORT=9000; SQL_PORT=14330
 PIDS=()
 
 build() {
     dotnet build "$ROOT/SelfEvaluation.slnx" -nologo -v q -clp:ErrorsOnly
+    dotnet build "$ROOT/stubs/SqlServer/SqlServer.csproj" -nologo -v q -clp:ErrorsOnly -c Release -o "$ROOT/.run/bin/SqlServer"
 }
 
 stop_all() {
-    for pid in "${PIDS[@]:-}"; do [ -n "$pid" ] && kill "$pid" 2>/dev/null || true; done
     [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null || true
+    for pid in "${PIDS[@]:-}"; do [ -n "$pid" ] && kill "$pid" 2>/dev/null || true; done
     wait 2>/dev/null || true
     PIDS=()
 }
 
+port_open() { (echo > "/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
+
 wait_for_port() {
-    for _ in $(seq 1 120); do (echo > "/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0; sleep 0.5; done
-    echo "nothing answers on port $1" >&2; return 1
+    for _ in $(seq 1 240); do port_open "$1" && return 0; sleep 0.5; done
+    echo "nothing answers on port $1 (see $RUN)" >&2; return 1
 }
 
-# start_services PLUGINS ENV: the SQL Server replacement (first start loads the schema), then the site.
+# start_services PLUGINS ENVIRONMENT: the SQL Server replacement (a new database gets the schema and the
+# first administrator), then the site: a copy of the web root in $RUN/web, set for this run.
 start_services() {
     local plugins="$1" environment="$2"
-    mkdir -p "$RUN/data" "$RUN/tmp" "$WEB/App_Data"
     for port in $SITE_PORT $FASTCGI_PORT $SQL_PORT; do
-        if (echo > "/dev/tcp/127.0.0.1/$port") 2>/dev/null; then echo "port $port is in use: is the site already running?" >&2; exit 1; fi
+        if port_open $port; then echo "port $port is in use: is the site already running?" >&2; exit 1; fi
     done
+    mkdir -p "$RUN/data" "$RUN/tmp"
     local load=()
-    [ -f "$RUN/data/SelfEvalDb.db" ] || load=(--load "SelfEvalDb=$ROOT/004_SelfEvaluation/Database/Schema.sql" --load "SelfEvalDb=$ROOT/004_SelfEvaluation/Database/FirstAdministrator.sql")
+    [ -f "$RUN/data/SelfEvalDb.db" ] || load=(--load "SelfEvalDb=$ROOT/004_SelfEvaluation/Database/Schema.sql"
+                                              --load "SelfEvalDb=$ROOT/004_SelfEvaluation/Database/FirstAdministrator.sql")
     dotnet "$ROOT/.run/bin/SqlServer/SqlServer.dll" --port $SQL_PORT --data "$RUN/data" "${load[@]}" > "$RUN/sqlserver.log" 2>&1 &
     PIDS+=($!)
     wait_for_port $SQL_PORT
 
-    cat > "$WEB/App_Data/run.config" <<CONFIG
+    rm -rf "$RUN/web"
+    cp -a "$ROOT/004_SelfEvaluation/web" "$RUN/web"
+    rm -f "$RUN/web/bin/configuration.serialized"
+    sed -i "s/Data Source=127.0.0.1,14330;/Data Source=127.0.0.1,$SQL_PORT;/" "$RUN/web/Web.config"
+    mkdir -p "$RUN/web/App_Data"
+    cat > "$RUN/web/App_Data/run.config" <<CONFIG
 <appSettings>
   <add key="RuntimeEnvironment" value="$environment" />
   <add key="PluginsAssembly" value="SelfEvaluation.Plugins.$plugins.dll" />
@@ -52,10 +61,9 @@ start_services() {
   <add key="FileStorePluginTypeName" value="SelfEvaluation.Plugins.$plugins.FileStore" />
 </appSettings>
 CONFIG
-    rm -f "$WEB/bin/configuration.serialized"
-    fastcgi-mono-server4 --applications="/:$WEB" --socket="tcp:127.0.0.1:$FASTCGI_PORT" --printlog > "$RUN/fastcgi.log" 2>&1 &
+    fastcgi-mono-server4 --applications="/:$RUN/web" --socket="tcp:127.0.0.1:$FASTCGI_PORT" --printlog > "$RUN/fastcgi.log" 2>&1 &
     PIDS+=($!)
-    sed -e "s|@RUN@|$RUN|g" -e "s|@WEB@|$WEB|g" -e "s|@SITE_PORT@|$SITE_PORT|g" -e "s|@FASTCGI_PORT@|$FASTCGI_PORT|g" \
+    sed -e "s|@RUN@|$RUN|g" -e "s|@SITE_PORT@|$SITE_PORT|g" -e "s|@FASTCGI_PORT@|$FASTCGI_PORT|g" \
         "$ROOT/004_SelfEvaluation/nginx.conf" > "$RUN/nginx.conf"
     nginx -c "$RUN/nginx.conf"
     wait_for_port $SITE_PORT
@@ -74,16 +82,20 @@ case "${1:-}" in
                 *) echo "unknown option $1" >&2; exit 2 ;;
             esac
         done
-        RUN="$ROOT/.run/site"
+        RUN="$ROOT/.run/site"; SITE_PORT=${SITE_PORT:-8080}; FASTCGI_PORT=${FASTCGI_PORT:-9000}; SQL_PORT=${SQL_PORT:-14330}
         build
         trap stop_all EXIT INT TERM
         start_services "$plugins" "$environment"
         echo "SelfEvaluation ($plugins plugins, $environment) is at http://127.0.0.1:$SITE_PORT/  (Ctrl+C stops it)"
         wait ;;
     test)
-        RUN="$ROOT/.run/test"
+        RUN="$ROOT/.run/test"; SITE_PORT=${SITE_PORT:-8180}; FASTCGI_PORT=${FASTCGI_PORT:-9100}; SQL_PORT=${SQL_PORT:-14430}
         rm -rf "$RUN"
-        build ;;
+        build
+        trap stop_all EXIT INT TERM
+        start_services Partners Development
+        SITE_URL="http://127.0.0.1:$SITE_PORT/" SQL_CONNECTION="Data Source=127.0.0.1,$SQL_PORT;Initial Catalog=SelfEvalDb;User ID=sa;Password=x;Encrypt=false" \
+            dotnet test "$ROOT/tests/SelfEvaluation.Tests.csproj" -nologo ;;
     *)
-        sed -n '2,6p' "$0"; exit 2 ;;
+        sed -n '2,7p' "$0"; exit 2 ;;
 esac
