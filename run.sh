@@ -38,6 +38,7 @@ start_services() {
     local load=()
     [ -f "$RUN/data/SelfEvalDb.db" ] || load=(--load "SelfEvalDb=$ROOT/004_SelfEvaluation/Database/Schema.sql"
                                               --load "SelfEvalDb=$ROOT/004_SelfEvaluation/Database/FirstAdministrator.sql")
+    [ -f "$RUN/data/CAPS.db" ] || load+=(--load "CAPS=$ROOT/stubs/Caps/Schema.sql")
     dotnet "$ROOT/.run/bin/SqlServer/SqlServer.dll" --port $SQL_PORT --data "$RUN/data" "${load[@]}" > "$RUN/sqlserver.log" 2>&1 &
     PIDS+=($!)
     wait_for_port $SQL_PORT
@@ -45,7 +46,7 @@ start_services() {
     rm -rf "$RUN/web"
     cp -a "$ROOT/004_SelfEvaluation/web" "$RUN/web"
     rm -f "$RUN/web/bin/configuration.serialized"
-    sed -i "s/Data Source=127.0.0.1,14330;/Data Source=127.0.0.1,$SQL_PORT;/" "$RUN/web/Web.config"
+    sed -i "s/Data Source=127.0.0.1,14330;/Data Source=127.0.0.1,$SQL_PORT;/g" "$RUN/web/Web.config"
     mkdir -p "$RUN/web/App_Data"
     cat > "$RUN/web/App_Data/run.config" <<CONFIG
 <appSettings>
