@@ -20,6 +20,9 @@ public class Browser
         client = new HttpClient(new HttpClientHandler { CookieContainer = Cookies, AllowAutoRedirect = true }) { BaseAddress = Site, Timeout = TimeSpan.FromSeconds(120) };
     }
 
+    /// <summary>Headers sent with every request, as a front proxy would add them.</summary>
+    public HttpRequestHeaders Headers => client.DefaultRequestHeaders;
+
     public Page Get(string path) => Send(new HttpRequestMessage(HttpMethod.Get, path));
 
     public Page Send(HttpRequestMessage request)

@@ -19,14 +19,6 @@
 //   </soap:Header>
 // (The header is added by GetWriterForMessage, the hook that the framework's SoapHttpClientProtocol.Invoke calls on
 // Mono 6.8 and on .NET Framework.) Nothing else of WSE (addressing headers, timestamps, signing) is written.
-//
-// Address of the service: the proxies set a fixed https address in their constructors. An appSettings entry
-//   <add key="Microsoft.Web.Services3.Url:{that address}" value="{address to use instead}" />
-// sends the request to another address (e.g. the sign-in stand-in on 127.0.0.1). Without such an entry the
-// proxy's own address is used.
-using System;
-using System.Configuration;
-using System.Net;
 using System.Web.Services.Protocols;
 using System.Xml;
 using Microsoft.Web.Services3.Design;
@@ -61,12 +53,6 @@ namespace Microsoft.Web.Services3
                 }
             }
             return writer;
-        }
-
-        protected override WebRequest GetWebRequest(Uri uri)
-        {
-            string other = ConfigurationManager.AppSettings["Microsoft.Web.Services3.Url:" + Url];
-            return base.GetWebRequest(string.IsNullOrEmpty(other) ? uri : new Uri(other));
         }
     }
 }

@@ -19,7 +19,7 @@ namespace SelfEvaluation.Plugins.Partners.Helpers {
 
         /// <remarks/>
         public AuthenticationService() {
-            this.Url = "https://webapi.example/Infra_AuthenticationService";
+            this.Url = System.Configuration.ConfigurationManager.AppSettings["AuthenticationServiceUrl"] ?? "https://webapi.example/Infra_AuthenticationService";
         }
         
         /// <remarks/>

@@ -19,7 +19,7 @@ namespace SelfEvaluation.Plugins.Elrerex.Helpers
         private System.Threading.SendOrPostCallback AuthenticateOperationCompleted;
 
         public AuthenticationService() {
-            this.Url = "https://webapi.clinicnet.example/Infra_AuthenticationService";
+            this.Url = System.Configuration.ConfigurationManager.AppSettings["AuthenticationServiceUrl"] ?? "https://webapi.clinicnet.example/Infra_AuthenticationService";
         }
 
         public event AuthenticateCompletedEventHandler AuthenticateCompleted;
