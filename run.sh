@@ -2,6 +2,7 @@
 # Builds and runs SelfEvaluation on this machine (Mono, fastcgi-mono-server4 behind nginx, the stand-ins of stubs/).
 #   ./run.sh start [--plugins Partners|Galrovia] [--env Development|Production]   start everything; Ctrl+C stops it
 #   ./run.sh test                                                                   build, start for each test run, run tests, stop
+#   ./run.sh example                                                                the Elrerex and Priraria libraries' example
 #   ./run.sh build                                                                  build only
 # Ports can be set with SITE_PORT, FASTCGI_PORT, SQL_PORT and SIGNIN_PORT; SMTP_OFF=1 starts no SMTP stand-in.
 set -euo pipefail
@@ -93,6 +94,13 @@ CONFIG
     wait_for_port $FASTCGI_PORT
 }
 
+# The example of the Elrerex and Priraria plugin libraries (examples/PluginLibraries), run on Mono against the SQL
+# Server replacement.
+run_example() {
+    (cd "$ROOT/examples/PluginLibraries/bin/Debug" && rm -f configuration.serialized &&
+        mono PluginLibrariesExample.exe "Data Source=127.0.0.1,$SQL_PORT;Initial Catalog=SelfEvalDb;User ID=sa;Password=x;Encrypt=false")
+}
+
 # run_tests PLUGINS ENVIRONMENT FILTER: the tests of one run of the site.
 run_tests() {
     start_site "$1" "$2"
@@ -122,6 +130,14 @@ case "${1:-}" in
         start_site "$plugins" "$environment"
         echo "SelfEvaluation ($plugins plugins, $environment) is at http://127.0.0.1:$SITE_PORT/  (Ctrl+C stops it)"
         wait ;;
+    example)
+        RUN="$ROOT/.run/example"; SITE_PORT=${SITE_PORT:-8280}; FASTCGI_PORT=${FASTCGI_PORT:-9300}
+        SQL_PORT=${SQL_PORT:-14630}; SIGNIN_PORT=${SIGNIN_PORT:-8299}; SMTP_OFF=1
+        rm -rf "$RUN"
+        build
+        trap stop_all EXIT INT TERM
+        start_stand_ins
+        run_example ;;
     test)
         RUN="$ROOT/.run/test"; SITE_PORT=${SITE_PORT:-8180}; FASTCGI_PORT=${FASTCGI_PORT:-9100}
         SQL_PORT=${SQL_PORT:-14430}; SIGNIN_PORT=${SIGNIN_PORT:-8199}
