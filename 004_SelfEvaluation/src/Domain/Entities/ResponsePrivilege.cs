@@ -14,8 +14,6 @@ namespace SelfEvaluation.Domain.Entities
         Unlock,
         Certify,
         Assess,
-        MoveNext,
-        MovePrevious,
         CommentDownward,
         CommentUpward,
         ViewDownwardComments,
@@ -43,6 +41,10 @@ namespace SelfEvaluation.Domain.Entities
         CanAssignMeeting,
         CanAssignMeetingIndexed,
         CanBreakOrIgnoreStep,
-        CanMapToPrimary
+        CanMapToPrimary,
+        // The pages' MoveNext and MovePrevious are the Partners privilege manager's Submit (given to the
+        // current step's user and to administrators) and Revise (given to the current step's reviewer only).
+        MoveNext = Submit,
+        MovePrevious = Revise
     }
 }
