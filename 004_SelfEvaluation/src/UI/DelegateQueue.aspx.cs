@@ -282,6 +282,7 @@ namespace SelfEvaluation
             Response recalledResponse = rr.GetById(responseId.Value);
             workflowPlugin.Recall(recalledResponse, UserSession.Current.LoginUser.AliasOrSelf);
             RefreshView();
+            rgQueue.DataBind();
         }
 
         protected void lbToggleAlterEgo_Click(object sender, EventArgs e)
