@@ -266,17 +266,4 @@ public class QueueTests
         Assert.DoesNotContain(token + "Second", department.Text);
         Assert.Contains((string)owner["DivisionName"], departmentChosen.Find("ddlDivision").InnerText);
     }
-
-    [Fact]
-    public void SystemQueueTurnsAwayUsersWithoutTheRight()
-    {
-        var login = Db.NewLogin("fac");
-        Db.User(login, "Faculty");
-        var browser = new Browser();
-        browser.SignIn(login);
-
-        var page = browser.Get("SystemQueue.aspx");
-
-        Assert.EndsWith("/Error.aspx", page.Url.AbsolutePath);
-    }
 }

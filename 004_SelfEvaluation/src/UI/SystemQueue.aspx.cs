@@ -6,14 +6,13 @@ using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Repositories;
 using SelfEvaluation.Domain;
 using SelfEvaluation.Helpers;
-using SelfEvaluation.Configuration;
 using Telerik.Web.UI;
 using SelfEvaluation.Plugins;
 
 namespace SelfEvaluation
 {
     /// <summary>
-    /// The queue of every response (for the roles that may view the system queue), filtered by year,
+    /// The queue of every response, filtered by year,
     /// department, division and name, each linked to its ViewResponse page.
     /// </summary>
     public partial class SystemQueue : System.Web.UI.Page
@@ -26,11 +25,6 @@ namespace SelfEvaluation
             if (loggedInUser == null)
             {
                 Response.Redirect(String.Format("~/Login.aspx?redirect={0}", Request.Url.PathAndQuery));
-            }
-
-            if (!RoleSettings.For(loggedInUser.UserType).SystemRights.CanViewSystemQueue)
-            {
-                Response.Redirect("~/Error.aspx?errorKey=permissionError");
             }
 
             if (!Page.IsPostBack)
