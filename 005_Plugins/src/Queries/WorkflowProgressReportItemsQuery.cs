@@ -50,7 +50,7 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries
             sb.Append("WHERE ");
             sb.Append("    Id = ISNULL(@subdivisionId, Id) ");
             sb.Append("SELECT ");
-            sb.Append("    r.Status, r.ResponseType, r.MeetingDate, ");
+            sb.Append("    r.Id AS ResponseId, r.Status, r.ResponseType, r.MeetingDate, ");
             sb.Append("    u.Id AS UserId, u.FirstName, u.LastName, u.UserType, ");
             sb.Append("    u.DepartmentId, u.PrimaryDivisionId, u.PrimarySubdivisionId, ");
             sb.Append("    u.SecondaryDivisionId, u.SecondarySubdivisionId, ");
@@ -194,6 +194,7 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries
                 item.UserId = dr["UserId"].ToNullableInt();
                 item.UserDisplayName = User.ParseDisplayName(dr["FirstName"].ToString(), dr["LastName"].ToString());
                 item.UserType = dr["UserType"].ToString();
+                item.ResponseId = dr["ResponseId"].ToNullableInt();
                 item.ResponseType = dr["ResponseType"].ToString();
                 item.MeetingDate = dr["MeetingDate"].ToNullableDateTime();
                 item.PrimaryDelegateId = dr["PrimaryDelegateId"].ToNullableInt();

@@ -66,7 +66,7 @@ namespace SelfEvaluation.Plugins.Partners.Queries
             sb.Append("WHERE ");
             sb.Append("    Id = ISNULL(@subdivisionId, Id) ");
             sb.Append("SELECT ");
-            sb.Append("    r.Status, r.ResponseType, u.Id AS UserId, u.FirstName, u.LastName, u.EmployeeNumber, u.UserType, ");
+            sb.Append("    r.Id AS ResponseId, r.Status, r.ResponseType, u.Id AS UserId, u.FirstName, u.LastName, u.EmployeeNumber, u.UserType, ");
             sb.Append("    u.DepartmentId, u.PrimaryDivisionId, u.PrimarySubdivisionId, ");
             sb.Append("    u.SecondaryDivisionId, u.SecondarySubdivisionId, ");
             sb.Append("    pd.Id AS PrimaryDelegateId, ");
@@ -256,6 +256,7 @@ namespace SelfEvaluation.Plugins.Partners.Queries
                 item.UserDisplayName = User.ParseDisplayName(dr["FirstName"].ToString(), dr["LastName"].ToString());
                 item.EmployeeNumber = dr["EmployeeNumber"].ToString();
                 item.UserType = dr["UserType"].ToString();
+                item.ResponseId = dr["ResponseId"].ToNullableInt();
                 item.ResponseType = dr["ResponseType"].ToString();
                 item.StepUserDisplayName = User.ParseDisplayName(dr["StepUserFirstName"].ToString(), dr["StepUserLastName"].ToString());
                 item.PrimaryDelegateId = dr["PrimaryDelegateId"].ToNullableInt();
