@@ -12,7 +12,6 @@ namespace SelfEvaluation.Tests;
 public class ReportTests
 {
     private const int Year = 2043;
-    private const string FormObjects = "SelfEvaluation.Domain.Entities.FormObjects.";
 
     private static int Department() => Db.Insert("INSERT INTO Departments (Name, Active) VALUES (@name, 1)", new { name = Db.NewLogin("Dept") });
 
@@ -42,7 +41,55 @@ public class ReportTests
                     VALUES ('Primary', @status, @position, 'Review', @evaluationId, @userId)",
             new { status, position, evaluationId, userId });
 
-    private static Browser SignedIn(string login = "admin")
+    /// <summary>An evaluation of the department with a single-line text, two checkboxes, a drop-down list, a paragraph text
+    /// and a static text, with the ids of its objects, fields and choices by name.</summary>
+    private class Form
+    {
+        public int EvaluationId;
+        public Dictionary<string, int> Object = new(), Field = new(), Choice = new();
+
+        public Form(int departmentId, int year = Year)
+        {
+            EvaluationId = Evaluation(departmentId, year);
+            int position = 0;
+            int NewObject(string name, string type, string label) => Object[name] =
+                Db.Insert("INSERT INTO FormObjects (ObjectType, ObjectKey, Position, EvaluationId, PropertiesJson) VALUES (@type, @key, @position, @evaluationId, @properties)",
+                    new { type, key = name, position = position++, evaluationId = EvaluationId, properties = "{ \"labelText\": \"" + label + "\" }" });
+            void NewField(string name, string objectName, string type, string key, string properties = "{}") => Field[name] =
+                Db.Insert("INSERT INTO FormFields (FieldType, [Key], Name, Position, ObjectId, Properties) VALUES (@type, @key, @key, @position, @objectId, @properties)",
+                    new { type, key, position = Field.Count, objectId = Object[objectName], properties });
+
+            NewObject("Static", "PredefinedTextObject", "Please answer every question.");
+            NewObject("Specialty", "SingleLineTextObject", "Specialty");
+            NewField("Specialty", "Specialty", "TextBoxField", "textbox");
+            NewObject("Activities", "CheckboxesObject", "Activities");
+            NewField("Research", "Activities", "CheckboxField", "checkbox1", "{ \"labelText\": \"Research\" }");
+            NewField("Clinical", "Activities", "CheckboxField", "checkbox2", "{ \"labelText\": \"Clinical\" }");
+            NewObject("Rank", "DropDownObject", "Rank");
+            NewField("Rank", "Rank", "DropDownField", "dropdown");
+            foreach (var text in new[] { "Instructor", "Professor" })
+                Choice[text] = Db.Insert("INSERT INTO Choices (FieldId, Text, Position, Active) VALUES (@fieldId, @text, @position, 1)",
+                    new { fieldId = Field["Rank"], text, position = Choice.Count });
+            NewObject("Teaching", "ParagraphTextObject", "Teaching");
+            NewField("Teaching", "Teaching", "TextAreaField", "textarea");
+        }
+
+        /// <summary>Stores a response's value of a field: text, or a ticked box (true), or a chosen choice.</summary>
+        public void Value(int responseId, string field, object value)
+        {
+            string objectName = field is "Research" or "Clinical" ? "Activities" : field;
+            Db.Insert(@"INSERT INTO ResponseValues (ResponseId, FieldId, FormObjectId, EvaluationId, BoolValue, ChoiceId, StringValue)
+                        VALUES (@responseId, @fieldId, @objectId, @evaluationId, @boolValue, @choiceId, @stringValue)",
+                new
+                {
+                    responseId, fieldId = Field[field], objectId = Object[objectName], evaluationId = EvaluationId,
+                    boolValue = value as bool?, choiceId = field == "Rank" ? Choice[(string)value] : (int?)null,
+                    stringValue = value as string,
+                });
+        }
+    }
+
+    protected virtual Browser SignedIn(string login = "admin")
     {
         var browser = new Browser();
         browser.SignIn(login);
@@ -107,8 +154,9 @@ public class ReportTests
     [Fact]
     public void ReportsAreRefusedToOtherUsers()
     {
+        int department = Department();
         string faculty = Db.NewLogin("fac");
-        Db.User(faculty, "Faculty");
+        Db.User(faculty, "Faculty", departmentId: department, primaryDelegateId: Db.User(Db.NewLogin("chair"), "Department Chair", departmentId: department));
         var browser = SignedIn(faculty);
 
         // each report sends them to the administration home, which refuses them
@@ -203,7 +251,7 @@ public class ReportTests
         return steps;
     }
 
-    private static Page WorkflowProgress(Progress progress) =>
+    private Page WorkflowProgress(Progress progress) =>
         Choose(Choose(SignedIn().Get("Admin/Reports/WorkflowProgress.aspx"), "ddlYear", Year), "ddlDepartment", progress.DepartmentId);
 
     [Fact]
@@ -256,7 +304,7 @@ public class ReportTests
         Assert.Equal(cv, data.ToArray());
     }
 
-    private static Page FacultyStatus(Progress progress) =>
+    private Page FacultyStatus(Progress progress) =>
         Choose(SignedIn().Get("Admin/Reports/FacultyStatus.aspx"), "ddlDepartment", progress.DepartmentId);
 
     [Fact]
@@ -270,5 +318,186 @@ public class ReportTests
 
         Assert.Equal(progress.At.Select(a => (a.Value.Name, a.Key)).OrderBy(x => x.Name), all.Select(r => (r["Name"], r["Status"])).OrderBy(x => x.Item1));
         Assert.Equal(new[] { (progress.At["Not Started"].Name, "Not Started") }, notStarted.Select(r => (r["Name"], r["Status"])));
+    }
+
+    /// <summary>The faculty of a department with responses to its form, each with the given values.</summary>
+    private class Answers
+    {
+        public int DepartmentId, FirstDivision, SecondDivision;
+        public Form Form;
+        public Dictionary<string, (int Response, string Login)> Of = new();
+
+        public Answers(params (string Member, bool InSecondDivision, (string Field, object Value)[] Values)[] members)
+        {
+            DepartmentId = Department();
+            FirstDivision = Division(DepartmentId);
+            SecondDivision = Division(DepartmentId);
+            Form = new Form(DepartmentId);
+            foreach (var (member, inSecondDivision, values) in members)
+            {
+                string login = Db.NewLogin(member);
+                int userId = Db.User(login, "Faculty", email: login + "@example.org", departmentId: DepartmentId,
+                    divisionId: inSecondDivision ? SecondDivision : FirstDivision);
+                int response = Response(userId, Form.EvaluationId);
+                foreach (var (field, value) in values) Form.Value(response, field, value);
+                Of[member] = (response, login);
+            }
+        }
+
+        public object Answer(string field, string comparison, object value, bool openBracket = false, bool closeBracket = false, string booleanOperator = "AND") => new
+        {
+            openBracket, closeBracket, booleanOperator, scope = "Answer", formObjectId = Form.Object[field is "Research" or "Clinical" ? "Activities" : field],
+            fieldIds = new[] { Form.Field[field] }, comparisonOperator = comparison,
+            boolValue = value as bool?, choiceId = field == "Rank" ? Form.Choice[(string)value] : (int?)null, stringValue = value as string,
+        };
+
+        /// <summary>Runs the report as the page's script does, through the GetCustomReportResults HTTP action.</summary>
+        public List<Dictionary<string, object>> Results(Browser browser, params object[] expressions)
+        {
+            var page = browser.Post("HttpActionHandler.aspx", new Dictionary<string, string>
+            {
+                ["action"] = "GetCustomReportResults", ["departmentId"] = DepartmentId.ToString(), ["divisionId"] = "", ["subdivisionId"] = "",
+                ["excludeSecondary"] = "false", ["expressions"] = JsonConvert.SerializeObject(expressions),
+            });
+            return JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(page.Html);
+        }
+
+        public string[] Logins(IEnumerable<Dictionary<string, object>> results) =>
+            results.Select(r => Of.Single(o => o.Value.Response == Convert.ToInt32(r["responseId"])).Key).Order().ToArray();
+    }
+
+    [Fact]
+    public void CustomReportWithOneConditionFindsExactlyTheMatchingResponsesAndExportsThem()
+    {
+        var answers = new Answers(
+            ("cardiologist", false, new[] { ("Specialty", (object)"Cardiology") }),
+            ("surgeon", false, new[] { ("Specialty", (object)"Surgery") }),
+            ("silent", false, new (string, object)[0]));
+        var browser = SignedIn();
+        var condition = answers.Answer("Specialty", "EqualTo", "cardio");
+
+        var results = answers.Results(browser, condition);
+        var page = Choose(browser.Get("Admin/Reports/CustomReport.aspx"), "ddlDepartment", answers.DepartmentId);
+        var download = page.Submit("btnExportExcel", new()
+        {
+            ["hfExportExpressions"] = JsonConvert.SerializeObject(new[] { condition }),
+            ["hfExportIds"] = string.Join(",", results.Select(r => r["responseId"])),
+        });
+
+        Assert.Equal(new[] { "cardiologist" }, answers.Logins(results));
+        var login = answers.Of["cardiologist"].Login;
+        Assert.Equal(login + ", Test", results[0]["userDisplayName"]);
+        var row = Assert.Single(Rows(Sheet(download, "Responses")));
+        Assert.Equal((login + ", Test", login + "@example.org"), (row["Name"], row["Email"]));
+    }
+
+    [Fact]
+    public void CustomReportCombinesConditionsWithBracketsAndOperators()
+    {
+        var answers = new Answers(
+            ("researcher", false, new[] { ("Research", (object)true) }),
+            ("clinician", false, new[] { ("Clinical", (object)true) }),
+            ("professor", false, new[] { ("Rank", (object)"Professor") }),
+            ("instructor", false, new[] { ("Rank", (object)"Instructor") }),
+            ("otherResearcher", true, new[] { ("Research", (object)true) }));
+        var browser = SignedIn();
+        var inFirstDivision = new { scope = "User", userField = "PrimaryDivision", comparisonOperator = "EqualTo", intValue = answers.FirstDivision, booleanOperator = "AND" };
+
+        var researchOrProfessorInFirstDivision = answers.Results(browser,
+            answers.Answer("Research", "EqualTo", true, openBracket: true, booleanOperator: "OR"),
+            answers.Answer("Rank", "EqualTo", "Professor", closeBracket: true),
+            inFirstDivision);
+        var notProfessor = answers.Results(browser, answers.Answer("Rank", "NotEqualTo", "Professor"));
+        var outsideFirstDivision = answers.Results(browser, new { scope = "User", userField = "PrimaryDivision", comparisonOperator = "NotEqualTo", intValue = answers.FirstDivision });
+
+        Assert.Equal(new[] { "professor", "researcher" }, answers.Logins(researchOrProfessorInFirstDivision));
+        Assert.Equal(new[] { "instructor" }, answers.Logins(notProfessor));
+        Assert.Equal(new[] { "otherResearcher" }, answers.Logins(outsideFirstDivision));
+    }
+
+    [Fact]
+    public void DataExportWritesEachResponsesValuesAndCommentsInTheEvaluationsColumns()
+    {
+        var answers = new Answers(
+            ("full", false, new[] { ("Specialty", (object)"Cardiology"), ("Research", true), ("Rank", "Professor"), ("Teaching", "Two courses") }),
+            ("sparse", false, new[] { ("Clinical", (object)true) }));
+        Evaluation(answers.DepartmentId, Year - 1);
+        string reviewer = Db.NewLogin("rev");
+        int reviewerId = Db.User(reviewer, "Division Chief", firstName: "Ann");
+        Db.Execute("INSERT INTO Comments (Text, ModifiedOn, ResponseId, UserId) VALUES ('Well done', '2043-05-06 14:30:00', @response, @reviewerId)",
+            new { response = answers.Of["full"].Response, reviewerId });
+
+        var page = Choose(SignedIn().Get("Admin/Reports/DataExport.aspx"), "ddlDepartment", answers.DepartmentId);
+        page = Choose(page, "ddlYear", answers.Form.EvaluationId);
+        var download = page.Submit("btnExport");
+
+        Assert.Matches("filename=" + Year + "-" + Name("Departments", answers.DepartmentId) + "\\.xlsx", download.Response.Content.Headers.ContentDisposition?.ToString());
+        var sheet = Sheet(download, "Users");
+        Assert.Equal(new[] { "Login", "First Name", "Last Name", "Comments", "Specialty", "Research", "Clinical", "Rank", "Teaching" },
+            sheet.Row(1).CellsUsed().Select(c => c.GetString()));
+        var rows = Rows(sheet).ToDictionary(r => r["Login"]);
+        Assert.Equal(new[] { "Test", answers.Of["full"].Login, reviewer + ", Ann - 05/06/2043 02:30 PM\nWell done\n", "Cardiology", "X", "", "Professor", "Two courses" },
+            rows[answers.Of["full"].Login].Values.Skip(1));
+        Assert.Equal(new[] { "Test", answers.Of["sparse"].Login, "", "", "", "X", "", "" }, rows[answers.Of["sparse"].Login].Values.Skip(1));
+    }
+
+    private static string[] DepartmentOptions(Page page) =>
+        page.Find("ddlDepartment").Descendants("option").Select(o => o.GetAttributeValue("value", "")).ToArray();
+
+    [Fact]
+    public void FacultyAdministratorReportsOnTheAssignedDepartmentOnly()
+    {
+        var answers = new Answers(("member", false, new[] { ("Specialty", (object)"Cardiology") }));
+        Department();
+        string administrator = Db.NewLogin("fa");
+        int administratorId = Db.User(administrator, "Faculty Administrator");
+        Db.Execute("INSERT INTO AdministratorAssignments (UserId, DepartmentId) VALUES (@administratorId, @department)",
+            new { administratorId, department = answers.DepartmentId });
+        var browser = SignedIn(administrator);
+
+        foreach (var report in new[] { "UserCount", "WorkflowProgress", "FacultyStatus", "CustomReport", "DataExport" })
+            Assert.Equal(new[] { answers.DepartmentId.ToString() }, DepartmentOptions(browser.Get("Admin/Reports/" + report + ".aspx")));
+        var export = Choose(browser.Get("Admin/Reports/DataExport.aspx"), "ddlYear", answers.Form.EvaluationId).Submit("btnExport");
+        var sheet = Sheet(export, "Users");
+        Assert.Equal(new[] { "Login", "First Name", "Last Name", "Comments", "Specialty", "Research", "Clinical", "Rank", "Teaching" },
+            sheet.Row(1).CellsUsed().Select(c => c.GetString()));
+        Assert.Equal("Cardiology", Assert.Single(Rows(sheet))["Specialty"]);
+    }
+
+    [Fact]
+    public void ReportsWithNoMatchingDataAreEmpty()
+    {
+        var answers = new Answers(("member", false, new[] { ("Specialty", (object)"Cardiology") }));
+        int department = Department(), division = Division(department), evaluation = Evaluation(department);
+        var browser = SignedIn();
+
+        var userCount = Choose(browser.Get("Admin/Reports/UserCount.aspx"), "ddlDepartment", department).Submit("btnRun");
+        var progress = Choose(Choose(browser.Get("Admin/Reports/WorkflowProgress.aspx"), "ddlYear", Year), "ddlDepartment", department);
+        var status = Choose(browser.Get("Admin/Reports/FacultyStatus.aspx"), "ddlDepartment", department).Submit("btnRun", new() { ["ddlYear"] = Year.ToString() });
+        var custom = answers.Results(browser, answers.Answer("Specialty", "EqualTo", "Surgery"));
+        var export = Choose(Choose(browser.Get("Admin/Reports/DataExport.aspx"), "ddlDepartment", department), "ddlYear", evaluation).Submit("btnExport");
+
+        Assert.Equal("0; Department Chair 0", Sections(userCount, "tblUserCounts")[Name("Departments", department)]);
+        Assert.Equal("0; Division Chief 0; Faculty 0", Sections(userCount, "tblUserCounts")[Name("Divisions", division)]);
+        var rows = progress.Find("tblResponseCounts").Descendants("tr").ToList();
+        Assert.Equal(new[] { "department", "division" }, rows.Where(r => r.GetAttributeValue("class", "").Contains("sectionHeading")).Select(r => r.GetAttributeValue("data-type", "")));
+        Assert.DoesNotContain(rows, r => r.GetAttributeValue("data-type", "") == "response");
+        Assert.Empty(Rows(Sheet(status, "Responses")));
+        Assert.Empty(custom);
+        Assert.Empty(Rows(Sheet(export, "Users")));
+    }
+}
+
+/// <summary>The same reports with the Galrovia plugins (their administration plugin and its queries), whose users
+/// sign in here through the front proxy's CT-Remote-User header.</summary>
+[Trait("Run", "Galrovia")]
+public class ReportGalroviaTests : ReportTests
+{
+    protected override Browser SignedIn(string login = "admin")
+    {
+        var browser = new Browser();
+        browser.Headers.Add("CT-Remote-User", login);
+        browser.Get("Login.aspx");
+        return browser;
     }
 }

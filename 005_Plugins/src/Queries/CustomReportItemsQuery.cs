@@ -219,7 +219,7 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries
                 // Append booleanOperator
                 if (i < _expressions.Count - 1)
                 {
-                    if (_expressions[i].BooleanOperator == "Or")
+                    if (_expressions[i].BooleanOperator == "OR")
                         sbWhereExpression.Append(" OR ");
                     else
                         sbWhereExpression.Append(" AND ");
