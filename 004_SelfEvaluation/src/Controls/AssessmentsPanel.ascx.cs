@@ -60,7 +60,7 @@ namespace SelfEvaluation.Controls
                 usersAssessment = assessmentsPlugin.GetAssessmentOfResponseFromUser(Response, step.StepUser);
             }
 
-            if (CanAssess)
+            if (CanAssess && usersAssessment != null)
             {
                 LoadQuestionControlsFromAssessment(usersAssessment, QuestionMode.Edit, phYourAssessment);
             }

@@ -77,6 +77,9 @@ namespace SelfEvaluation
 			this.pastEvaluations.Response = this.response;
 			this.pastEvaluations.User = this.response.User;
 
+			this.responseAddenda.Response = this.response;
+			this.responseAddenda.CurrentUser = currentUser;
+
 			if (string.IsNullOrEmpty(this.response.CvFileName))
 			{
 				if (privileges.Has(ResponsePrivilege.ManageCurriculumVitae))

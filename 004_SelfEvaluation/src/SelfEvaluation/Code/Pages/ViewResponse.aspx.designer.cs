@@ -30,6 +30,7 @@ namespace SelfEvaluation
 		protected global::System.Web.UI.WebControls.HyperLink hlCurriculumVitae;
 		protected global::System.Web.UI.WebControls.FileUpload fuCurriculumVitae;
 		protected global::SelfEvaluation.Controls.PastEvaluations pastEvaluations;
+		protected global::SelfEvaluation.Controls.ResponseAddenda responseAddenda;
 		protected global::System.Web.UI.WebControls.PlaceHolder phMeetingDate;
 		protected global::System.Web.UI.WebControls.CustomValidator cvMeetingDate;
 		protected global::System.Web.UI.WebControls.TextBox tbMeetingDate;

@@ -1,0 +1,259 @@
+using Xunit;
+
+namespace SelfEvaluation.Tests;
+
+/// <summary>
+/// ViewResponse.aspx as a chair opens a faculty member's submitted response (Partners plugins): the form objects in
+/// view mode, past evaluations, assessments, comments through HttpActionHandler.aspx, addenda, printing.
+/// </summary>
+public class ViewResponseTests
+{
+    /// <summary>A faculty member whose Primary workflow is the member (position 1) then the chair (position 2),
+    /// and the member's response submitted to the chair.</summary>
+    private class Scenario
+    {
+        public string FacultyLogin, ChairLogin;
+        public int FacultyId, ChairId, EvaluationId, ResponseId;
+
+        public Scenario(int year = 2031, string status = "Submitted")
+        {
+            int departmentId = Db.Insert("INSERT INTO Departments (Name, Active) VALUES (@name, 1)", new { name = Db.NewLogin("Department ") });
+            FacultyLogin = Db.NewLogin("faculty");
+            ChairLogin = Db.NewLogin("chair");
+            FacultyId = Db.User(FacultyLogin, "Faculty", "Fay", departmentId: departmentId);
+            ChairId = Db.User(ChairLogin, "Department Chair", "Carl", departmentId: departmentId);
+            Db.Execute(@"INSERT INTO WorkflowSteps (WorkflowType, Position, WorkflowUserId, StepUserId) VALUES ('Primary', 1, @FacultyId, @FacultyId)
+                         INSERT INTO WorkflowSteps (WorkflowType, Position, WorkflowUserId, StepUserId) VALUES ('Primary', 2, @FacultyId, @ChairId)",
+                new { FacultyId, ChairId });
+            EvaluationId = Db.Insert("INSERT INTO Evaluations (Year, ReviewType, Status, LastFormScopeUniqueId, DepartmentId) VALUES (@year, 'Primary', 'Active', 0, @departmentId)",
+                new { year, departmentId });
+            ResponseId = Response(EvaluationId, status);
+        }
+
+        public int Response(int evaluationId, string status) =>
+            Db.Insert(@"INSERT INTO Responses (ResponseType, Status, WorkflowPosition, HospitalTitle, Division, EvaluationId, UserId)
+                        VALUES ('Primary', @status, 2, 'Associate Physician', 'Cardiology', @evaluationId, @FacultyId)",
+                new { status, evaluationId, FacultyId });
+    }
+
+    [Fact]
+    public void ChairOpensTheSubmittedResponseAndSeesItsValues()
+    {
+        var scenario = new Scenario();
+        var browser = new Browser();
+        browser.SignIn(scenario.ChairLogin);
+
+        var page = browser.Get($"ViewResponse.aspx?responseId={scenario.ResponseId}");
+
+        Assert.Equal(System.Net.HttpStatusCode.OK, page.Status);
+        Assert.Contains(scenario.FacultyLogin, page.Find("lblUsername").InnerText);
+        Assert.Contains("Associate Physician", page.Text);
+        Assert.Contains("No past evaluations.", page.Text);
+    }
+
+    [Fact]
+    public void ChairFillsAndSavesTheAssessmentAndSeesItAgain()
+    {
+        var scenario = new Scenario();
+        var browser = new Browser();
+        browser.SignIn(scenario.ChairLogin);
+        var page = browser.Get($"ViewResponse.aspx?responseId={scenario.ResponseId}");
+
+        page.Submit("btnSaveTop", new() { ["ddlEditModeAnswers"] = "do not agree", ["tbEditModeDetails"] = "Teaching hours are missing." });
+
+        var stored = Db.Rows("SELECT AnswerToQuestion03, UserId FROM Assessments WHERE ResponseId = @ResponseId", new { scenario.ResponseId });
+        Assert.Single(stored);
+        Assert.Equal("[\"do not agree\",\"Teaching hours are missing.\"]", stored[0]["AnswerToQuestion03"]);
+        Assert.Equal(scenario.ChairId, stored[0]["UserId"]);
+        var again = browser.Get($"ViewResponse.aspx?responseId={scenario.ResponseId}");
+        Assert.Equal("do not agree", again.Find("ddlEditModeAnswers").SelectSingleNode("option[@selected]").GetAttributeValue("value", ""));
+        Assert.Contains("Teaching hours are missing.", again.Find("tbEditModeDetails").InnerText);
+    }
+
+    [Fact]
+    public void AdministratorOpensTheResponseWithoutAnAssessmentOfTheirOwn()
+    {
+        var scenario = new Scenario();
+        var browser = new Browser();
+        browser.SignIn("admin");
+
+        var page = browser.Get($"ViewResponse.aspx?responseId={scenario.ResponseId}");
+
+        Assert.Equal(System.Net.HttpStatusCode.OK, page.Status);
+        Assert.Contains(scenario.FacultyLogin, page.Find("lblUsername").InnerText);
+        Assert.Null(page.Find("ddlEditModeAnswers"));
+    }
+
+    [Fact]
+    public void FacultyMemberOutsideTheWorkflowIsTurnedAway()
+    {
+        var scenario = new Scenario();
+        var otherLogin = Db.NewLogin("other");
+        Db.User(otherLogin, "Faculty");
+        var browser = new Browser();
+        browser.SignIn(otherLogin);
+
+        var page = browser.Get($"ViewResponse.aspx?responseId={scenario.ResponseId}");
+        var print = browser.Get($"PrintResponse.aspx?responseId={scenario.ResponseId}&mode=pdf");
+
+        Assert.EndsWith("/Error.aspx", page.Url.AbsolutePath);
+        Assert.Contains("You do not have permission to view this page.", page.Text);
+        Assert.Contains("You do not have permission to view this response.", print.Text);
+        Assert.DoesNotContain(scenario.FacultyLogin, print.Text);
+    }
+
+    [Fact]
+    public void ChairOpensThePrintPage()
+    {
+        var scenario = new Scenario();
+        var browser = new Browser();
+        browser.SignIn(scenario.ChairLogin);
+        var view = browser.Get($"ViewResponse.aspx?responseId={scenario.ResponseId}");
+
+        var print = browser.Get(System.Net.WebUtility.HtmlDecode(view.Find("hlCreatePdf").GetAttributeValue("href", "")));
+
+        Assert.Equal(System.Net.HttpStatusCode.OK, print.Status);
+        Assert.Contains("class=\"print\"", print.Html);
+        Assert.Contains(scenario.FacultyLogin, print.Find("lblUsername").InnerText);
+        Assert.Contains("Associate Physician", print.Text);
+    }
+
+    [Fact]
+    public void PastEvaluationsListTheMembersOtherResponsesWithLinks()
+    {
+        var scenario = new Scenario(2032);
+        var pastEvaluationId = Db.Insert("INSERT INTO Evaluations (Year, ReviewType, Status, LastFormScopeUniqueId) VALUES (2029, 'Primary', 'Closed', 0)");
+        var pastResponseId = scenario.Response(pastEvaluationId, "Completed");
+        var browser = new Browser();
+        browser.SignIn(scenario.ChairLogin);
+
+        var page = browser.Get($"ViewResponse.aspx?responseId={scenario.ResponseId}");
+        var past = page.Find("hlPastEvaluation");
+        var opened = browser.Get(System.Net.WebUtility.HtmlDecode(past.GetAttributeValue("href", "")));
+
+        Assert.Contains("2029 Primary (Completed)", past.InnerText);
+        Assert.DoesNotContain("No past evaluations.", page.Text);
+        Assert.EndsWith($"/ViewResponse.aspx?responseId={pastResponseId}", opened.Url.PathAndQuery);
+    }
+
+    private static Page PostAction(Browser browser, string action, Dictionary<string, string> fields)
+    {
+        fields["action"] = action;
+        return browser.Post("HttpActionHandler.aspx", fields);
+    }
+
+    [Fact]
+    public void ChairAddsEditsAndAdministratorDeletesACommentThroughTheHttpActions()
+    {
+        var scenario = new Scenario();
+        var chair = new Browser();
+        chair.SignIn(scenario.ChairLogin);
+
+        var created = PostAction(chair, "CreateComment", new()
+        {
+            ["response"] = $"{{\"Id\":{scenario.ResponseId}}}",
+            ["comment"] = "{\"Direction\":\"Down\",\"Status\":\"Submitted\",\"Text\":\"A strong year.\"}"
+        });
+        var commentId = System.Text.Json.JsonDocument.Parse(created.Html).RootElement.GetProperty("id").GetInt32();
+        PostAction(chair, "UpdateComment", new() { ["comment"] = $"{{\"Id\":{commentId},\"Status\":\"Submitted\",\"Text\":\"A very strong year.\"}}" });
+
+        var comment = Db.Rows("SELECT UserId, ResponseId, Direction, Status, Text FROM Comments WHERE Id = @commentId", new { commentId }).Single();
+        Assert.Equal(scenario.ChairId, comment["UserId"]);
+        Assert.Equal(scenario.ResponseId, comment["ResponseId"]);
+        Assert.Equal(1, comment["Direction"]);
+        Assert.Equal(2, comment["Status"]);
+        Assert.Equal("A very strong year.", comment["Text"]);
+        Assert.Equal(new object[] { "A strong year.", "A very strong year." },
+            Db.Rows("SELECT Text FROM CommentRevisions WHERE CommentId = @commentId ORDER BY Id", new { commentId }).Select(r => r["Text"]));
+
+        var admin = new Browser();
+        admin.SignIn("admin");
+        PostAction(admin, "DeleteComment", new() { ["commentId"] = commentId.ToString() });
+
+        Assert.Equal(0, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM Comments WHERE Id = @commentId", new { commentId })));
+        Assert.Equal(0, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM CommentRevisions WHERE CommentId = @commentId", new { commentId })));
+    }
+
+    [Fact]
+    public void CommentRulesOfTheHttpActions()
+    {
+        var scenario = new Scenario();
+        var chair = new Browser();
+        chair.SignIn(scenario.ChairLogin);
+        var created = PostAction(chair, "CreateComment", new()
+        {
+            ["response"] = $"{{\"Id\":{scenario.ResponseId}}}",
+            ["comment"] = "{\"Direction\":\"Up\",\"Status\":\"Submitted\",\"Text\":\"Submitted text.\"}"
+        });
+        var commentId = System.Text.Json.JsonDocument.Parse(created.Html).RootElement.GetProperty("id").GetInt32();
+
+        // A submitted comment keeps its text when a later revision is only saved; the revision is kept.
+        PostAction(chair, "UpdateComment", new() { ["comment"] = $"{{\"Id\":{commentId},\"Status\":\"Saved\",\"Text\":\"Draft text.\"}}" });
+        // Only a System Administrator deletes.
+        var refused = PostAction(chair, "DeleteComment", new() { ["commentId"] = commentId.ToString() });
+
+        Assert.Equal("Submitted text.", Db.Scalar("SELECT Text FROM Comments WHERE Id = @commentId", new { commentId }));
+        Assert.Equal(new object[] { 2, 1 }, Db.Rows("SELECT Status FROM CommentRevisions WHERE CommentId = @commentId ORDER BY Id", new { commentId }).Select(r => r["Status"]));
+        Assert.Equal("", refused.Html);
+
+        // SaveComment makes a comment when given no id, and changes the text of the one it is given.
+        var saved = PostAction(chair, "SaveComment", new()
+        {
+            ["response"] = $"{{\"Id\":{scenario.ResponseId}}}",
+            ["comment"] = "{\"Id\":0,\"Direction\":\"Down\",\"Text\":\"First.\"}"
+        });
+        var savedId = System.Text.Json.JsonDocument.Parse(saved.Html).RootElement.GetProperty("id").GetInt32();
+        PostAction(chair, "SaveComment", new()
+        {
+            ["response"] = $"{{\"Id\":{scenario.ResponseId}}}",
+            ["comment"] = $"{{\"Id\":{savedId},\"Direction\":\"Down\",\"Text\":\"Second.\"}}"
+        });
+        Assert.Equal("Second.", Db.Scalar("SELECT Text FROM Comments WHERE Id = @savedId AND UserId = @ChairId", new { savedId, scenario.ChairId }));
+    }
+
+    [Fact]
+    public void AddendumIsListedAndDownloadsByteForByte()
+    {
+        var scenario = new Scenario();
+        var data = new byte[] { 0x25, 0x50, 0x44, 0x46, 0x00, 0xFF, 0x10, 0x80 };
+        var addendumId = Db.Insert(@"INSERT INTO ResponseAddenda (ResponseId, Filename, Extension, Type, Size, Data, CreatedAt, UpdatedAt)
+                                     VALUES (@ResponseId, 'addendum.pdf', '.pdf', 'application/pdf', 8, @data, GETDATE(), GETDATE())",
+            new { scenario.ResponseId, data });
+        var browser = new Browser();
+        browser.SignIn(scenario.ChairLogin);
+
+        var page = browser.Get($"ViewResponse.aspx?responseId={scenario.ResponseId}");
+        var link = page.Find("hlView");
+        var download = browser.Get(System.Net.WebUtility.HtmlDecode(link.GetAttributeValue("href", "")));
+        var missing = browser.Get($"ResponseAddendumDownload.ashx?responseId={scenario.ResponseId}&addendumId={addendumId + 1000}");
+
+        Assert.Equal("addendum.pdf", link.InnerText);
+        Assert.Null(page.Find("fuAddendum")); // Partners grants no one ManageAddenda: no upload
+        Assert.Equal(data, download.Body);
+        Assert.Equal("application/pdf", download.Response.Content.Headers.ContentType.MediaType);
+        Assert.Equal(System.Net.HttpStatusCode.NotFound, missing.Status);
+    }
+
+    [Fact]
+    public void AssessmentAttachmentDownloadsByteForByte()
+    {
+        var scenario = new Scenario();
+        var data = new byte[] { 1, 2, 3, 0, 254, 255 };
+        var assessmentId = Db.Insert("INSERT INTO Assessments (ResponseId, UserId, CreatedOn, ModifiedOn) VALUES (@ResponseId, @ChairId, GETDATE(), GETDATE())",
+            new { scenario.ResponseId, scenario.ChairId });
+        var fieldId = Db.Insert("INSERT INTO FormFields (FieldType, Name, Position) VALUES ('SelfEvaluation.Domain.Entities.FormObjects.FileUploadField', 'evidence', 0)");
+        var valueId = Db.Insert("INSERT INTO AssessmentValues (AssessmentId, FieldId, EvaluationId) VALUES (@assessmentId, @fieldId, @EvaluationId)",
+            new { assessmentId, fieldId, scenario.EvaluationId });
+        Db.Execute(@"INSERT INTO AssessmentAttachments (AssessmentValueId, Filename, Extension, Type, Size, Data, CreatedAt, UpdatedAt)
+                     VALUES (@valueId, 'evidence.bin', '.bin', 'application/octet-stream', 6, @data, GETDATE(), GETDATE())", new { valueId, data });
+        var browser = new Browser();
+        browser.SignIn(scenario.ChairLogin);
+
+        var download = browser.Get($"AssessmentAttachmentDownload.ashx?assessmentId={assessmentId}&fieldId={fieldId}");
+        var missing = browser.Get($"AssessmentAttachmentDownload.ashx?assessmentId={assessmentId}&fieldId={fieldId + 1000}");
+
+        Assert.Equal(data, download.Body);
+        Assert.Contains("evidence.bin", download.Response.Content.Headers.ContentDisposition.ToString());
+        Assert.Equal(System.Net.HttpStatusCode.NotFound, missing.Status);
+    }
+}
