@@ -49,6 +49,8 @@ public class ViewResponseTests
         Assert.Contains(scenario.FacultyLogin, page.Find("lblUsername").InnerText);
         Assert.Contains("Associate Physician", page.Text);
         Assert.Contains("No past evaluations.", page.Text);
+        Assert.Null(page.Find("btnMoveNextTop")); // the Partners privilege manager grants no MoveNext or MovePrevious
+        Assert.Null(page.Find("btnMovePreviousTop"));
     }
 
     [Fact]
