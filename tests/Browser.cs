@@ -25,6 +25,13 @@ public class Browser
 
     public Page Get(string path) => Send(new HttpRequestMessage(HttpMethod.Get, path));
 
+    /// <summary>Sends a request without following its redirect, to see where it sends.</summary>
+    public HttpResponseMessage SendOnce(HttpRequestMessage request)
+    {
+        using var once = new HttpClient(new HttpClientHandler { CookieContainer = Cookies, AllowAutoRedirect = false }) { BaseAddress = Site };
+        return once.Send(request);
+    }
+
     public Page Send(HttpRequestMessage request)
     {
         var response = client.Send(request);
@@ -157,6 +164,11 @@ public class Page
     }
 
     /// <summary>Posts back as a postback link (__doPostBack) of the given server control id.</summary>
-    public Page PostBack(string controlId, string argument = "", Dictionary<string, string> fields = null) =>
-        Submit(null, fields, null, Find(controlId) != null ? NameOf(controlId) : controlId, argument);
+    public Page PostBack(string controlId, string argument = "", Dictionary<string, string> fields = null)
+    {
+        var node = Find(controlId);
+        var link = System.Text.RegularExpressions.Regex.Match(HtmlEntity.DeEntitize(node?.GetAttributeValue("href", "") ?? ""), @"__doPostBack\('([^']*)','([^']*)'\)");
+        if (link.Success) return Submit(null, fields, null, link.Groups[1].Value, link.Groups[2].Value);
+        return Submit(null, fields, null, node != null ? NameOf(controlId) : controlId, argument);
+    }
 }
