@@ -85,7 +85,7 @@ namespace SelfEvaluation.Forms.Partials
             return fileInputField.FileContent;
         }
 
-        protected override void OnLoad(EventArgs e)
+        protected override void OnInit(EventArgs e)
         {
             if (Mode == FormObjectMode.Build)
             {

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="SelfEvaluation.Forms.Partials.PredefinedTextView" %>
+<div class="form-object predefined-text-object" style="<%= ObjectBoxStyles() %>"><%= EncodedBodyText() %></div>
