@@ -464,7 +464,7 @@ namespace SelfEvaluation
             }
             else if (sourceObject is TableObject && destinationObject is TableObject)
             {
-                return (destinationObject as TableObject).Fields.FirstOrDefault(x => x.Position == (sourceValue.Field as TextBoxField).Position);
+                return (destinationObject as TableObject).Fields.FirstOrDefault(x => x.Position == sourceValue.Field.Position);
             }
 
             return null;

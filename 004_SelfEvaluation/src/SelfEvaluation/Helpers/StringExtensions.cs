@@ -29,6 +29,9 @@ namespace SelfEvaluation.Helpers
 
         public static string CleanHtml(this string value)
         {
+            if (value == null)
+                return null;
+
             var sw = new StringWriter();
             var document = new HtmlDocument();
             var emptyCollection = new HtmlNodeCollection(document.DocumentNode);
