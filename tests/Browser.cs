@@ -116,7 +116,8 @@ public class Page
                     foreach (var option in selected) values.Add(new(name, HtmlEntity.DeEntitize(option.GetAttributeValue("value", option.InnerText))));
                     break;
                 case "textarea":
-                    values.Add(new(name, HtmlEntity.DeEntitize(node.InnerText)));
+                    // as browsers do, a line break just after <textarea> is not part of the value
+                    values.Add(new(name, System.Text.RegularExpressions.Regex.Replace(HtmlEntity.DeEntitize(node.InnerText), "^\r?\n", "")));
                     break;
             }
         }
