@@ -8,33 +8,47 @@ namespace SelfEvaluation.Tests;
 /// </summary>
 public class ViewResponseTests
 {
-    /// <summary>A faculty member whose Primary workflow is the member (position 1) then the chair (position 2),
-    /// and the member's response submitted to the chair.</summary>
+    /// <summary>A faculty member whose Primary workflow is the member (position 1) then the chair (position 2), an
+    /// evaluation with a form object of each kind (Data.Evaluation), and the member's response submitted to the chair
+    /// with a few values.</summary>
     private class Scenario
     {
         public string FacultyLogin, ChairLogin;
         public int FacultyId, ChairId, EvaluationId, ResponseId;
 
-        public Scenario(int year = 2031, string status = "Submitted")
+        public Scenario(int workflowPosition = 2)
         {
             int departmentId = Db.Insert("INSERT INTO Departments (Name, Active) VALUES (@name, 1)", new { name = Db.NewLogin("Department ") });
             FacultyLogin = Db.NewLogin("faculty");
             ChairLogin = Db.NewLogin("chair");
-            FacultyId = Db.User(FacultyLogin, "Faculty", "Fay", departmentId: departmentId);
+            FacultyId = Db.User(FacultyLogin, "Faculty", "Fay", departmentId: departmentId, email: "fay@example.org");
             ChairId = Db.User(ChairLogin, "Department Chair", "Carl", departmentId: departmentId);
-            Db.Execute(@"INSERT INTO WorkflowSteps (WorkflowType, Position, WorkflowUserId, StepUserId) VALUES ('Primary', 1, @FacultyId, @FacultyId)
-                         INSERT INTO WorkflowSteps (WorkflowType, Position, WorkflowUserId, StepUserId) VALUES ('Primary', 2, @FacultyId, @ChairId)",
-                new { FacultyId, ChairId });
-            EvaluationId = Db.Insert("INSERT INTO Evaluations (Year, ReviewType, Status, LastFormScopeUniqueId, DepartmentId) VALUES (@year, 'Primary', 'Active', 0, @departmentId)",
-                new { year, departmentId });
-            ResponseId = Response(EvaluationId, status);
+            Data.WorkflowStep(FacultyId, 1, FacultyId);
+            Data.WorkflowStep(FacultyId, 2, ChairId);
+            var form = Data.Evaluation(departmentId);
+            EvaluationId = form.EvaluationId;
+            ResponseId = Response(EvaluationId, "Submitted", workflowPosition);
+            void Value(string field, string text, int? choiceId = null, bool? boolValue = null) =>
+                Db.Insert(@"INSERT INTO ResponseValues (ResponseId, FieldId, FormObjectId, EvaluationId, StringValue, ChoiceId, BoolValue)
+                            SELECT @ResponseId, FieldId, ObjectId, @EvaluationId, @text, @choiceId, @boolValue FROM FormFields WHERE FieldId = @fieldId",
+                    new { ResponseId, EvaluationId, text, choiceId, boolValue, fieldId = form.Field[field] });
+            Value("SingleLineText", "Associate Professor of Anatomy");
+            Value("ParagraphText", "I taught gross anatomy to first-year students.");
+            Value("DropDown", "Professor", form.Choice["Professor"]);
         }
 
-        public int Response(int evaluationId, string status) =>
-            Db.Insert(@"INSERT INTO Responses (ResponseType, Status, WorkflowPosition, HospitalTitle, Division, EvaluationId, UserId)
-                        VALUES ('Primary', @status, 2, 'Associate Physician', 'Cardiology', @evaluationId, @FacultyId)",
-                new { status, evaluationId, FacultyId });
+        public int Response(int evaluationId, string status, int? workflowPosition = 2) =>
+            Db.Insert(@"INSERT INTO Responses (ResponseType, Status, WorkflowPosition, WorkflowTask, HospitalTitle, Division, EvaluationId, UserId)
+                        VALUES ('Primary', @status, @workflowPosition, 'Review', 'Associate Physician', 'Cardiology', @evaluationId, @FacultyId)",
+                new { status, workflowPosition, evaluationId, FacultyId });
+
+        public Dictionary<string, object> Stored() =>
+            Db.Rows("SELECT Status, WorkflowPosition, WorkflowTask FROM Responses WHERE Id = @ResponseId", new { ResponseId }).Single();
     }
+
+    /// <summary>The text a form object's view shows in its field, by the object's CSS class.</summary>
+    private static string FieldText(Page page, string objectClass) =>
+        page.Document.DocumentNode.SelectSingleNode($"//div[contains(@class,'{objectClass}')]//div[@class='field']").InnerText.Trim();
 
     [Fact]
     public void ChairOpensTheSubmittedResponseAndSeesItsValues()
@@ -48,9 +62,69 @@ public class ViewResponseTests
         Assert.Equal(System.Net.HttpStatusCode.OK, page.Status);
         Assert.Contains(scenario.FacultyLogin, page.Find("lblUsername").InnerText);
         Assert.Contains("Associate Physician", page.Text);
+        Assert.Contains("Your title", page.Text);
+        Assert.Contains("Associate Professor of Anatomy", page.Text);
+        Assert.Contains("I taught gross anatomy to first-year students.", page.Text);
+        Assert.Equal("Professor", FieldText(page, "drop-down-object"));
         Assert.Contains("No past evaluations.", page.Text);
-        Assert.Null(page.Find("btnMoveNextTop")); // the Partners privilege manager grants no MoveNext or MovePrevious
-        Assert.Null(page.Find("btnMovePreviousTop"));
+    }
+
+    [Fact]
+    public void ChairCompletesTheResponseWithTheWorkflowButton()
+    {
+        var scenario = new Scenario();
+        var browser = new Browser();
+        browser.SignIn(scenario.ChairLogin);
+        var page = browser.Get($"ViewResponse.aspx?responseId={scenario.ResponseId}");
+
+        Assert.Equal("Complete", page.Find("btnMoveNextTop").GetAttributeValue("value", ""));
+        page.Submit("btnMoveNextTop");
+
+        var stored = scenario.Stored();
+        Assert.Equal("Completed", stored["Status"]);
+        Assert.Null(stored["WorkflowPosition"]);
+        Assert.Equal("Approve Response", Db.Scalar("SELECT Action FROM WorkflowActions WHERE ResponseId = @ResponseId AND ActingUserId = @ChairId",
+            new { scenario.ResponseId, scenario.ChairId }));
+    }
+
+    [Fact]
+    public void ChairReturnsTheResponseToTheFacultyMember()
+    {
+        var scenario = new Scenario();
+        var browser = new Browser();
+        browser.SignIn(scenario.ChairLogin);
+        var page = browser.Get($"ViewResponse.aspx?responseId={scenario.ResponseId}");
+
+        page.Submit("btnMovePreviousBottom", new() { ["ddlMovePreviousBottom"] = scenario.FacultyId.ToString() });
+
+        var stored = scenario.Stored();
+        Assert.Equal(1, stored["WorkflowPosition"]);
+        Assert.Equal("Revise", stored["WorkflowTask"]);
+    }
+
+    [Fact]
+    public void WorkflowButtonsFollowThePrivilegesAndTheAssessmentsValidation()
+    {
+        // Before the response reaches the chair's step the chair may view it, but not assess or move it.
+        var early = new Scenario(workflowPosition: 1);
+        var browser = new Browser();
+        browser.SignIn(early.ChairLogin);
+        var earlyPage = browser.Get($"ViewResponse.aspx?responseId={early.ResponseId}");
+        Assert.Contains(early.FacultyLogin, earlyPage.Find("lblUsername").InnerText);
+        Assert.Null(earlyPage.Find("btnMoveNextTop"));
+        Assert.Null(earlyPage.Find("btnMovePreviousTop"));
+        Assert.Null(earlyPage.Find("btnSaveTop"));
+        Assert.Null(earlyPage.Find("ddlEditModeAnswers"));
+
+        // At the chair's step, "do not agree" without details keeps the response where it is.
+        var scenario = new Scenario();
+        browser = new Browser();
+        browser.SignIn(scenario.ChairLogin);
+        var page = browser.Get($"ViewResponse.aspx?responseId={scenario.ResponseId}");
+        var refused = page.Submit("btnMoveNextTop", new() { ["ddlEditModeAnswers"] = "do not agree", ["tbEditModeDetails"] = "" });
+
+        Assert.Contains("Please give the details of your answer.", refused.Text);
+        Assert.Equal(2, scenario.Stored()["WorkflowPosition"]);
     }
 
     [Fact]
@@ -118,14 +192,15 @@ public class ViewResponseTests
         Assert.Contains("class=\"print\"", print.Html);
         Assert.Contains(scenario.FacultyLogin, print.Find("lblUsername").InnerText);
         Assert.Contains("Associate Physician", print.Text);
+        Assert.Equal("Associate Professor of Anatomy", FieldText(print, "single-line-text-object"));
     }
 
     [Fact]
     public void PastEvaluationsListTheMembersOtherResponsesWithLinks()
     {
-        var scenario = new Scenario(2032);
+        var scenario = new Scenario();
         var pastEvaluationId = Db.Insert("INSERT INTO Evaluations (Year, ReviewType, Status, LastFormScopeUniqueId) VALUES (2029, 'Primary', 'Closed', 0)");
-        var pastResponseId = scenario.Response(pastEvaluationId, "Completed");
+        var pastResponseId = scenario.Response(pastEvaluationId, "Completed", null);
         var browser = new Browser();
         browser.SignIn(scenario.ChairLogin);
 
