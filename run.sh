@@ -148,7 +148,7 @@ case "${1:-}" in
         start_stand_ins
         run_tests Partners Development "Run!=Production&Run!=Galrovia"
         run_tests Partners Production "Run=Production"
-        run_tests Galrovia Development "Run=Galrovia" ;;
+        run_tests Galrovia SysDev "Run=Galrovia" ;;
     *)
         sed -n '2,7p' "$0"; exit 2 ;;
 esac
