@@ -16,6 +16,7 @@ namespace SelfEvaluation.Domain.Entities
         {
             this.ExcludeFromWorkflow = false;
             this.AdministratorAssignments = new List<AdministratorAssignment>();
+            this.WorkflowSteps = new List<WorkflowStep>();
         }
 
         public virtual int Id { get; set; }
