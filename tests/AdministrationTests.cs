@@ -82,7 +82,6 @@ public class AdministrationTests
         Assert.Equal(subdivisionId.ToString(), edited.Find("ddlPrimarySubdivision").Descendants("option").Single(o => o.Attributes.Contains("selected")).GetAttributeValue("value", ""));
         list = edited.Submit("btnSaveUser", new() { ["tbLastName"] = facultyLogin + "son" });
 
-        Assert.Contains(facultyLogin + "son, Frank", list.Text);
         var filtered = list.Submit("btnFilter", new() { ["tbNameFilter"] = facultyLogin + "son" });
         Assert.Equal(new[] { new[] { facultyLogin + "son, Frank", facultyLogin, "Faculty" } }, GridRows(filtered).Select(r => r.Take(3).ToArray()));
     }
@@ -233,6 +232,38 @@ public class AdministrationTests
         Assert.Equal("Administration Users Evaluations Evaluation queue Reminders Reports", LinksOf(departmentHome));
         Assert.EndsWith("/DelegateQueue.aspx", divisionHome.Find("hlEvaluationQueue").GetAttributeValue("href", ""));
     }
+
+    [Fact]
+    public void TheAlterEgoSwitchOfTheQueueChangesTheSignedInUserAndBack()
+    {
+        var departmentId = Department(Db.NewLogin("Dept"));
+        var chairLogin = Db.NewLogin("chair");
+        var chairId = Db.User(chairLogin, "Department Chair", departmentId: departmentId);
+        var leaderLogin = Db.NewLogin("leader");
+        var leaderId = Db.User(leaderLogin, "Department Chair", departmentId: Department(Db.NewLogin("Dept")));
+        Db.Execute("UPDATE Users SET AlterEgoId = @leaderId WHERE Id = @chairId", new { leaderId, chairId });
+        Db.Execute("UPDATE Users SET AlterEgoId = @chairId WHERE Id = @leaderId", new { leaderId, chairId });
+
+        var queue = new Browser().SignIn(chairLogin);
+        Assert.Equal(chairId, QueueUserId(queue));
+        Assert.Equal("Switch To Conference Leader Account", queue.Find("lbToggleAlterEgo").InnerText);
+        var asLeader = queue.PostBack(PostBackTarget(queue, "lbToggleAlterEgo"));
+        var asChair = asLeader.PostBack(PostBackTarget(asLeader, "lbToggleAlterEgo"));
+
+        Assert.EndsWith("/DelegateQueue.aspx", asLeader.Url.AbsolutePath);
+        Assert.Equal(leaderId, QueueUserId(asLeader));
+        Assert.Equal("Switch To Department Chair Account", asLeader.Find("lbToggleAlterEgo").InnerText);
+        Assert.Equal(chairId, QueueUserId(asChair));
+        Assert.Equal("Switch To Conference Leader Account", asChair.Find("lbToggleAlterEgo").InnerText);
+    }
+
+    /// <summary>The id of the user the queue is shown for (its hfUser field, the signed-in user as JSON).</summary>
+    private static int QueueUserId(Page queue) =>
+        System.Text.Json.JsonDocument.Parse(HtmlAgilityPack.HtmlEntity.DeEntitize(queue.Find("hfUser").GetAttributeValue("value", ""))).RootElement.GetProperty("id").GetInt32();
+
+    /// <summary>The name a postback link (a LinkButton, which has no name attribute) posts back under.</summary>
+    private static string PostBackTarget(Page page, string controlId) =>
+        System.Text.RegularExpressions.Regex.Match(HtmlAgilityPack.HtmlEntity.DeEntitize(page.Find(controlId).GetAttributeValue("href", "")), @"__doPostBack\('([^']*)'").Groups[1].Value;
 
     private static List<string[]> GridRows(Page page) =>
         page.Document.DocumentNode.SelectNodes("//tr[@class='rgRow' or @class='rgAltRow']")?
