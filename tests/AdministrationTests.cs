@@ -26,9 +26,9 @@ public class AdministrationTests
     }
 
     /// <summary>AddOrEdit with the user type and department chosen (each a postback that fills the lists below it).</summary>
-    private static Page UserForm(Browser browser, string userType, int? departmentId = null, int? divisionId = null, string path = "Admin/Users/AddOrEdit.aspx")
+    private static Page UserForm(Browser browser, string userType, int? departmentId = null, int? divisionId = null)
     {
-        var page = browser.Get(path).PostBack("ddlUserType", fields: new() { ["ddlUserType"] = userType });
+        var page = browser.Get("Admin/Users/AddOrEdit.aspx").PostBack("ddlUserType", fields: new() { ["ddlUserType"] = userType });
         if (departmentId != null) page = page.PostBack("ddlDepartment", fields: new() { ["ddlDepartment"] = departmentId.ToString() });
         if (divisionId != null) page = page.PostBack("ddlPrimaryDivision", fields: new() { ["ddlPrimaryDivision"] = divisionId.ToString() });
         return page;
