@@ -161,7 +161,7 @@ namespace SelfEvaluation.Admin.Users
 				foreach (Role role in RoleSettings.Current.Roles)
 				{
 					// Only allow a user to create a user of their own level or below.
-					if (role.Level >= RoleSettings.For(_currentUser.UserType).Level)
+					if (role.Level <= RoleSettings.For(_currentUser.UserType).Level)
 					{
 						ddlUserType.Items.Add(new ListItem(role.Name, role.Name));
 					}
