@@ -23,6 +23,7 @@ namespace SelfEvaluation.Helpers
         private List<TableObjectColumn> _columns;
         private int _rows = 0;
         private string _bodyText;
+        private int? _formFileId;
 
         // public properties
 
@@ -80,6 +81,11 @@ namespace SelfEvaluation.Helpers
         {
             get { return _bodyText; }
             set { _bodyText = value; }
+        }
+        public int? FormFileId
+        {
+            get { return _formFileId; }
+            set { _formFileId = value; }
         }
     }
 }

@@ -60,6 +60,10 @@ namespace SelfEvaluation.Forms
             {
                 ((SeparatorSettings)settingsControl).ViewModel = (SeparatorObject)formObject;
             }
+            else if (formObject is FileDownloadObject)
+            {
+                ((FileDownloadSettings)settingsControl).ViewModel = (FileDownloadObject)formObject;
+            }
 
             this.phSettingsControl.Controls.Add(settingsControl);
         }

@@ -498,6 +498,8 @@ namespace SelfEvaluation.Evaluations
                 (target as CheckboxesObject).Properties = (source as CheckboxesObject).Properties;
             else if (target is TableObject)
                 (target as TableObject).Properties = (source as TableObject).Properties;
+            else if (target is FileDownloadObject)
+                (target as FileDownloadObject).Properties = (source as FileDownloadObject).Properties;
         }
 
         private void MapFieldProperties(IFormField target, IFormField source)

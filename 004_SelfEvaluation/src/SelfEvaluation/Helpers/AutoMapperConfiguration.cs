@@ -84,6 +84,10 @@ namespace SelfEvaluation.Helpers
             .ForMember(d => d.Evaluation, o => o.Ignore())
             .ForMember(d => d.Fields, o => o.Ignore());
 
+            Mapper.CreateMap<FileDownloadObject, FileDownloadObject>()
+            .ForMember(d => d.Id, o => o.Ignore())
+            .ForMember(d => d.Evaluation, o => o.Ignore());
+
             //SQL Object Field mapping
             Mapper.CreateMap<CheckboxField, CheckboxField>()
             .ForMember(d => d.Id, o => o.Ignore())
@@ -168,6 +172,11 @@ namespace SelfEvaluation.Helpers
             .ForMember(d => d.Evaluation, o => o.Ignore())
             .ForMember(d => d.PropertiesJson, o => o.Ignore());
             Mapper.CreateMap<JsonFormObjectProperties, TableObjectProperties>();
+
+            Mapper.CreateMap<JsonFormObject, FileDownloadObject>()
+            .ForMember(d => d.Evaluation, o => o.Ignore())
+            .ForMember(d => d.PropertiesJson, o => o.Ignore());
+            Mapper.CreateMap<JsonFormObjectProperties, FileDownloadObjectProperties>();
 
             //Json Object Field mapping
 
