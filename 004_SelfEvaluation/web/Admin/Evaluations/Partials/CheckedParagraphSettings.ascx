@@ -1,0 +1,13 @@
+<%@ Control Language="C#" Inherits="SelfEvaluation.Forms.Partials.CheckedParagraphSettings" %>
+<div class="object-settings">
+    <h3>Checked paragraph</h3>
+    <p><label for="label-text">Label</label><br /><textarea id="label-text" rows="3" cols="50"><%= HttpUtility.HtmlEncode(ViewModel.Properties.LabelText) %></textarea></p>
+    <p>Label formatting: <%= LabelFormattingControlsMarkup() %></p>
+    <p><label for="checkbox-label">Checkbox label</label> <input id="checkbox-label" type="text" value="<%= HttpUtility.HtmlEncode(ViewModel.Checkbox.Properties.LabelText) %>" /></p>
+    <p><%= RequiredControlMarkup() %> <%= ShowWhenEmptyControlMarkup() %></p>
+    <p><label for="label-width">Label width (px)</label> <input id="label-width" type="text" size="5" value="<%= ViewModel.Properties.LabelWidth %>" /></p>
+    <p><label for="field-width">Field width (px)</label> <input id="field-width" type="text" size="5" value="<%= ViewModel.TextArea.Properties.Width %>" />
+        <label for="field-height">Field height (px)</label> <input id="field-height" type="text" size="5" value="<%= ViewModel.TextArea.Properties.Height %>" /></p>
+    <p><label for="left-margin">Left margin (px)</label> <input id="left-margin" type="text" size="5" value="<%= ViewModel.Properties.LeftMargin %>" />
+        <label for="bottom-margin">Bottom margin (px)</label> <input id="bottom-margin" type="text" size="5" value="<%= ViewModel.Properties.BottomMargin %>" /></p>
+</div>
