@@ -327,4 +327,36 @@ public class EvaluationTests
         Assert.Equal(0, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM FormObjects WHERE EvaluationId = @copyId", new { copyId })));
         Assert.Null(list.Document.DocumentNode.SelectSingleNode($"//tr[@data-id='{copyId}']"));
     }
+
+    [Fact]
+    public void AFacultyAdministratorManagesOnlyTheEvaluationsOfTheirDepartments()
+    {
+        var admin = Admin();
+        var json = new FormJson();
+        int ownDepartmentId = Department(), otherDepartmentId = Department();
+        var ownId = CreateEvaluation(admin, ownDepartmentId, Year, "Full", json, new[] { json.New("SingleLineText", "Question") });
+        var otherId = CreateEvaluation(admin, otherDepartmentId, Year, "Full", json, new[] { json.New("SingleLineText", "Question") });
+        var login = Db.NewLogin("facadmin");
+        var userId = Db.User(login, "Faculty Administrator", departmentId: ownDepartmentId);
+        Db.Execute("INSERT INTO AdministratorAssignments (UserId, DepartmentId) VALUES (@userId, @ownDepartmentId)", new { userId, ownDepartmentId });
+        var facultyAdministrator = new Browser();
+        facultyAdministrator.SignIn(login);
+
+        var list = facultyAdministrator.Get("Admin/Evaluations/List.aspx");
+        Assert.NotNull(list.Document.DocumentNode.SelectSingleNode($"//tr[@data-id='{ownId}']"));
+        Assert.Null(list.Document.DocumentNode.SelectSingleNode($"//tr[@data-id='{otherId}']"));
+
+        list = list.Submit("btnCopyEvaluation", new()
+        {
+            ["hfEvaluationId"] = ownId.ToString(), ["hfDepartmentId"] = otherDepartmentId.ToString(), ["hfYear"] = (Year - 1).ToString(), ["hfReviewType"] = "Full"
+        });
+        Assert.Contains("You do not have permission to copy this evaluation template to the selected department.", list.Text);
+        Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM Evaluations WHERE DepartmentId = @otherDepartmentId", new { otherDepartmentId })));
+
+        var faculty = new Browser();
+        var facultyLogin = Db.NewLogin("faculty");
+        Db.User(facultyLogin, "Faculty", departmentId: ownDepartmentId);
+        faculty.SignIn(facultyLogin);
+        Assert.EndsWith("/Error.aspx", faculty.Get("Admin/Evaluations/List.aspx").Url.AbsolutePath);
+    }
 }
