@@ -163,10 +163,10 @@ public class EvaluationTests
         Assert.Equal(Kinds.Select(k => k + "Object"),
             Db.Rows("SELECT ObjectType FROM FormObjects WHERE EvaluationId = @evaluationId ORDER BY Position", new { evaluationId }).Select(r => (string)r["ObjectType"]));
 
-        // Reorder the first two, remove the e-mail address, activate.
+        // Swap the single line text and the paragraph text, remove the e-mail address between them, activate.
         var build = admin.Get("Evaluations/Build.aspx?evaluationId=" + evaluationId);
         var objects = Loaded(build);
-        (objects[0], objects[1]) = (objects[1], objects[0]);
+        (objects[0], objects[2]) = (objects[2], objects[0]);
         var removed = objects.Single(o => (string)o["objectType"] == "EmailAddressObject");
         objects.Remove(removed);
         var saved = build.Submit("btnSaveForm", new()
@@ -222,6 +222,29 @@ public class EvaluationTests
                 Assert.Equal(fileName, settings.Document.GetElementbyId("form-file").SelectSingleNode("option[@selected]").InnerText);
             if (kind is not ("FileDownload" or "PredefinedText"))
                 Assert.True(settings.Document.GetElementbyId("field-label-bold").Attributes.Contains("checked"));
+        }
+    }
+
+    [Fact]
+    public void EveryFormObjectIsPreviewedInBuildMode()
+    {
+        var formFileId = Db.Insert("INSERT INTO FormFiles (Filename, Extension, Type, Size, Data, CreatedAt, UpdatedAt) VALUES ('preview.txt', '.txt', 'text/plain', 1, @data, GETDATE(), GETDATE())", new { data = new byte[] { 1 } });
+        var admin = Admin();
+        var json = new FormJson();
+
+        foreach (var kind in Kinds)
+        {
+            var o = json.New(kind, Label(kind));
+            if (kind == "FileDownload") o["properties"]["formFileId"] = formFileId;
+            var preview = admin.Post("Forms/RenderObject.aspx", new Dictionary<string, string> { ["formObject"] = o.ToJsonString() });
+
+            Assert.Equal(System.Net.HttpStatusCode.OK, preview.Status);
+            var box = preview.Document.DocumentNode.SelectSingleNode("//div[contains(@class, 'form-object')]");
+            Assert.NotNull(box);
+            if (kind is not ("LineBreak" or "Separator")) Assert.Contains(Label(kind), preview.Text);
+            Assert.All(preview.Document.DocumentNode.Descendants().Where(n => n.Name is "input" or "select" or "textarea"), n => Assert.True(n.Attributes.Contains("disabled")));
+            if (kind == "FileDownload")
+                Assert.EndsWith("FormFileDownload.ashx?id=" + formFileId, box.SelectSingleNode(".//a").GetAttributeValue("href", ""));
         }
     }
 
