@@ -41,53 +41,19 @@ public class ReportTests
                     VALUES ('Primary', @status, @position, 'Review', @evaluationId, @userId)",
             new { status, position, evaluationId, userId });
 
-    /// <summary>An evaluation of the department with a single-line text, two checkboxes, a drop-down list, a paragraph text
-    /// and a static text, with the ids of its objects, fields and choices by name.</summary>
-    private class Form
-    {
-        public int EvaluationId;
-        public Dictionary<string, int> Object = new(), Field = new(), Choice = new();
+    /// <summary>Stores a response's value of a field of the form (Data.Evaluation's names): text, a ticked box (true), or
+    /// for the drop-down list a choice's text.</summary>
+    private static void Value(Data.Form form, int responseId, string field, object value) =>
+        Db.Insert(@"INSERT INTO ResponseValues (ResponseId, FieldId, FormObjectId, EvaluationId, BoolValue, ChoiceId, StringValue)
+                    VALUES (@responseId, @fieldId, @objectId, @evaluationId, @boolValue, @choiceId, @stringValue)",
+            new
+            {
+                responseId, fieldId = form.Field[field], objectId = ObjectOf(form, field), evaluationId = form.EvaluationId,
+                boolValue = value as bool?, choiceId = field == "DropDown" ? form.Choice[(string)value] : (int?)null, stringValue = value as string,
+            });
 
-        public Form(int departmentId, int year = Year)
-        {
-            EvaluationId = Evaluation(departmentId, year);
-            int position = 0;
-            int NewObject(string name, string type, string label) => Object[name] =
-                Db.Insert("INSERT INTO FormObjects (ObjectType, ObjectKey, Position, EvaluationId, PropertiesJson) VALUES (@type, @key, @position, @evaluationId, @properties)",
-                    new { type, key = name, position = position++, evaluationId = EvaluationId, properties = "{ \"labelText\": \"" + label + "\" }" });
-            void NewField(string name, string objectName, string type, string key, string properties = "{}") => Field[name] =
-                Db.Insert("INSERT INTO FormFields (FieldType, [Key], Name, Position, ObjectId, Properties) VALUES (@type, @key, @key, @position, @objectId, @properties)",
-                    new { type, key, position = Field.Count, objectId = Object[objectName], properties });
-
-            NewObject("Static", "PredefinedTextObject", "Please answer every question.");
-            NewObject("Specialty", "SingleLineTextObject", "Specialty");
-            NewField("Specialty", "Specialty", "TextBoxField", "textbox");
-            NewObject("Activities", "CheckboxesObject", "Activities");
-            NewField("Research", "Activities", "CheckboxField", "checkbox1", "{ \"labelText\": \"Research\" }");
-            NewField("Clinical", "Activities", "CheckboxField", "checkbox2", "{ \"labelText\": \"Clinical\" }");
-            NewObject("Rank", "DropDownObject", "Rank");
-            NewField("Rank", "Rank", "DropDownField", "dropdown");
-            foreach (var text in new[] { "Instructor", "Professor" })
-                Choice[text] = Db.Insert("INSERT INTO Choices (FieldId, Text, Position, Active) VALUES (@fieldId, @text, @position, 1)",
-                    new { fieldId = Field["Rank"], text, position = Choice.Count });
-            NewObject("Teaching", "ParagraphTextObject", "Teaching");
-            NewField("Teaching", "Teaching", "TextAreaField", "textarea");
-        }
-
-        /// <summary>Stores a response's value of a field: text, or a ticked box (true), or a chosen choice.</summary>
-        public void Value(int responseId, string field, object value)
-        {
-            string objectName = field is "Research" or "Clinical" ? "Activities" : field;
-            Db.Insert(@"INSERT INTO ResponseValues (ResponseId, FieldId, FormObjectId, EvaluationId, BoolValue, ChoiceId, StringValue)
-                        VALUES (@responseId, @fieldId, @objectId, @evaluationId, @boolValue, @choiceId, @stringValue)",
-                new
-                {
-                    responseId, fieldId = Field[field], objectId = Object[objectName], evaluationId = EvaluationId,
-                    boolValue = value as bool?, choiceId = field == "Rank" ? Choice[(string)value] : (int?)null,
-                    stringValue = value as string,
-                });
-        }
-    }
+    private static int ObjectOf(Data.Form form, string field) =>
+        (int)Db.Scalar("SELECT ObjectId FROM FormFields WHERE FieldId = @id", new { id = form.Field[field] });
 
     protected virtual Browser SignedIn(string login = "admin")
     {
@@ -324,7 +290,7 @@ public class ReportTests
     private class Answers
     {
         public int DepartmentId, FirstDivision, SecondDivision;
-        public Form Form;
+        public Data.Form Form;
         public Dictionary<string, (int Response, string Login)> Of = new();
 
         public Answers(params (string Member, bool InSecondDivision, (string Field, object Value)[] Values)[] members)
@@ -332,23 +298,23 @@ public class ReportTests
             DepartmentId = Department();
             FirstDivision = Division(DepartmentId);
             SecondDivision = Division(DepartmentId);
-            Form = new Form(DepartmentId);
+            Form = Data.Evaluation(DepartmentId, Year);
             foreach (var (member, inSecondDivision, values) in members)
             {
                 string login = Db.NewLogin(member);
                 int userId = Db.User(login, "Faculty", email: login + "@example.org", departmentId: DepartmentId,
                     divisionId: inSecondDivision ? SecondDivision : FirstDivision);
                 int response = Response(userId, Form.EvaluationId);
-                foreach (var (field, value) in values) Form.Value(response, field, value);
+                foreach (var (field, value) in values) Value(Form, response, field, value);
                 Of[member] = (response, login);
             }
         }
 
         public object Answer(string field, string comparison, object value, bool openBracket = false, bool closeBracket = false, string booleanOperator = "AND") => new
         {
-            openBracket, closeBracket, booleanOperator, scope = "Answer", formObjectId = Form.Object[field is "Research" or "Clinical" ? "Activities" : field],
+            openBracket, closeBracket, booleanOperator, scope = "Answer", formObjectId = ObjectOf(Form, field),
             fieldIds = new[] { Form.Field[field] }, comparisonOperator = comparison,
-            boolValue = value as bool?, choiceId = field == "Rank" ? Form.Choice[(string)value] : (int?)null, stringValue = value as string,
+            boolValue = value as bool?, choiceId = field == "DropDown" ? Form.Choice[(string)value] : (int?)null, stringValue = value as string,
         };
 
         /// <summary>Runs the report as the page's script does, through the GetCustomReportResults HTTP action.</summary>
@@ -370,11 +336,11 @@ public class ReportTests
     public void CustomReportWithOneConditionFindsExactlyTheMatchingResponsesAndExportsThem()
     {
         var answers = new Answers(
-            ("cardiologist", false, new[] { ("Specialty", (object)"Cardiology") }),
-            ("surgeon", false, new[] { ("Specialty", (object)"Surgery") }),
+            ("cardiologist", false, new[] { ("SingleLineText", (object)"Cardiology") }),
+            ("surgeon", false, new[] { ("SingleLineText", (object)"Surgery") }),
             ("silent", false, new (string, object)[0]));
         var browser = SignedIn();
-        var condition = answers.Answer("Specialty", "EqualTo", "cardio");
+        var condition = answers.Answer("SingleLineText", "EqualTo", "cardio");
 
         var results = answers.Results(browser, condition);
         var page = Choose(browser.Get("Admin/Reports/CustomReport.aspx"), "ddlDepartment", answers.DepartmentId);
@@ -395,19 +361,19 @@ public class ReportTests
     public void CustomReportCombinesConditionsWithBracketsAndOperators()
     {
         var answers = new Answers(
-            ("researcher", false, new[] { ("Research", (object)true) }),
-            ("clinician", false, new[] { ("Clinical", (object)true) }),
-            ("professor", false, new[] { ("Rank", (object)"Professor") }),
-            ("instructor", false, new[] { ("Rank", (object)"Instructor") }),
-            ("otherResearcher", true, new[] { ("Research", (object)true) }));
+            ("researcher", false, new[] { ("Checkbox1", (object)true) }),
+            ("clinician", false, new[] { ("Checkbox2", (object)true) }),
+            ("professor", false, new[] { ("DropDown", (object)"Professor") }),
+            ("instructor", false, new[] { ("DropDown", (object)"Instructor") }),
+            ("otherResearcher", true, new[] { ("Checkbox1", (object)true) }));
         var browser = SignedIn();
         var inFirstDivision = new { scope = "User", userField = "PrimaryDivision", comparisonOperator = "EqualTo", intValue = answers.FirstDivision, booleanOperator = "AND" };
 
         var researchOrProfessorInFirstDivision = answers.Results(browser,
-            answers.Answer("Research", "EqualTo", true, openBracket: true, booleanOperator: "OR"),
-            answers.Answer("Rank", "EqualTo", "Professor", closeBracket: true),
+            answers.Answer("Checkbox1", "EqualTo", true, openBracket: true, booleanOperator: "OR"),
+            answers.Answer("DropDown", "EqualTo", "Professor", closeBracket: true),
             inFirstDivision);
-        var notProfessor = answers.Results(browser, answers.Answer("Rank", "NotEqualTo", "Professor"));
+        var notProfessor = answers.Results(browser, answers.Answer("DropDown", "NotEqualTo", "Professor"));
         var outsideFirstDivision = answers.Results(browser, new { scope = "User", userField = "PrimaryDivision", comparisonOperator = "NotEqualTo", intValue = answers.FirstDivision });
 
         Assert.Equal(new[] { "professor", "researcher" }, answers.Logins(researchOrProfessorInFirstDivision));
@@ -415,12 +381,27 @@ public class ReportTests
         Assert.Equal(new[] { "otherResearcher" }, answers.Logins(outsideFirstDivision));
     }
 
+    /// <summary>The columns of the data export of Data.Evaluation's form: the static objects and the e-mail address have none,
+    /// a table one per cell.</summary>
+    private static readonly string[] ExportColumns =
+    {
+        "Login", "First Name", "Last Name", "Comments", "Your title", "Your teaching", "Your rank", "Research", "Clinical",
+        "Your committees", "Your committees Details", "Your courses", "Your courses", "Your courses", "Your courses", "Your attachment",
+    };
+
+    private static string[] Cells(IXLRow row) => Enumerable.Range(1, ExportColumns.Length).Select(i => row.Cell(i).GetString()).ToArray();
+
     [Fact]
     public void DataExportWritesEachResponsesValuesAndCommentsInTheEvaluationsColumns()
     {
         var answers = new Answers(
-            ("full", false, new[] { ("Specialty", (object)"Cardiology"), ("Research", true), ("Rank", "Professor"), ("Teaching", "Two courses") }),
-            ("sparse", false, new[] { ("Clinical", (object)true) }));
+            ("full", false, new[]
+            {
+                ("SingleLineText", (object)"Associate professor"), ("EmailAddress", "full@example.org"), ("ParagraphText", "Two courses"),
+                ("DropDown", "Professor"), ("Checkbox1", true), ("CheckedParagraphCheckbox", true), ("CheckedParagraphText", "Ethics committee"),
+                ("Table0", "Anatomy"), ("Table1", "12"), ("Table2", "Physiology"), ("Table3", "8"), ("FileUpload", "courses.pdf"),
+            }),
+            ("sparse", false, new[] { ("Checkbox2", (object)true) }));
         Evaluation(answers.DepartmentId, Year - 1);
         string reviewer = Db.NewLogin("rev");
         int reviewerId = Db.User(reviewer, "Division Chief", firstName: "Ann");
@@ -433,12 +414,16 @@ public class ReportTests
 
         Assert.Matches("filename=" + Year + "-" + Name("Departments", answers.DepartmentId) + "\\.xlsx", download.Response.Content.Headers.ContentDisposition?.ToString());
         var sheet = Sheet(download, "Users");
-        Assert.Equal(new[] { "Login", "First Name", "Last Name", "Comments", "Specialty", "Research", "Clinical", "Rank", "Teaching" },
-            sheet.Row(1).CellsUsed().Select(c => c.GetString()));
-        var rows = Rows(sheet).ToDictionary(r => r["Login"]);
-        Assert.Equal(new[] { "Test", answers.Of["full"].Login, reviewer + ", Ann - 05/06/2043 02:30 PM\nWell done\n", "Cardiology", "X", "", "Professor", "Two courses" },
-            rows[answers.Of["full"].Login].Values.Skip(1));
-        Assert.Equal(new[] { "Test", answers.Of["sparse"].Login, "", "", "", "X", "", "" }, rows[answers.Of["sparse"].Login].Values.Skip(1));
+        Assert.Equal(ExportColumns, Cells(sheet.Row(1)));
+        var rows = sheet.RowsUsed().Skip(1).ToDictionary(r => r.Cell(1).GetString(), Cells);
+        Assert.Equal(2, rows.Count);
+        Assert.Equal(new[]
+        {
+            answers.Of["full"].Login, "Test", answers.Of["full"].Login, reviewer + ", Ann - 05/06/2043 02:30 PM\nWell done\n",
+            "Associate professor", "Two courses", "Professor", "X", "", "X", "Ethics committee", "Anatomy", "12", "Physiology", "8", "courses.pdf",
+        }, rows[answers.Of["full"].Login]);
+        Assert.Equal(new[] { answers.Of["sparse"].Login, "Test", answers.Of["sparse"].Login, "", "", "", "", "", "X", "", "", "", "", "", "", "" },
+            rows[answers.Of["sparse"].Login]);
     }
 
     private static string[] DepartmentOptions(Page page) =>
@@ -447,7 +432,7 @@ public class ReportTests
     [Fact]
     public void FacultyAdministratorReportsOnTheAssignedDepartmentOnly()
     {
-        var answers = new Answers(("member", false, new[] { ("Specialty", (object)"Cardiology") }));
+        var answers = new Answers(("member", false, new[] { ("SingleLineText", (object)"Cardiology") }));
         Department();
         string administrator = Db.NewLogin("fa");
         int administratorId = Db.User(administrator, "Faculty Administrator");
@@ -459,22 +444,21 @@ public class ReportTests
             Assert.Equal(new[] { answers.DepartmentId.ToString() }, DepartmentOptions(browser.Get("Admin/Reports/" + report + ".aspx")));
         var export = Choose(browser.Get("Admin/Reports/DataExport.aspx"), "ddlYear", answers.Form.EvaluationId).Submit("btnExport");
         var sheet = Sheet(export, "Users");
-        Assert.Equal(new[] { "Login", "First Name", "Last Name", "Comments", "Specialty", "Research", "Clinical", "Rank", "Teaching" },
-            sheet.Row(1).CellsUsed().Select(c => c.GetString()));
-        Assert.Equal("Cardiology", Assert.Single(Rows(sheet))["Specialty"]);
+        Assert.Equal(ExportColumns, Cells(sheet.Row(1)));
+        Assert.Equal("Cardiology", Assert.Single(sheet.RowsUsed().Skip(1)).Cell(5).GetString());
     }
 
     [Fact]
     public void ReportsWithNoMatchingDataAreEmpty()
     {
-        var answers = new Answers(("member", false, new[] { ("Specialty", (object)"Cardiology") }));
+        var answers = new Answers(("member", false, new[] { ("SingleLineText", (object)"Cardiology") }));
         int department = Department(), division = Division(department), evaluation = Evaluation(department);
         var browser = SignedIn();
 
         var userCount = Choose(browser.Get("Admin/Reports/UserCount.aspx"), "ddlDepartment", department).Submit("btnRun");
         var progress = Choose(Choose(browser.Get("Admin/Reports/WorkflowProgress.aspx"), "ddlYear", Year), "ddlDepartment", department);
         var status = Choose(browser.Get("Admin/Reports/FacultyStatus.aspx"), "ddlDepartment", department).Submit("btnRun", new() { ["ddlYear"] = Year.ToString() });
-        var custom = answers.Results(browser, answers.Answer("Specialty", "EqualTo", "Surgery"));
+        var custom = answers.Results(browser, answers.Answer("SingleLineText", "EqualTo", "Surgery"));
         var export = Choose(Choose(browser.Get("Admin/Reports/DataExport.aspx"), "ddlDepartment", department), "ddlYear", evaluation).Submit("btnExport");
 
         Assert.Equal("0; Department Chair 0", Sections(userCount, "tblUserCounts")[Name("Departments", department)]);

@@ -235,7 +235,7 @@ namespace SelfEvaluation.Admin.Reports
                     worksheet.Cell(row, column).Value = responseValue != null && responseValue.BoolValue.HasValue && responseValue.BoolValue.Value ? "X" : string.Empty;
                     column++;
 
-                    responseValue = response.ResponseValues.FirstOrDefault(rv => rv.Object.Id == formObject.Id && rv.Field.Id == (formObject as SelfEvaluation.Domain.Entities.FormObjects.CheckedParagraphObject).Checkbox.Id);
+                    responseValue = response.ResponseValues.FirstOrDefault(rv => rv.Object.Id == formObject.Id && rv.Field.Id == (formObject as SelfEvaluation.Domain.Entities.FormObjects.CheckedParagraphObject).TextArea.Id);
                     worksheet.Cell(row, column).Value = responseValue != null ? responseValue.StringValue.CleanInvalidXmlChars() : string.Empty;
                     column++;
                 }
