@@ -27,9 +27,9 @@ public static class ReportData
         Db.Insert("INSERT INTO FormObjects (ObjectType, ObjectKey, Position, EvaluationId, PropertiesJson) VALUES (@type, @key, 0, @evaluationId, @properties)",
             new { type, key, evaluationId, properties });
 
-    public static int FormField(int objectId, string type, int position, string properties) =>
-        Db.Insert("INSERT INTO FormFields (FieldType, [Key], Name, Position, ObjectId, Properties) VALUES (@type, 'field', 'field', @position, @objectId, @properties)",
-            new { type, position, objectId, properties });
+    public static int FormField(int objectId, string type, int position, string properties, string key = "field") =>
+        Db.Insert("INSERT INTO FormFields (FieldType, [Key], Name, Position, ObjectId, Properties) VALUES (@type, @key, @key, @position, @objectId, @properties)",
+            new { type, key, position, objectId, properties });
 
     public static void Value(int responseId, int objectId, int fieldId, string stringValue = null, bool? boolValue = null) =>
         Db.Insert("INSERT INTO ResponseValues (ResponseId, FormObjectId, FieldId, StringValue, BoolValue) VALUES (@responseId, @objectId, @fieldId, @stringValue, @boolValue)",
