@@ -49,7 +49,7 @@ public class ClinicalDivisionDashboardTests
     {
         var member = PendingMember();
         var browser = new Browser();
-        browser.SignIn("admin");
+        browser.SignIn("admin", "admin");
 
         var before = Row(Dashboard(browser), member);
         var saved = Choose(Dashboard(browser), before.Value.Choices[2]);
@@ -73,7 +73,7 @@ public class ClinicalDivisionDashboardTests
         var member = PendingMember();
         Db.Execute("UPDATE Users SET ClinicalDivisionId = (SELECT Id FROM Divisions WHERE Name = @facr) WHERE Id = @userId", new { member.Facr, member.UserId });
         var browser = new Browser();
-        browser.SignIn("admin");
+        browser.SignIn("admin", "admin");
 
         Choose(Dashboard(browser), Row(Dashboard(browser), member).Value.Choices[4]);
         Db.Execute("UPDATE user_clinical_divisions SET LAST_CHANGE = GETDATE() - 400 WHERE UserId = @userId", new { member.UserId });
@@ -93,7 +93,7 @@ public class ClinicalDivisionDashboardTests
         var member = PendingMember();
         Db.Execute("UPDATE user_clinical_divisions SET CAPS_VERSION = SELFEVAL_VERSION, MDSTAFF_VERSION = '' WHERE UserId = @userId", new { member.UserId });
         var browser = new Browser();
-        browser.SignIn("admin");
+        browser.SignIn("admin", "admin");
 
         Assert.Null(Row(Dashboard(browser), member));
     }

@@ -18,7 +18,7 @@ public class OppeReportTests
     private static Page RunIndividual(int year, int userId)
     {
         var browser = new Browser();
-        browser.SignIn("admin");
+        browser.SignIn("admin", "admin");
         return browser.Get("Admin/Reports/OppeIndividual.aspx").Submit("btnRun", new() { ["ddlYear"] = year.ToString(), ["ddlUser"] = userId.ToString() });
     }
 
@@ -56,7 +56,7 @@ public class OppeReportTests
     private static List<string> RunGrouped(int departmentId, int year, string excludeSecondary)
     {
         var browser = new Browser();
-        browser.SignIn("admin");
+        browser.SignIn("admin", "admin");
         var page = browser.Get("Admin/Reports/OppeGrouped.aspx");
         page = page.PostBack("ddlDepartment", "", new() { ["ddlDepartment"] = departmentId.ToString() });
         page = page.Submit("btnRun", new() { ["ddlYear"] = year.ToString(), ["ddlShowUsers"] = "Yes", ["ddlExcludeSecondary"] = excludeSecondary });
@@ -117,4 +117,10 @@ public class OppeReportTests
         Assert.Equal(8, rows.Count);
         Assert.All(rows.Skip(2), r => Assert.EndsWith("|0", r));
     }
+}
+
+/// <summary>The OPPE reports with the Galrovia plugins (their administration plugin and its queries).</summary>
+[Trait("Run", "Galrovia")]
+public class OppeReportGalroviaTests : OppeReportTests
+{
 }

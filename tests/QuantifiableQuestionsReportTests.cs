@@ -92,7 +92,7 @@ public class QuantifiableQuestionsReportTests
     {
         var survey = MakeSurvey();
         var browser = new Browser();
-        browser.SignIn("admin");
+        browser.SignIn("admin", "admin");
 
         var setup = Setup(browser, survey);
         var rank = Run(browser, setup, new[] { survey.Rank });
@@ -126,7 +126,7 @@ public class QuantifiableQuestionsReportTests
     {
         var survey = MakeSurvey();
         var browser = new Browser();
-        browser.SignIn("admin");
+        browser.SignIn("admin", "admin");
         var report = Run(browser, Setup(browser, survey), new[] { survey.Rank });
 
         var link = HtmlAgilityPack.HtmlEntity.DeEntitize(report.Find("lbExport").GetAttributeValue("href", ""));
@@ -156,7 +156,7 @@ public class QuantifiableQuestionsReportTests
     {
         var survey = MakeSurvey();
         var browser = new Browser();
-        browser.SignIn("admin");
+        browser.SignIn("admin", "admin");
         var setup = Setup(browser, survey, survey.Empty);
 
         var withSecondary = Rows(Run(browser, setup, new[] { survey.Rank }).Find("tblAnswerData"));
@@ -170,4 +170,10 @@ public class QuantifiableQuestionsReportTests
         }, Rows(primaryOnly.Find("tblAnswerData")));
         Assert.DoesNotContain(primaryOnly.Find("tblAnswerData").Descendants("tr"), tr => tr.GetAttributeValue("class", "") == "response");
     }
+}
+
+/// <summary>The quantifiable questions report with the Galrovia plugins (their administration plugin and its queries).</summary>
+[Trait("Run", "Galrovia")]
+public class QuantifiableQuestionsReportGalroviaTests : QuantifiableQuestionsReportTests
+{
 }

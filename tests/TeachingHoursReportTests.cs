@@ -26,7 +26,7 @@ public class TeachingHoursReportTests
     private static List<string[]> Export(int departmentId, int year)
     {
         var browser = new Browser();
-        browser.SignIn("admin");
+        browser.SignIn("admin", "admin");
         var page = browser.Get("Admin/Reports/TeachingHours.aspx").PostBack("ddlDepartment", "", new() { ["ddlDepartment"] = departmentId.ToString() });
         var export = page.Submit("btnRun", new() { ["ddlYear"] = year.ToString() });
         Assert.Equal("attachment; filename=TeachingHours.xls", export.Response.Content.Headers.ContentDisposition?.ToString());
@@ -78,4 +78,10 @@ public class TeachingHoursReportTests
         Assert.Single(rows);
         Assert.Equal("Name", rows[0][0]);
     }
+}
+
+/// <summary>The teaching hours report with the Galrovia plugins (their administration plugin and its queries).</summary>
+[Trait("Run", "Galrovia")]
+public class TeachingHoursReportGalroviaTests : TeachingHoursReportTests
+{
 }
