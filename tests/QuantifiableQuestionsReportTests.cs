@@ -14,14 +14,16 @@ public class QuantifiableQuestionsReportTests
 
     private class Survey
     {
-        public int Department, Evaluation, Rank, Activities, Title;
-        public string DepartmentName, First, Second, Empty;
+        public int Department, Evaluation, Rank, Activities, Committees, Title;
+        public string DepartmentName, First, Second, Empty, FirstLogin, OtherLogin;
+        public int FirstResponse;
         public Dictionary<string, int> Divisions = new();
     }
 
     /// <summary>
     /// A department with divisions First, Second and Empty and an evaluation asking "rank" (a dropdown: Yes, No),
-    /// "activities" (checkboxes: Research, Clinical) and "title" (a text, no quantifiable question). First: two completed
+    /// "activities" (checkboxes: Research, Clinical), "committees" (a checked paragraph) and "title" (a text, no
+    /// quantifiable question). First: two completed
     /// responses (Yes, Research; No) and one not submitted (Yes); Second: one completed (Yes, Research).
     /// Empty: only a secondary response (Yes) of a member of First.
     /// </summary>
@@ -40,10 +42,14 @@ public class QuantifiableQuestionsReportTests
         survey.Activities = ReportData.FormObject(survey.Evaluation, "CheckboxesObject", "activities", "{ \"labelText\": \"Your activities\" }");
         int research = ReportData.FormField(survey.Activities, "CheckboxField", 0, "{ \"labelText\": \"Research\" }");
         int clinical = ReportData.FormField(survey.Activities, "CheckboxField", 1, "{ \"labelText\": \"Clinical\" }");
+        survey.Committees = ReportData.FormObject(survey.Evaluation, "CheckedParagraphObject", "committees", "{ \"labelText\": \"Your committees\" }");
+        ReportData.FormField(survey.Committees, "CheckboxField", 0, "{ \"labelText\": \"I served\" }", "checkbox");
+        ReportData.FormField(survey.Committees, "TextAreaField", 1, "{ \"width\": 300, \"height\": 50 }", "textarea");
         survey.Title = ReportData.FormObject(survey.Evaluation, "SingleLineTextObject", "title", "{ \"labelText\": \"Your title\" }");
         ReportData.FormField(survey.Title, "TextBoxField", 0, "{ \"width\": 100 }");
 
-        int Member(string division) => Db.User(Db.NewLogin("qq"), "Faculty", departmentId: survey.Department, divisionId: survey.Divisions[division]);
+        int Member(string division, string login = null) =>
+            Db.User(login ?? Db.NewLogin("qq"), "Faculty", departmentId: survey.Department, divisionId: survey.Divisions[division]);
         void Answer(int response, string rank, bool? researchAnswer)
         {
             ReportData.Value(response, survey.Rank, rankField, rank);
@@ -53,9 +59,12 @@ public class QuantifiableQuestionsReportTests
                 ReportData.Value(response, survey.Activities, clinical, boolValue: false);
             }
         }
-        int first = Member(survey.First);
-        Answer(ReportData.Response(survey.Evaluation, first), "Yes", true);
-        Answer(ReportData.Response(survey.Evaluation, Member(survey.First)), "No", null);
+        survey.FirstLogin = Db.NewLogin("qq");
+        survey.OtherLogin = Db.NewLogin("qq");
+        int first = Member(survey.First, survey.FirstLogin);
+        survey.FirstResponse = ReportData.Response(survey.Evaluation, first);
+        Answer(survey.FirstResponse, "Yes", true);
+        Answer(ReportData.Response(survey.Evaluation, Member(survey.First, survey.OtherLogin)), "No", null);
         Answer(ReportData.Response(survey.Evaluation, Member(survey.First), status: "Not Started"), "Yes", null);
         Answer(ReportData.Response(survey.Evaluation, Member(survey.Second)), "Yes", true);
         Db.Execute("UPDATE Users SET SecondaryDivisionId = @empty WHERE Id = @first", new { empty = survey.Divisions[survey.Empty], first });
@@ -84,8 +93,11 @@ public class QuantifiableQuestionsReportTests
     /// (the bar graph cell left out).</summary>
     private static List<string> Rows(HtmlAgilityPack.HtmlNode table, bool every = false) =>
         table.Descendants("tr").Where(tr => every || tr.GetAttributeValue("class", "") is "questionText" or "answer" || tr.GetAttributeValue("class", "").StartsWith("level"))
-            .Select(tr => string.Join("|", tr.Elements("td").Concat(tr.Elements("th")).Where((cell, i) => i != 4)
-                .Select(cell => System.Text.RegularExpressions.Regex.Replace(HtmlAgilityPack.HtmlEntity.DeEntitize(cell.InnerText), @"\s+", "")))).ToList();
+            .Select(RowText).ToList();
+
+    private static string RowText(HtmlAgilityPack.HtmlNode tr) =>
+        string.Join("|", tr.Elements("td").Concat(tr.Elements("th")).Where((cell, i) => i != 4)
+            .Select(cell => System.Text.RegularExpressions.Regex.Replace(HtmlAgilityPack.HtmlEntity.DeEntitize(cell.InnerText), @"\s+", "")));
 
     [Fact]
     public void SetupListsTheQuantifiableQuestionsAndTheChoiceDecidesWhatTheReportShows()
@@ -99,10 +111,11 @@ public class QuantifiableQuestionsReportTests
         var activities = Run(browser, setup, new[] { survey.Activities });
 
         Assert.Equal(survey.Evaluation.ToString(), setup.Find("ddlYear").Descendants("option").Single(o => o.Attributes.Contains("selected")).GetAttributeValue("value", ""));
-        Assert.Equal(new[] { survey.Rank, survey.Activities }.Select(id => id.ToString()),
+        Assert.Equal(new[] { survey.Rank, survey.Activities, survey.Committees }.Select(id => id.ToString()).Order(),
             setup.Document.DocumentNode.Descendants("input").Where(i => i.GetAttributeValue("class", "") == "select-one").Select(i => i.GetAttributeValue("data-id", "")).Order());
         Assert.Contains("rank DropDown", setup.Text);
         Assert.Contains("activities Checkboxes", setup.Text);
+        Assert.Contains("committees CheckedParagraph", setup.Text);
         Assert.DoesNotContain("title", setup.Text);
         string header(string parent) => $"Division|Answer|#|%|{parent}#|{parent}%";
         Assert.Equal(new[]
@@ -121,6 +134,38 @@ public class QuantifiableQuestionsReportTests
 
     private static string Percent(string value) => double.Parse(value, System.Globalization.CultureInfo.InvariantCulture).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "%";
 
+    /// <summary>The report's answer rows (division, answer, counts) each with the response rows below it, in the
+    /// workbook's order of columns: question|answer|department count|%|division count|%|name (login).</summary>
+    private static List<string> AnswersWithResponses(Page report)
+    {
+        var list = new List<string>();
+        string[] answer = null;
+        foreach (var tr in report.Find("tblAnswerData").Descendants("tr"))
+        {
+            var text = RowText(tr);
+            if (tr.GetAttributeValue("class", "") == "answer") answer = text.Split('|');
+            else if (tr.GetAttributeValue("class", "") == "response")
+                list.Add($"rank-Yourrank|{answer[1]}|{answer[4]}|{answer[5]}|{answer[2]}|{answer[3]}|{text}");
+        }
+        return list;
+    }
+
+    /// <summary>The workbook's rows, in the same form.</summary>
+    private static List<string> WorkbookRows(Page workbook)
+    {
+        Assert.Equal("Quantifiable-Questions-Report.xlsx", workbook.Response.Content.Headers.ContentDisposition?.FileName);
+        using var book = new XLWorkbook(new MemoryStream(workbook.Body));
+        var cells = book.Worksheet("Responses").RowsUsed().Select(r => Enumerable.Range(1, 14).Select(i => r.Cell(i).GetString()).ToArray()).ToList();
+        Assert.Equal(new[] { "Question", "Answer", "Department", "Department Count", "Department Percent", "Division", "Division Count",
+            "Division Percent", "Subdivision", "Subdivision Count", "Subdivision Percent", "Name", "Login", "Email" }, cells[0]);
+        return cells.Skip(1).Select(c => $"{c[0].Replace(" ", "")}|{c[1]}|{c[3]}|{Percent(c[4])}|{c[6]}|{Percent(c[7])}|{c[11].Replace(" ", "")}({c[12]})").ToList();
+    }
+
+    /// <summary>The ids the Export button's script sends: of every response row ("All responses") or of the ticked ones.</summary>
+    private static string ExportIds(Page report, Func<HtmlAgilityPack.HtmlNode, bool> ticked) =>
+        string.Join(",", report.Find("tblAnswerData").Descendants("tr")
+            .Where(tr => tr.GetAttributeValue("class", "") == "response" && ticked(tr)).Select(tr => tr.GetAttributeValue("data-id", "")));
+
     [Fact]
     public void ExportsHoldTheRowsOfTheReport()
     {
@@ -131,24 +176,43 @@ public class QuantifiableQuestionsReportTests
 
         var link = HtmlAgilityPack.HtmlEntity.DeEntitize(report.Find("lbExport").GetAttributeValue("href", ""));
         var table = report.PostBack(System.Text.RegularExpressions.Regex.Match(link, @"__doPostBack\('([^']+)'").Groups[1].Value);
-        // as the Export button's script sends "All responses": the ids of the report's response rows
-        var allIds = string.Join(",", report.Find("tblAnswerData").Descendants("tr")
-            .Where(tr => tr.GetAttributeValue("class", "") == "response").Select(tr => tr.GetAttributeValue("data-id", "")));
-        var workbook = report.Submit("btnExportExcel", new() { ["hfExportIds"] = allIds });
+        var workbook = report.Submit("btnExportExcel", new() { ["hfExportIds"] = ExportIds(report, tr => true) });
 
         var tableDocument = new HtmlAgilityPack.HtmlDocument();
         tableDocument.LoadHtml(table.Html);
-        Assert.Equal(Rows(report.Find("tblAnswerData"), true), Rows(tableDocument.DocumentNode.Element("table"), true));
         Assert.Equal("Export.xls", table.Response.Content.Headers.ContentDisposition?.FileName);
-        // each answer in the workbook, with its division's and department's counts, as the report's rows give them
-        var expected = Rows(report.Find("tblAnswerData")).Select(r => r.Split('|')).Where(c => c.Length == 6 && c[0] != "Division")
-            .SelectMany(c => Enumerable.Repeat($"rank-Yourrank|{c[1]}|{c[4]}|{c[5]}|{c[2]}|{c[3]}", int.Parse(c[2])));
-        using var sheet = new XLWorkbook(new MemoryStream(workbook.Body));
-        var cells = sheet.Worksheet("Responses").RowsUsed().Select(r => Enumerable.Range(1, 14).Select(i => r.Cell(i).GetString()).ToArray()).ToList();
-        Assert.Equal(new[] { "Question", "Answer", "Department", "Department Count", "Department Percent", "Division", "Division Count",
-            "Division Percent", "Subdivision", "Subdivision Count", "Subdivision Percent", "Name", "Login", "Email" }, cells[0]);
-        Assert.Equal(4, cells.Count - 1);
-        Assert.Equal(expected.Order(), cells.Skip(1).Select(c => $"{c[0].Replace(" ", "")}|{c[1]}|{c[3]}|{Percent(c[4])}|{c[6]}|{Percent(c[7])}").Order());
+        Assert.Equal(Rows(report.Find("tblAnswerData"), true), Rows(tableDocument.DocumentNode.Element("table"), true));
+        var answers = AnswersWithResponses(report);
+        Assert.Equal(4, answers.Count);
+        Assert.Contains($"rank-Yourrank|Yes|3|75.00%|1|50.00%|{survey.FirstLogin},Test({survey.FirstLogin})", answers);
+        Assert.Equal(answers.Order(), WorkbookRows(workbook).Order());
+    }
+
+    [Fact]
+    public void OnlyTheSelectedResponsesAreExportedWithTheirCvs()
+    {
+        var survey = MakeSurvey();
+        var cv = Guid.NewGuid().ToByteArray();
+        Db.Execute(@"INSERT INTO CvFiles (ResponseId, Filename, Extension, Type, Size, Data, CreatedAt, UpdatedAt)
+                     VALUES (@FirstResponse, 'cv.pdf', '.pdf', 'application/pdf', @size, @cv, GETDATE(), GETDATE())", new { survey.FirstResponse, size = cv.Length, cv });
+        var browser = new Browser();
+        browser.SignIn("admin", "admin");
+        var report = Run(browser, Setup(browser, survey), new[] { survey.Rank });
+        // the first member's primary response and a response without a CV ticked
+        var selected = ExportIds(report, tr => tr.GetAttributeValue("data-id", "") == survey.FirstResponse.ToString() || tr.InnerText.Contains(survey.OtherLogin));
+
+        var workbook = WorkbookRows(report.Submit("btnExportExcel", new() { ["hfExportIds"] = selected }));
+        var cvs = report.Submit("btnExportCVs", new() { ["hfExportIds"] = selected });
+
+        Assert.Equal(2, selected.Split(',').Length);
+        Assert.Equal(new[] { survey.FirstLogin, survey.OtherLogin }.Order(), workbook.Select(r => r.Split('|')[6].Split(',')[0]).Order());
+        Assert.Equal("application/zip", cvs.Response.Content.Headers.ContentType?.MediaType);
+        using var zip = new System.IO.Compression.ZipArchive(new MemoryStream(cvs.Body));
+        var entry = Assert.Single(zip.Entries);
+        Assert.Equal("cv.pdf", entry.FullName);
+        using var data = new MemoryStream();
+        entry.Open().CopyTo(data);
+        Assert.Equal(cv, data.ToArray());
     }
 
     [Fact]

@@ -45,7 +45,7 @@ namespace SelfEvaluation.Plugins.Partners.Queries
           
 
             strSql.Append("SELECT ");
-            strSql.Append("    u.Id, u.FirstName, u.LastName, u.DepartmentId, ");
+            strSql.Append("    r.Id AS ResponseId, u.Id, u.FirstName, u.LastName, u.Login, u.Email, u.DepartmentId, ");
             strSql.Append("    u.PrimaryDivisionId, u.PrimarySubdivisionId, ");
             strSql.Append("    u.SecondaryDivisionId, u.SecondarySubdivisionId, ");
             strSql.Append("    r.ResponseType, rv.FormObjectId, rv.FieldId, ");
@@ -152,6 +152,11 @@ namespace SelfEvaluation.Plugins.Partners.Queries
                 QuantifiableQuestionsReportItem item = new QuantifiableQuestionsReportItem();
 
                 item.FormObjectId = row["FormObjectId"].ToNullableInt();
+                item.ResponseId = row["ResponseId"].ToNullableInt();
+                item.UserId = row["Id"].ToNullableInt();
+                item.UserDisplayName = User.ParseDisplayName(row["FirstName"].ToString(), row["LastName"].ToString());
+                item.UserLogin = row["Login"].ToString();
+                item.UserEmail = row["Email"].ToString();
                 item.FieldId = row["FieldId"].ToNullableInt();
                 item.AnswerBool = row["BoolValue"].ToBool();
                 item.AnswerString = row["StringValue"].ToString();
