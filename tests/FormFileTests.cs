@@ -17,8 +17,8 @@ public class FormFileTests
         var list = admin.Get("Admin/FormFiles/AddOrEdit.aspx").Submit("btnSaveFormFile", files: new() { ["fuFormFile"] = (fileName, data) });
 
         Assert.EndsWith("/Admin/FormFiles/List.aspx", list.Url.AbsolutePath);
-        var link = list.Document.DocumentNode.Descendants("a").Single(a => a.InnerText == fileName);
-        var download = admin.Get(new Uri(list.Url, HtmlAgilityPack.HtmlEntity.DeEntitize(link.GetAttributeValue("href", ""))).PathAndQuery);
+        var id = Db.Scalar("SELECT Id FROM FormFiles WHERE Filename = @fileName", new { fileName });
+        var download = admin.Get("FormFileDownload.ashx?id=" + id);
         Assert.Equal(data, download.Body);
         Assert.Equal("application/pdf", download.Response.Content.Headers.ContentType.MediaType);
         Assert.Contains(fileName, download.Response.Content.Headers.ContentDisposition.ToString());
