@@ -218,15 +218,14 @@ public class FacultyTests
         editing.Edit().Submit("btnSaveTop", null, new() { ["fuCurriculumVitae"] = ("cv.docx", data) });
 
         var response = editing.Response();
-        Assert.Equal("Uploaded", response["CvStatus"]);
         Assert.Matches("^" + editing.ResponseId + "-cv-[0-9]+\\.docx$", (string)response["CvFileName"]);
         var link = editing.Edit().Find("hlCurriculumVitae").GetAttributeValue("href", null);
         Assert.Equal("CvFileDownload.ashx?responseId=" + editing.ResponseId, link);
         var download = editing.Browser.Get(link);
         Assert.Equal(data, download.Body);
         Assert.Equal("application/vnd.openxmlformats-officedocument.wordprocessingml.document", download.Response.Content.Headers.ContentType.MediaType);
-        // the Partners file store leaves an uploaded CV "Uploaded": the profile shows it as still processing
-        Assert.Contains("CV Upload Still Processing", editing.Browser.Get("FacultyProfile.aspx").Html);
+        var profileLink = editing.Browser.Get("FacultyProfile.aspx").Document.DocumentNode.SelectSingleNode("//a[@title='CV Uploaded']");
+        Assert.Equal(data, editing.Browser.Get(profileLink.GetAttributeValue("href", null)).Body);
     }
 
     [Fact]

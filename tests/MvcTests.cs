@@ -31,16 +31,24 @@ public class MvcTests
     [Fact]
     public void AccountLoginChallengesUntilSignedInThenSendsToTheStartPage()
     {
-        Chair(out var login);
-        var browser = new Browser();
+        Chair(out var chair);
+        var administrator = Db.NewLogin("admin");
+        Db.User(administrator, "System Administrator");
+        var withoutDepartment = Db.NewLogin("faculty");
+        Db.User(withoutDepartment, "Faculty");
+        Page SignedIn(string login)
+        {
+            var browser = new Browser();
+            browser.Cookies.Add(Browser.Site, new Cookie("OwinStandIn.User", login));
+            return browser.Get("Account/Login");
+        }
 
-        var challenged = browser.Get("Account/Login");
-        browser.SignIn(login);
-        browser.Cookies.Add(Browser.Site, new Cookie("OwinStandIn.User", login));
-        var signedIn = browser.Get("Account/Login");
+        var challenged = new Browser().Get("Account/Login");
 
         Assert.Equal(HttpStatusCode.Unauthorized, challenged.Status);
-        Assert.EndsWith("/DelegateQueue.aspx", signedIn.Url.AbsolutePath);
+        Assert.EndsWith("/DelegateQueue.aspx", SignedIn(chair).Url.AbsolutePath);
+        Assert.EndsWith("/Admin/Home.aspx", SignedIn(administrator).Url.AbsolutePath);
+        Assert.EndsWith("/Error.aspx?errorKey=userConfigError", SignedIn(withoutDepartment).Url.PathAndQuery);
     }
 
     [Fact]

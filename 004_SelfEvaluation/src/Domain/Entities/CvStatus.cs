@@ -11,8 +11,9 @@ namespace SelfEvaluation.Domain.Entities
         Pending,
         Uploaded,
         UploadedIncomplete,
-        Available,
         PaperCV,
-        Invalid
+        Invalid,
+        // the pages' name ("CV Uploaded") for the file store's Uploaded: a stored CV that can be downloaded
+        Available = Uploaded
     }
 }
