@@ -5,7 +5,7 @@ namespace SelfEvaluation.Tests;
 /// <summary>Admin/ReminderTemplates: list, add, edit, delete.</summary>
 public class ReminderTemplateTests
 {
-    private static Page SaveTemplate(Browser browser, string path, string type, string active, string subject, string body) =>
+    internal static Page SaveTemplate(Browser browser, string path, string type, string active, string subject, string body) =>
         browser.Get(path).Submit("btnSaveTemplate", new() { ["ddlType"] = type, ["ddlActive"] = active, ["tbSubject"] = subject, ["tbBody"] = body });
 
     [Fact]
@@ -71,7 +71,8 @@ public class ReminderTemplateTests
 
 /// <summary>
 /// Admin/Reminders: in Production the Partners administration plugin sends one e-mail per user who needs a reminder
-/// (through EmailHelper to the SMTP stand-in, which writes each message into MAIL_DIR).
+/// (through EmailHelper to the SMTP stand-in, which writes each message into MAIL_DIR), with the active reminder
+/// template of its type, else its own text.
 /// </summary>
 [Trait("Run", "Production")]
 public class ReminderSendingTests
@@ -103,17 +104,29 @@ public class ReminderSendingTests
         Faculty(departmentId, evaluationId, $"done{tag}@example.org", 2, out _);
         var browser = new Browser();
         browser.SignIn("admin", "admin");
-
-        var result = browser.Get("Admin/Reminders/Reminders.aspx")
+        var subject = "Template " + tag;
+        ReminderTemplateTests.SaveTemplate(browser, "Admin/ReminderTemplates/AddOrEdit.aspx", "Submitter", "Yes", subject, "<p>Dear {USER_DISPLAY_NAME}, please submit.</p>");
+        var templateId = (int)Db.Scalar("SELECT Id FROM ReminderTemplates WHERE Subject = @subject", new { subject });
+        Page Send() => browser.Get("Admin/Reminders/Reminders.aspx")
             .Submit("btnSendReminders", new() { ["ddlDepartment"] = departmentId.ToString(), ["cbSubmitters"] = "on" });
+
+        var result = Send();
 
         var needs = MessagesTo($"needs{tag}@example.org");
         Assert.Single(needs);
-        Assert.Contains("Reminder: your faculty self-evaluation", needs[0]);
-        Assert.Contains(needsLogin, needs[0]);
+        Assert.Contains("Subject: " + subject, needs[0]);
+        Assert.Contains("Dear " + needsLogin + ", Test, please submit.", needs[0]);
         Assert.Empty(MessagesTo($"done{tag}@example.org"));
         Assert.Contains("These reminders could not be sent", result.Text);
         Assert.Contains(noAddressLogin, result.Text);
         Assert.Contains("MissingAddress", result.Text);
+
+        // without an active template of its type the plugin's own text is sent
+        ReminderTemplateTests.SaveTemplate(browser, $"Admin/ReminderTemplates/AddOrEdit.aspx?id={templateId}", "Submitter", "No", subject, "<p>unused</p>");
+        Send();
+
+        var second = MessagesTo($"needs{tag}@example.org").Single(m => !m.Contains(subject));
+        Assert.Contains("Reminder: your faculty self-evaluation", second);
+        Assert.Contains(needsLogin, second);
     }
 }

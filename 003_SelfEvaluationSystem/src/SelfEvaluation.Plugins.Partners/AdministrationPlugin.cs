@@ -274,6 +274,12 @@ namespace SelfEvaluation.Plugins.Partners
 
         #region -- Reminders --
 
+        /// <summary>The active reminder template of the type (Submitter or Reviewer), or null when none is active.</summary>
+        private static ReminderTemplate GetActiveReminderTemplate(string type)
+        {
+            return new ReminderTemplateRepository().GetAll().FirstOrDefault(t => t.Active && t.Type == type);
+        }
+
         public string GetReminderToSubmittersTemplate()
         {
             EmailTemplateRespository repo = new EmailTemplateRespository();
@@ -317,6 +323,12 @@ namespace SelfEvaluation.Plugins.Partners
             System.Reflection.Assembly thisExe = System.Reflection.Assembly.GetExecutingAssembly();
             System.IO.StreamReader reader = new System.IO.StreamReader(thisExe.GetManifestResourceStream("SelfEvaluation.Plugins.Partners.EmailText.SubmitterEmailSubject.txt"));
             string subject = reader.ReadToEnd();
+            ReminderTemplate reminderTemplate = GetActiveReminderTemplate("Submitter");
+            if (reminderTemplate != null)
+            {
+                subject = reminderTemplate.Subject;
+                bodyTemplate = reminderTemplate.Body;
+            }
 
             if (EnvironmentHelper.CurrentRuntimeEnvironment() == RuntimeEnvironment.Production)
             {
@@ -397,6 +409,12 @@ namespace SelfEvaluation.Plugins.Partners
             System.Reflection.Assembly thisExe = System.Reflection.Assembly.GetExecutingAssembly();
             System.IO.StreamReader reader = new System.IO.StreamReader(thisExe.GetManifestResourceStream("SelfEvaluation.Plugins.Partners.EmailText.ReviewerEmailSubject.txt"));
             string subject = reader.ReadToEnd();
+            ReminderTemplate reminderTemplate = GetActiveReminderTemplate("Reviewer");
+            if (reminderTemplate != null)
+            {
+                subject = reminderTemplate.Subject;
+                bodyTemplateText = reminderTemplate.Body;
+            }
 
             if (EnvironmentHelper.CurrentRuntimeEnvironment() == RuntimeEnvironment.Production)
             {
