@@ -60,6 +60,8 @@ public class ViewResponseTests
         var page = browser.Get($"ViewResponse.aspx?responseId={scenario.ResponseId}");
 
         Assert.Equal(System.Net.HttpStatusCode.OK, page.Status);
+        Assert.Equal("utf-8", page.Response.Content.Headers.ContentType.CharSet);
+        Assert.Contains("the faculty member’s contributions", page.Text);
         Assert.Contains(scenario.FacultyLogin, page.Find("lblUsername").InnerText);
         Assert.Contains("Associate Physician", page.Text);
         Assert.Contains("Your title", page.Text);
