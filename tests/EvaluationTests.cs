@@ -158,23 +158,56 @@ public class EvaluationTests
         var facultyId = Db.User(facultyLogin, "Faculty", departmentId: departmentId, primaryDelegateId: chairId);
         var admin = Admin();
         var json = new FormJson();
-        var evaluationId = CreateEvaluation(admin, departmentId, Year, "Full", json, Kinds.Select(k => json.New(k, Label(k))));
+        // "Save and preview" of a new evaluation saves it and shows the builder with the saved objects.
+        var preview = admin.Get("Evaluations/Build.aspx").Submit("btnPreviewForm", new()
+        {
+            ["ddlDepartment"] = departmentId.ToString(), ["ddlYear"] = Year.ToString(), ["ddlReviewType"] = "Full", ["ddlStatus"] = "Pending",
+            ["hfFormObjectsJson"] = FormJson.Posted(Kinds.Select(k => json.New(k, Label(k)))), ["hfLastFormScopeUniqueId"] = json.LastId.ToString()
+        });
+        Assert.Contains("Open the preview", preview.Text);
+        var evaluationId = Convert.ToInt32(Db.Scalar("SELECT Id FROM Evaluations WHERE DepartmentId = @departmentId", new { departmentId }));
 
         Assert.Equal(Kinds.Select(k => k + "Object"),
             Db.Rows("SELECT ObjectType FROM FormObjects WHERE EvaluationId = @evaluationId ORDER BY Position", new { evaluationId }).Select(r => (string)r["ObjectType"]));
 
+        // From that page: the 2x2 table grown to 3 rows (Save and preview), then by a column (Save).
+        var lastId = int.Parse(preview.Find("hfLastFormScopeUniqueId").GetAttributeValue("value", ""));
+        void Grow(List<JsonObject> objects, int rows, int columns)
+        {
+            var table = objects.Single(o => (string)o["objectType"] == "TableObject");
+            table["properties"]["rows"] = rows;
+            var titles = table["properties"]["columns"].AsArray();
+            while (titles.Count < columns) titles.Add(new JsonObject { ["id"] = titles.Count + 1, ["title"] = Label("Table") + " column " + (titles.Count + 1) });
+            var cells = table["fields"].AsArray();
+            while (cells.Count < rows * columns)
+                cells.Add(new JsonObject { ["id"] = -(++lastId), ["fieldType"] = "TextBoxField", ["key"] = "Field" + lastId, ["name"] = "Field" + lastId, ["position"] = cells.Count, ["properties"] = new JsonObject { ["width"] = 100, ["placeHolder"] = "" } });
+        }
+        List<int> CellIds() => Db.Rows("SELECT f.FieldId FROM FormFields f JOIN FormObjects o ON o.Id = f.ObjectId WHERE o.EvaluationId = @evaluationId AND o.ObjectType = 'TableObject' ORDER BY f.FieldId", new { evaluationId })
+            .Select(r => Convert.ToInt32(r["FieldId"])).ToList();
+        var savedCells = CellIds();
+        var objects = Loaded(preview);
+        Grow(objects, 3, 2);
+        preview = preview.Submit("btnPreviewForm", new() { ["hfFormObjectsJson"] = FormJson.Posted(objects), ["hfLastFormScopeUniqueId"] = lastId.ToString() });
+        Assert.Contains("Open the preview", preview.Text);
+        Assert.Equal(6, CellIds().Count);
+        Assert.Equal(savedCells, CellIds().Take(4));
+
         // Swap the single line text and the paragraph text, remove the e-mail address between them, activate.
-        var build = admin.Get("Evaluations/Build.aspx?evaluationId=" + evaluationId);
-        var objects = Loaded(build);
+        objects = Loaded(preview);
         (objects[0], objects[2]) = (objects[2], objects[0]);
         var removed = objects.Single(o => (string)o["objectType"] == "EmailAddressObject");
         objects.Remove(removed);
-        var saved = build.Submit("btnSaveForm", new()
+        Grow(objects, 3, 3);
+        var saved = preview.Submit("btnSaveForm", new()
         {
-            ["ddlStatus"] = "Active", ["hfFormObjectsJson"] = FormJson.Posted(objects),
+            ["ddlStatus"] = "Active", ["hfFormObjectsJson"] = FormJson.Posted(objects), ["hfLastFormScopeUniqueId"] = lastId.ToString(),
             ["hfDeletedFormObjectsJson"] = new JsonArray(JsonNode.Parse(removed.ToJsonString())).ToJsonString()
         });
         Assert.EndsWith("/Admin/Evaluations/List.aspx", saved.Url.AbsolutePath);
+        Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM Evaluations WHERE DepartmentId = @departmentId", new { departmentId })));
+        Assert.Equal(9, CellIds().Count);
+        Assert.Equal(savedCells, CellIds().Take(4));
+        Assert.Equal(9, Loaded(admin.Get("Evaluations/Build.aspx?evaluationId=" + evaluationId)).Single(o => (string)o["objectType"] == "TableObject")["fields"].AsArray().Count);
 
         var responseId = Db.Scalar("SELECT Id FROM Responses WHERE EvaluationId = @evaluationId AND UserId = @facultyId", new { evaluationId, facultyId });
         Assert.NotNull(responseId);
@@ -188,6 +221,7 @@ public class EvaluationTests
         Assert.DoesNotContain(-1, positions);
         Assert.Equal(positions.OrderBy(p => p), positions);
         Assert.DoesNotContain(Label("EmailAddress"), form);
+        Assert.Contains(Label("Table") + " column 3", form);
     }
 
     [Fact]

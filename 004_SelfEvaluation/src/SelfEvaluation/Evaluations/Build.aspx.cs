@@ -49,6 +49,7 @@ namespace SelfEvaluation.Evaluations
             if (loginUser == null)
                 Response.Redirect(String.Format("~/Login.aspx?redirect={0}", Request.Url.PathAndQuery)); // returns user to login page on->login redirect to target page
 
+            evaluationId = evaluationId ?? Request.Form[hfFormId.UniqueID].ToNullableInt(); // saved by "Save and preview"
             if (evaluationId != null)
             {
                 var evaluationRepository = new EvaluationRepository();
@@ -131,7 +132,7 @@ namespace SelfEvaluation.Evaluations
 
         protected void LoadForm()
         {
-            hfFormId.Value = evaluationId.Value.ToString();
+            hfFormId.Value = evaluation.Id.ToString();
             hfFormObjectsJson.Value = JsonHelper.Serialize(
                 evaluation.FormObjects.OrderBy(x => x.Position)
             );
@@ -645,6 +646,11 @@ namespace SelfEvaluation.Evaluations
                 foreach (TextBoxField dirtyField in (dirtyObject as TableObject).Fields)
                 {
                     TextBoxField existingField = (formObject as TableObject).Fields.FirstOrDefault(x => x.Id == dirtyField.Id);
+                    if (existingField == null)
+                    {
+                        existingField = dirtyField; // a cell added to a saved table: its temporary ID is reset below
+                        (formObject as TableObject).Fields.Add(existingField);
+                    };
                     existingField.Id = existingField.Id < 0 ? 0 : existingField.Id;
                     existingField.FormObject = formObject;
 
