@@ -48,5 +48,14 @@ public class SignInTests
 
         Assert.EndsWith("/Login.aspx", afterLogout.Url.AbsolutePath);
         Assert.EndsWith("/Login.aspx", adminHome.Url.AbsolutePath);
+
+        // Signed in through OpenID Connect: the OWIN stand-in's cookie alone.
+        var withCookie = new Browser();
+        withCookie.Cookies.Add(Browser.Site, new System.Net.Cookie("OwinStandIn.User", "admin"));
+        Assert.EndsWith("/Admin/Home.aspx", withCookie.Get("Account/Login").Url.AbsolutePath);
+
+        Assert.EndsWith("/Login.aspx", withCookie.Get("Logout.aspx").Url.AbsolutePath);
+        Assert.EndsWith("/Login.aspx", withCookie.Get("Admin/Home.aspx").Url.AbsolutePath);
+        Assert.EndsWith("/Admin/Home.aspx", withCookie.SignIn("admin").Url.AbsolutePath);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 
 namespace SelfEvaluation
 {
@@ -8,6 +9,8 @@ namespace SelfEvaluation
         {
             Session.Remove("UserLogin");
             Session.Remove("AlterEgoLogin");
+            if (User.Identity.IsAuthenticated)
+                new HttpContextWrapper(Context).GetOwinContext().Authentication.SignOut("Cookies", "OpenIdConnect"); // sign out of the okta session
             Response.Redirect("~/Login.aspx");
         }
     }
