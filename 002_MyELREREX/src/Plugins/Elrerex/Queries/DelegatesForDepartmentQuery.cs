@@ -56,10 +56,10 @@ namespace SelfEvaluation.Plugins.Elrerex.Queries
                 delegateUser.FirstName = Reader["FirstName"].ToString();
                 delegateUser.LastName = Reader["LastName"].ToString();
                 delegateUser.Email = Reader["Email"].ToString();
-                delegateUser.Department = new Department { Id = SelfEvaluation.Helpers.DBValue.ToNullableInt(Reader["DepartmentId"]).Value };
-                delegateUser.PrimaryDivision = new Division { Id = SelfEvaluation.Helpers.DBValue.ToNullableInt(Reader["PrimaryDivisionId"]).Value };
-                delegateUser.PrimaryDelegate = new User { Id = SelfEvaluation.Helpers.DBValue.ToNullableInt(Reader["PrimaryDelegateId"]).Value };
-                delegateUser.SecondaryDivision = new Division { Id = SelfEvaluation.Helpers.DBValue.ToNullableInt(Reader["SecondaryDivisionId"]).Value };
+                delegateUser.Department = new Department { Id = SelfEvaluation.Helpers.DBValue.ToNullableInt(Reader["DepartmentId"]).GetValueOrDefault() };
+                delegateUser.PrimaryDivision = new Division { Id = SelfEvaluation.Helpers.DBValue.ToNullableInt(Reader["PrimaryDivisionId"]).GetValueOrDefault() };
+                delegateUser.PrimaryDelegate = new User { Id = SelfEvaluation.Helpers.DBValue.ToNullableInt(Reader["PrimaryDelegateId"]).GetValueOrDefault() };
+                delegateUser.SecondaryDivision = new Division { Id = SelfEvaluation.Helpers.DBValue.ToNullableInt(Reader["SecondaryDivisionId"]).GetValueOrDefault() };
                 delegateUser.UserType = Reader["UserType"].ToString();
 	            delegateUser.ElrerexTitle = Reader["ElrerexTitle"].ToString();
                 delegateUser.HospitalEffectiveDate = DBValue.ToNullableDateTime(Reader["HospitalEffectiveDate"]);
