@@ -42,9 +42,8 @@ namespace SelfEvaluation.Plugins.Partners.Queries
             command.CommandText = builder.ToString();
             command.Parameters.Add("@departmentId", SqlDbType.Int).Value = _departmentId;
 
-            SqlDataReader reader = command.ExecuteReader();
             var list = new List<User>();
-
+            using (SqlDataReader reader = command.ExecuteReader())
             while (reader.Read())
             {
                 var item = new User();
@@ -55,16 +54,16 @@ namespace SelfEvaluation.Plugins.Partners.Queries
                 item.Email = reader["Email"].ToString();
 
                 item.Department = new Department();
-                item.Department.Id = DBValue.ToNullableInt(reader["DepartmentId"]).Value;
+                item.Department.Id = DBValue.ToNullableInt(reader["DepartmentId"]).GetValueOrDefault();
 
                 item.PrimaryDivision = new Division();
-                item.PrimaryDivision.Id = DBValue.ToNullableInt(reader["PrimaryDivisionId"]).Value;
+                item.PrimaryDivision.Id = DBValue.ToNullableInt(reader["PrimaryDivisionId"]).GetValueOrDefault();
 
                 item.PrimaryDelegate = new User();
-                item.PrimaryDelegate.Id = DBValue.ToNullableInt(reader["PrimaryDelegateId"]).Value;
+                item.PrimaryDelegate.Id = DBValue.ToNullableInt(reader["PrimaryDelegateId"]).GetValueOrDefault();
 
                 item.SecondaryDivision = new Division();
-                item.SecondaryDivision.Id = DBValue.ToNullableInt(reader["SecondaryDivisionId"]).Value;
+                item.SecondaryDivision.Id = DBValue.ToNullableInt(reader["SecondaryDivisionId"]).GetValueOrDefault();
                 item.UserType = reader["UserType"].ToString();
 
                 item.ElrerexTitle = reader["ElrerexTitle"].ToString();
