@@ -120,7 +120,8 @@ namespace SelfEvaluation.Plugins.Partners
                         if (response.WorkflowPosition > step.Position)
                         {
                             WorkflowStep newUserStep = steps.FirstOrDefault(x => x.StepUser.Id == userBeingChanged.Id);
-                            WorkflowStep newStep = steps.FirstOrDefault(x => x.Position > newUserStep.Position && !x.StepUser.ExcludeFromWorkflow);
+                            WorkflowStep newStep = newUserStep == null ? null : steps.FirstOrDefault(x => x.Position > newUserStep.Position && !x.StepUser.ExcludeFromWorkflow);
+                            if (newStep == null) continue;
                             response.WorkflowPosition = newStep.Position;
                             responseRepo.Save(response);
 
@@ -159,7 +160,7 @@ namespace SelfEvaluation.Plugins.Partners
                         bool needsReassignment = (subordinates.Exists(userToCheck => userToCheck.Id == activeTask.ToUser.Id) == false);
                         if (needsReassignment)
                         {
-                            int i = superiors.FindIndex(x => x.Id == user.Id);
+                            int i = superiors.FindIndex(x => x.Id == userBeingChanged.Id);
                             int n = i >= 0 ? i + 1 : superiors.Count;
                             while (n < superiors.Count && superiors[n].ExcludeFromWorkflow == true) n++;
                             if (n < superiors.Count) CommandExecutor.Execute(new ReassignActiveWorkflowTaskForResponseCommand(response.Id, userMakingChange.Id, superiors[n].Id));
@@ -205,7 +206,7 @@ namespace SelfEvaluation.Plugins.Partners
             {
                 //Create new responses as necessary
                 EvaluationRepository evalRepo = new EvaluationRepository();
-                List<Evaluation> evaluations = evalRepo.EvaluationsForDepartment(user.Department.Id);
+                List<Evaluation> evaluations = user.Department != null ? evalRepo.EvaluationsForDepartment(user.Department.Id) : new List<Evaluation>();
                 foreach (Evaluation evaluation in evaluations)
                 {
                     if (user.WorkflowSteps.Count > 1 && user.EvaluationRequired == "Yes" && evaluation.Status == "Active")
