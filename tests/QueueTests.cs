@@ -185,6 +185,15 @@ public class QueueTests
         Assert.Equal(3, ResponseRow(chain.Response)["WorkflowPosition"]);
         Assert.DoesNotContain(chain.Faculty, Filter(after, "Action Required").Text);
         Assert.Contains(chain.Faculty, Queue(chain.Chief, "Action Required").Text);
+
+        // a next step user excluded from the workflow is passed over: here the response is completed
+        var excluded = Chain(2);
+        Assessment(excluded.Response, excluded.DelegateId);
+        Db.Execute("UPDATE Users SET ExcludeFromWorkflow = 1 WHERE Login = @chief", new { chief = excluded.Chief });
+        queue = Queue(excluded.Delegate, "Action Required");
+        queue.Submit("btnApprove", new() { [RowControl(queue, excluded.Response, "cbSelect")] = "on" });
+
+        Assert.Equal("Completed", ResponseRow(excluded.Response)["Status"]);
     }
 
     [Fact]

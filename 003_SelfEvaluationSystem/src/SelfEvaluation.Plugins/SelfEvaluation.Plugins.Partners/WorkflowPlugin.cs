@@ -39,7 +39,7 @@ namespace SelfEvaluation.Plugins.Partners
                 else
                     workflowStep = workflowSteps.FirstOrDefault(x => x.StepUser.Id == user.Id);
 
-                if (workflowStep.Position == responseStep.Position - 1)
+                if (workflowStep != null && responseStep != null && workflowStep.Position == responseStep.Position - 1)
                 {
                     var workflowAction = BuildWorkflowAction(response, user, user, "Recall Response");
                     workflowActionRepository.Save(workflowAction);
@@ -138,11 +138,11 @@ namespace SelfEvaluation.Plugins.Partners
 
                 var workflowSteps = workflowStepRepository.GetWorkflowStepsForResponse(response.User.Id, response.ResponseType);
                 var responseStep = workflowSteps.FirstOrDefault(x => x.Position == response.WorkflowPosition);
-                var nextStep = workflowSteps.FirstOrDefault(x => x.Position == response.WorkflowPosition + 1);
+                var nextStep = workflowSteps.FirstOrDefault(x => x.Position > response.WorkflowPosition && x.StepUser.ExcludeFromWorkflow == false);
 
                 // get the faculty comment that has not been responsed to
                 var comments = commentRepository.CommentsForResponse(response.Id, CommentDirection.FacultyToSupervisor);
-                var comment = comments.FirstOrDefault(x => x.User.Id == responseStep.StepUser.Id);
+                var comment = responseStep == null ? null : comments.FirstOrDefault(x => x.User.Id == responseStep.StepUser.Id);
 
                 // if there is a comment and not reponse to it
                 if (comment != null && comment.Revisions.FirstOrDefault().Status == CommentStatus.Pending)
