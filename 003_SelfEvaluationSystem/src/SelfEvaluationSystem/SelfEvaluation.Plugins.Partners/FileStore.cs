@@ -21,8 +21,7 @@ namespace SelfEvaluation.Plugins.Partners
         /// </returns>
         public bool FileExists(UploadedFileInfo fileInfo)
         {
-            HttpServerUtility server = HttpContext.Current.Server;
-            return File.Exists(server.MapPath(fileInfo.Url));
+            return !string.IsNullOrEmpty(fileInfo.FileName);
         }
 
         /// <summary>
