@@ -153,7 +153,7 @@ namespace SelfEvaluation.Plugins.Partners.Queries
             foreach (DataRow dr in dtDepartments.Rows)
             {
                 int departmentId = Convert.ToInt32(dr["Id"]);
-                DataRow[] departmentDivisions = dtDivisions.Select(string.Format("DepartmentId = {0}", departmentId));
+                DataRow[] departmentDivisions = dtDivisions.Columns.Count == 0 ? new DataRow[0] : dtDivisions.Select(string.Format("DepartmentId = {0}", departmentId));
 
                 if (departmentDivisions.Length == 0)
                 {
