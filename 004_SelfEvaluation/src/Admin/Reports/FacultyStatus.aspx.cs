@@ -108,7 +108,7 @@ namespace SelfEvaluation.Admin.Reports
         protected void btnRun_Click(object sender, EventArgs e)
         {
             IAdministrationPlugin plugin = PluginLoader.GetAdministrationPlugin();
-            var data = plugin.GetWorkflowProgressReportItems(currentUser, selectedDepartmentId, selectedDivisionId, null, ddlReviewType.SelectedValue, false, selectedYear.Value);
+            var data = plugin.GetWorkflowProgressReportItems(currentUser, selectedDepartmentId, selectedDivisionId, selectedSubdivisionId, ddlReviewType.SelectedValue, false, selectedYear.Value);
             var selectedStatus = ddlStatus.SelectedValue;
             var filtered = data.Where(r => selectedStatus == "All" || r.Position == selectedStatus).ToList();
 
@@ -234,7 +234,7 @@ namespace SelfEvaluation.Admin.Reports
             {
                 foreach (var division in divisions)
                 {
-                    if (assignments.Count(x => x.Division.Id == division.Id) > 0)
+                    if (assignments.Count(x => x.Division != null && x.Division.Id == division.Id) > 0)
                     {
                         ddlDivision.Items.Add(new System.Web.UI.WebControls.ListItem(division.Name, division.Id.ToString()));
                     }
@@ -254,7 +254,7 @@ namespace SelfEvaluation.Admin.Reports
         {
             ddlSubdivision.Items.Clear();
 
-            if (currentUser.UserType == "System Administrator" || assignments.Count(x => x.Department.Id == selectedDepartmentId && selectedDepartmentId.HasValue && x.Division == null) > 0 || assignments.Count(x => x.Division.Id == selectedDivisionId && selectedDivisionId.HasValue && x.Subdivision == null) > 0)
+            if (currentUser.UserType == "System Administrator" || assignments.Count(x => x.Department.Id == selectedDepartmentId && selectedDepartmentId.HasValue && x.Division == null) > 0 || assignments.Count(x => x.Division != null && x.Division.Id == selectedDivisionId && selectedDivisionId.HasValue && x.Subdivision == null) > 0)
             {
                 if (subdivisions.Count > 0)
                     ddlSubdivision.Items.Add(new System.Web.UI.WebControls.ListItem("Any", string.Empty));
@@ -268,7 +268,7 @@ namespace SelfEvaluation.Admin.Reports
             {
                 foreach (var subdivision in subdivisions)
                 {
-                    if (assignments.Count(x => x.Subdivision.Id == subdivision.Id) > 0)
+                    if (assignments.Count(x => x.Subdivision != null && x.Subdivision.Id == subdivision.Id) > 0)
                     {
                         ddlSubdivision.Items.Add(new System.Web.UI.WebControls.ListItem(subdivision.Name, subdivision.Id.ToString()));
                     }
