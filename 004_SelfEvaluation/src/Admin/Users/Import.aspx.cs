@@ -162,6 +162,8 @@ namespace SelfEvaluation.Admin.Users
                                 if (row.Cell(column).TryGetValue(out parsedString) && parsedString.IsNotNullOrEmpty())
                                 {
                                     var stepUser = userRepository.GetByLogin(parsedString);
+                                    if (stepUser == null)
+                                        continue;
                                     user.WorkflowSteps.Add(new WorkflowStep() { WorkflowType = "Primary", WorkflowUser = user, StepUser = stepUser, Position = workflowStepCounter });
                                     workflowStepCounter++;
                                 }
