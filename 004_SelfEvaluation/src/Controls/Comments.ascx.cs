@@ -126,7 +126,8 @@ namespace SelfEvaluation.Controls
             {
                 var responseStep = responseWorkflow.FirstOrDefault(x => x.Position == Response.WorkflowPosition);
 
-                userWhoCreated = CurrentUser.Aliases.FirstOrDefault(x => x.Id == responseStep.StepUser.Id);
+                if (responseStep != null)
+                    userWhoCreated = CurrentUser.Aliases.FirstOrDefault(x => x.Id == responseStep.StepUser.Id);
 
                 if (userWhoCreated == null)
                 {
