@@ -31,7 +31,7 @@ namespace SelfEvaluation.Controls
 
         protected override void OnInit(EventArgs e)
         {
-            string[] splits = Question.QuestionText.Split(new string[] { "{0}" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] splits = Question.QuestionText.Split(new string[] { "{0}" }, StringSplitOptions.None);
             if (Mode == QuestionMode.Edit)
             {
                 ltrEditModeQuestionBefore.Text = splits[0];
