@@ -51,7 +51,7 @@ namespace SelfEvaluation.Domain.Commands
             
             command.CommandText = sql.ToString();
             command.Parameters.Add("@responseId", SqlDbType.Int).Value = _responseId;
-            SqlDataReader reader = command.ExecuteReader();
+            command.ExecuteNonQuery();
         }
     }
 }
