@@ -41,9 +41,9 @@ namespace SelfEvaluation.Domain.Queries
 				user.Email = reader["Email"].ToString();
 
 				user.Department = new Department { Id = DBValue.ToNullableInt(reader["DepartmentId"]).Value };
-				user.PrimaryDivision = new Division { Id = DBValue.ToNullableInt(reader["PrimaryDivisionId"]).Value };
-				user.PrimaryDelegate = new User { Id = DBValue.ToNullableInt(reader["PrimaryDelegateId"]).Value };
-				user.SecondaryDivision = new Division { Id = DBValue.ToNullableInt(reader["SecondaryDivisionId"]).Value };
+				user.PrimaryDivision = (reader["PrimaryDivisionId"] == DBNull.Value) ? null : new Division { Id = DBValue.ToNullableInt(reader["PrimaryDivisionId"]).Value };
+				user.PrimaryDelegate = (reader["PrimaryDelegateId"] == DBNull.Value) ? null : new User { Id = DBValue.ToNullableInt(reader["PrimaryDelegateId"]).Value };
+				user.SecondaryDivision = (reader["SecondaryDivisionId"] == DBNull.Value) ? null : new Division { Id = DBValue.ToNullableInt(reader["SecondaryDivisionId"]).Value };
 
 				user.UserType = reader["UserType"].ToString();
 				user.ExcludeFromWorkflow = DBValue.ToBool(reader["ExcludeFromWorkflow"]);
