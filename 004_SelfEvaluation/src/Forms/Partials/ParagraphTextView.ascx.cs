@@ -55,6 +55,7 @@ namespace SelfEvaluation.Forms.Partials
                 if (this.SubmittedValue != null)
                 {
                     Literal ltrText = new Literal();
+                    ltrText.Mode = LiteralMode.Encode;
                     ltrText.Text = this.SubmittedValue.StringValue;
                     paragraph.Controls.Add(ltrText);
                 }
