@@ -97,7 +97,7 @@ namespace SelfEvaluation.Forms.Partials
                         if (value != null)
                         {
                             Literal ltr = new Literal();
-                            ltr.Text = value.StringValue;
+                            ltr.Text = HttpUtility.HtmlEncode(value.StringValue);
                             this.phFields.Controls.Add(ltr);
                         }
                     }
