@@ -18,6 +18,10 @@ namespace SelfEvaluation.HttpActions
             CommentRepository commentRepository = new CommentRepository();
             CommentRevisionRepository commentRevisionRepository = new CommentRevisionRepository();
             Comment comment = commentRepository.GetById(dto.Id);
+            if (comment.User.Id != loginUser.Id && !loginUser.Aliases.Exists(x => x.Id == comment.User.Id))
+            {
+                throw new HttpException(403, "Forbidden");
+            }
             CommentRevision revision = new CommentRevision();
 
             using (UnitOfWork unitOfWork = UnitOfWork.Start())
