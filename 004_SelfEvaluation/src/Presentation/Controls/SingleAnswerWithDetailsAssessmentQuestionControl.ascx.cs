@@ -23,13 +23,13 @@ namespace SelfEvaluation.Controls
 
         protected override void OnInit(System.EventArgs e)
         {
-            var contentParts = this.Question.QuestionText.Split(new[] {"{0}"}, System.StringSplitOptions.RemoveEmptyEntries);
+            var contentParts = this.Question.QuestionText.Split(new[] {"{0}"}, System.StringSplitOptions.None);
             var responseValues = _answer != null ? JsonConvert.DeserializeObject<List<string>>(_answer) : new List<string>();
             
             if (this.Mode == QuestionMode.Edit)
             {
                 this.ltrEditModeQuestionBefore.Text = contentParts[0];
-                this.ltrEditModeQuestionAfter.Text = contentParts[1];
+                this.ltrEditModeQuestionAfter.Text = contentParts.Length > 1 ? contentParts[1] : string.Empty;
 
                 foreach (var choice in this.Question.Choices)
                 {
@@ -51,7 +51,7 @@ namespace SelfEvaluation.Controls
             else
             {
                 this.ltrViewModeQuestionBefore.Text = contentParts[0];
-                this.ltrViewModeQuestionAfter.Text = contentParts[1];
+                this.ltrViewModeQuestionAfter.Text = contentParts.Length > 1 ? contentParts[1] : string.Empty;
 
                 if (responseValues.Count >= 1)
                 {
