@@ -100,6 +100,10 @@ public class FacultyTests
         Assert.Equal(editing.Form.Choice["Professor"], Convert.ToInt32(editing.Value("DropDown", "ChoiceId")));
         Assert.Equal("Clinical", editing.Value("Checkbox2"));
         Assert.DoesNotContain(editing.Values(), v => Convert.ToInt32(v["FieldId"]) == editing.Form.Field["Checkbox1"]);
+
+        // an answer whose choice is deactivated afterwards is still offered and chosen
+        Db.Execute("UPDATE Choices SET Active = 0 WHERE ChoiceId = @id", new { id = editing.Form.Choice["Professor"] });
+        Assert.Equal(editing.Form.Choice["Professor"].ToString(), editing.Edit().Find(editing.Field("DropDown")).SelectSingleNode("option[@selected]").GetAttributeValue("value", null));
     }
 
     [Fact]

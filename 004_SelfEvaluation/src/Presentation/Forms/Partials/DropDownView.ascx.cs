@@ -82,7 +82,7 @@ namespace SelfEvaluation.Forms.Partials
                 dropdown.ID = "Field" + this.ViewModel.Field.Id;
                 dropdown.Style.Add("width", this.ViewModel.Field.Properties.Width.ToString() + "px");
 
-                foreach (var choice in this.ViewModel.Field.Choices.Where(c => c.Active))
+                foreach (var choice in this.ViewModel.Field.Choices.Where(c => c.Active || (SubmittedValue != null && SubmittedValue.Choice != null && c.Id == SubmittedValue.Choice.Id)))
                 {
                     dropdown.Items.Add(new ListItem(choice.Text, choice.Id.ToString()));
                 }
