@@ -6,7 +6,11 @@ namespace SelfEvaluation.Domain
 {
     public class UnitOfWork : IDisposable
     {
-        private static UnitOfWork currentUnitOfWork = null;
+        private static UnitOfWork currentUnitOfWork
+        {
+            get { return (UnitOfWork)HttpContext.Current.Items["UnitOfWork"]; }
+            set { HttpContext.Current.Items["UnitOfWork"] = value; }
+        }
         public static UnitOfWork Current
         {
             get { return currentUnitOfWork; }
