@@ -98,12 +98,15 @@ namespace SelfEvaluation.Admin.Reports
                 else
                 {
                     ddlSubdivision.Items.Clear();
+                    selectedSubdivisionId = null;
                 }
             }
             else
             {
                 ddlDivision.Items.Clear();
                 ddlSubdivision.Items.Clear();
+                selectedDivisionId = null;
+                selectedSubdivisionId = null;
             }
         }
 
@@ -341,9 +344,9 @@ namespace SelfEvaluation.Admin.Reports
             var nameCell = new TableCell();
 
             if (item.MeetingDate.HasValue)
-                nameCell.Text = item.UserDisplayName + " (" + item.MeetingDate.Value.ToString("MM/dd/yyyy") + ")";
+                nameCell.Text = Server.HtmlEncode(item.UserDisplayName) + " (" + item.MeetingDate.Value.ToString("MM/dd/yyyy") + ")";
             else
-                nameCell.Text = item.UserDisplayName;
+                nameCell.Text = Server.HtmlEncode(item.UserDisplayName);
 
             row.Cells.Add(nameCell);
 
