@@ -135,7 +135,7 @@ namespace SelfEvaluation.Admin.Reports
             cell1.Text = label;
             row.Cells.Add(cell1);
             TableCell cell2 = new TableCell();
-            cell2.Text = value;
+            cell2.Text = HttpUtility.HtmlEncode(value);
             row.Cells.Add(cell2);
             return row;
         }
