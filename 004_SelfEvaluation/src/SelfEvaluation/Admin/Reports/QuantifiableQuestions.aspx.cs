@@ -272,6 +272,9 @@ namespace SelfEvaluation.Admin.Reports
             string[] ids = hfExportIds.Value.Split(',');
             List<int?> selectedIds = ids.Select(x => x.ToNullableInt()).ToList();
 
+            IAdministrationPlugin plugin = PluginLoader.GetAdministrationPlugin();
+            List<int?> allowedIds = plugin.GetQuantifiableQuestionsReportItems(currentUser, selectedDepartmentId.Value, selectedDivisionId, selectedSubdivisionId, excludeSecondary, selectedFormObjectIds).Select(x => x.ResponseId).ToList();
+
             Response.Clear();
             Response.Buffer = true;
             Response.ContentEncoding = Encoding.UTF8;
@@ -284,7 +287,7 @@ namespace SelfEvaluation.Admin.Reports
                 {
                     zipOutputStream.SetLevel(3);
 
-                    foreach (int? responseId in selectedIds)
+                    foreach (int? responseId in selectedIds.Where(x => allowedIds.Contains(x)))
                     {
                         ResponseRepository responseRepository = new ResponseRepository();
                         Response response = responseRepository.GetById(responseId.Value);
@@ -556,10 +559,10 @@ namespace SelfEvaluation.Admin.Reports
                 CheckboxField checkboxField = formField as CheckboxField;
                 table.Rows.Add(GetTableHeaderRow("Subdivision", subdivision.Division.Name, level));
 
-                int unitCount = items.Where(x => x.SubdivisionId == subdivision.Id && x.FieldId == formField.Id).Count();
+                int unitCount = items.Where(x => x.SubdivisionId == subdivision.Id && x.FieldId == formField.Id && x.AnswerBool == true).Count();
                 double unitPercent = 0;
 
-                int parentCount = items.Where(x => x.DivisionId == subdivision.Division.Id && x.FieldId == formField.Id).Count();
+                int parentCount = items.Where(x => x.DivisionId == subdivision.Division.Id && x.FieldId == formField.Id && x.AnswerBool == true).Count();
                 double parentPercent = 0;
 
                 QuantifiableQuestionsReportItem item = items.FirstOrDefault(x => x.SubdivisionId == subdivision.Id && x.FieldId == formField.Id);
