@@ -103,12 +103,15 @@ namespace SelfEvaluation.Admin.Reports
                 else
                 {
                     ddlSubdivision.Items.Clear();
+                    selectedSubdivisionId = null;
                 }
             }
             else
             {
                 ddlDivision.Items.Clear();
                 ddlSubdivision.Items.Clear();
+                selectedDivisionId = null;
+                selectedSubdivisionId = null;
             }
         }
 
@@ -135,7 +138,7 @@ namespace SelfEvaluation.Admin.Reports
             var userCounts = administrationPlugin.GetWorkflowProgressReportItems(currentUser, selectedDepartmentId, selectedDivisionId, null, ddlReviewType.SelectedValue, excludeSecondary, selectedYear.Value);
 
             var selectedIds = hfExportIds.Value.Split(',').Select(x => x.ToNullableInt()).ToList();
-            userCounts = userCounts.Where(r => selectedIds.Contains(r.ResponseId.Value)).ToList();
+            userCounts = userCounts.Where(r => r.ResponseId.HasValue && selectedIds.Contains(r.ResponseId.Value)).ToList();
             
             var excelFile = new XLWorkbook();
             var worksheet = excelFile.Worksheets.Add("Responses");
@@ -212,6 +215,12 @@ namespace SelfEvaluation.Admin.Reports
         protected void btnExportCVs_Click(object sender, EventArgs e)
         {
             var selectedIds = hfExportIds.Value.Split(',').Select(x => x.ToNullableInt()).Where(x => x.HasValue).ToList();
+
+            bool excludeSecondary = ddlExcludeSecondary.SelectedValue == "Yes";
+            var administrationPlugin = PluginLoader.GetAdministrationPlugin();
+            var allowedIds = administrationPlugin.GetWorkflowProgressReportItems(currentUser, selectedDepartmentId, selectedDivisionId, null, ddlReviewType.SelectedValue, excludeSecondary, selectedYear.Value)
+                .Where(r => r.ResponseId.HasValue).Select(r => r.ResponseId.Value).ToList();
+            selectedIds = selectedIds.Where(x => allowedIds.Contains(x.Value)).ToList();
 
             Response.Clear();
             Response.Buffer = true;
@@ -609,7 +618,7 @@ namespace SelfEvaluation.Admin.Reports
             {
                 foreach (var division in divisions)
                 {
-                    if (assignments.Count(x => x.Division.Id == division.Id) > 0)
+                    if (assignments.Count(x => x.Division != null && x.Division.Id == division.Id) > 0)
                     {
                         ddlDivision.Items.Add(new ListItem(division.Name, division.Id.ToString()));
                     }
@@ -630,7 +639,7 @@ namespace SelfEvaluation.Admin.Reports
         {
             ddlSubdivision.Items.Clear();
 
-            if (currentUser.UserType == "System Administrator" || assignments.Count(x => x.Department.Id == selectedDepartmentId && x.Division == null) > 0 || assignments.Count(x => x.Division.Id == selectedDivisionId && x.Subdivision == null) > 0)
+            if (currentUser.UserType == "System Administrator" || assignments.Count(x => x.Department.Id == selectedDepartmentId && x.Division == null) > 0 || assignments.Count(x => x.Division != null && x.Division.Id == selectedDivisionId && x.Subdivision == null) > 0)
             {
                 if (subdivisions.Count > 0)
                     ddlSubdivision.Items.Add(new ListItem("Any", string.Empty));
@@ -644,7 +653,7 @@ namespace SelfEvaluation.Admin.Reports
             {
                 foreach (var subdivision in subdivisions)
                 {
-                    if (assignments.Count(x => x.Subdivision.Id == subdivision.Id) > 0)
+                    if (assignments.Count(x => x.Subdivision != null && x.Subdivision.Id == subdivision.Id) > 0)
                     {
                         ddlSubdivision.Items.Add(new ListItem(subdivision.Name, subdivision.Id.ToString()));
                     }
