@@ -153,7 +153,12 @@ namespace SelfEvaluation.Admin.Users
 
             List<String> errorMessages = new List<string>();
 
-            if (this.UserIsDelegate(user.Id))
+            if (!this.CanManageUser(user))
+            {
+                errorMessages.Add("You are not permitted to delete this user.");
+                this.FlashErrors(this.pnlFlash, errorMessages);
+            }
+            else if (this.UserIsDelegate(user.Id))
             {
                 errorMessages.Add("The user you are trying to delete is configured as the delegate to one or more users. Reassign all of the subordinate users to different delegates before deleting this user.");
                 this.FlashErrors(this.pnlFlash, errorMessages);
@@ -244,6 +249,16 @@ namespace SelfEvaluation.Admin.Users
                 this.hlExport.NavigateUrl = "~/Admin/Users/Export.aspx?departmentId=" + this.selectedDepartmentId;
             else
                 this.hlExport.NavigateUrl = "~/Admin/Users/Export.aspx";
+        }
+
+        private bool CanManageUser(User user)
+        {
+            if (this.currentUser.UserType == "System Administrator")
+                return true;
+            if (this.selectedDepartmentId == null)
+                return false;
+            UserRepository userRepository = new UserRepository();
+            return userRepository.GetAll(this.selectedDepartmentId, this.selectedDivisionId, this.selectedSubdivisionId, null).Any(x => x.Id == user.Id);
         }
 
         private bool UserIsDelegate(int userId)
