@@ -410,7 +410,7 @@ namespace SelfEvaluation
 				tmp.Value = item.Value.Id.ToString();
 				if (item.IsDefault) { tmp.Selected = true; }
 				this.ddlMoveNextTop.Items.Add(tmp);
-				this.ddlMoveNextBottom.Items.Add(tmp);
+				this.ddlMoveNextBottom.Items.Add(new ListItem(tmp.Text, tmp.Value) { Selected = tmp.Selected });
 			}
 		}
 
@@ -430,7 +430,7 @@ namespace SelfEvaluation
 				tmp.Value = item.Value.Id.ToString();
 				if (item.IsDefault) { tmp.Selected = true; }
 				this.ddlMovePreviousTop.Items.Add(tmp);
-				this.ddlMovePreviousBottom.Items.Add(tmp);
+				this.ddlMovePreviousBottom.Items.Add(new ListItem(tmp.Text, tmp.Value) { Selected = tmp.Selected });
 			}
 		}
 
