@@ -101,7 +101,7 @@ namespace SelfEvaluation.Domain.Entities
                     sql.Append("    ResponseValues ");
                     sql.Append("WHERE ");
                     sql.Append("    FormObjectId = " + currFormObject.Id + " ");
-                    sql.Append("    AND FieldId NOT IN (" + string.Join(",", chkFieldCSV.ToArray()) + ") ");
+                    sql.Append(chkFieldCSV.Count > 0 ? "    AND FieldId NOT IN (" + string.Join(",", chkFieldCSV.ToArray()) + ") " : "    AND FieldId IS NOT NULL ");
 
                     foreach (var field in chkObject.Fields)
                     {
@@ -125,7 +125,7 @@ namespace SelfEvaluation.Domain.Entities
                     sql.Append("    ResponseValues ");
                     sql.Append("WHERE ");
                     sql.Append("    FormObjectId = " + currFormObject.Id + " ");
-                    sql.Append("    AND FieldId NOT IN (" + string.Join(",", tblFieldCSV.ToArray()) + ") ");
+                    sql.Append(tblFieldCSV.Count > 0 ? "    AND FieldId NOT IN (" + string.Join(",", tblFieldCSV.ToArray()) + ") " : "    AND FieldId IS NOT NULL ");
                 }
                 else if (currFormObject is DropDownObject)
                 {
@@ -135,7 +135,7 @@ namespace SelfEvaluation.Domain.Entities
                     sql.Append("    ResponseValues ");
                     sql.Append("WHERE ");
                     sql.Append("    FormObjectId = " + currFormObject.Id + " ");
-                    sql.Append("    AND IntValue NOT IN (" + string.Join(",", dropDownFieldCSV.ToArray()) + ") ");
+                    sql.Append(dropDownFieldCSV.Count > 0 ? "    AND IntValue NOT IN (" + string.Join(",", dropDownFieldCSV.ToArray()) + ") " : "    AND IntValue IS NOT NULL ");
 
                     foreach (var choice in dropDownObject.Field.Choices)
                     {
