@@ -49,7 +49,7 @@ namespace SelfEvaluation.Domain.Queries
                 user.Department = new Department { Id = DBValue.ToNullableInt(reader["DepartmentId"]).Value };
                 user.PrimaryDivision = new Division { Id = DBValue.ToNullableInt(reader["PrimaryDivisionId"]).Value };
                 user.PrimaryDelegate = new User { Id = DBValue.ToNullableInt(reader["PrimaryDelegateId"]).Value };
-                user.SecondaryDivision = new Division { Id = DBValue.ToNullableInt(reader["SecondaryDivisionId"]).Value };
+                user.SecondaryDivision = reader["SecondaryDivisionId"] == DBNull.Value ? null : new Division { Id = DBValue.ToNullableInt(reader["SecondaryDivisionId"]).Value };
                 user.UserType = reader["UserType"].ToString();
                 user.ExcludeFromWorkflow = DBValue.ToBool(reader["ExcludeFromWorkflow"]);
                 user.HospitalTitlePrefix = reader["HospitalTitlePrefix"].ToString();
