@@ -28,7 +28,7 @@ namespace SelfEvaluation.Domain.Queries
 
             command.Parameters.Add("@divisionId", SqlDbType.Int).Value = _divisionId;
 
-            SqlDataReader reader = command.ExecuteReader();
+            using (SqlDataReader reader = command.ExecuteReader())
             if (reader.Read())
             {
                 user = new User();
@@ -39,8 +39,8 @@ namespace SelfEvaluation.Domain.Queries
                 user.Email = reader["Email"].ToString();
                 user.Department = new Department { Id = reader["DepartmentId"].ToNullableInt().Value };
                 user.PrimaryDivision = new Division { Id = reader["PrimaryDivisionId"].ToNullableInt().Value };
-                user.PrimaryDelegate = new User { Id = reader["PrimaryDelegateId"].ToNullableInt().Value };
-                user.SecondaryDivision = new Division { Id = reader["SecondaryDivisionId"].ToNullableInt().Value };
+                user.PrimaryDelegate = reader["PrimaryDelegateId"] == DBNull.Value ? null : new User { Id = reader["PrimaryDelegateId"].ToNullableInt().Value };
+                user.SecondaryDivision = reader["SecondaryDivisionId"] == DBNull.Value ? null : new Division { Id = reader["SecondaryDivisionId"].ToNullableInt().Value };
                 user.UserType = reader["UserType"].ToString();
                 user.ExcludeFromWorkflow = reader["ExcludeFromWorkflow"].ToBool();
                 user.HospitalTitlePrefix = reader["HospitalTitlePrefix"].ToString();
