@@ -63,7 +63,7 @@ namespace SelfEvaluation.Forms.Partials
                 if (SubmittedValue != null)
                 {
                     Literal lit = new Literal();
-                    lit.Text = SubmittedValue.StringValue;
+                    lit.Text = HttpUtility.HtmlEncode(SubmittedValue.StringValue);
                     fieldContainer.Controls.Add(lit);
                 }
 
