@@ -16,7 +16,7 @@ namespace SelfEvaluation.Helpers
         public static string TextBoxMarkup(string id, string value, int width)
         {
             string output = string.Empty;
-            output += string.Format("<input id=\"{0}\" type=\"text\" value=\"{1}\" style=\"width: {2}px;\" />", id, value, width);
+            output += string.Format("<input id=\"{0}\" type=\"text\" value=\"{1}\" style=\"width: {2}px;\" />", id, HttpUtility.HtmlAttributeEncode(value), width);
             return output;
         }
 
