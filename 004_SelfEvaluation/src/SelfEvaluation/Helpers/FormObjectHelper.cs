@@ -49,9 +49,26 @@ namespace SelfEvaluation.Helpers
 			StringReader textReader = new StringReader(value);
 			int intChar = 0;
 			int openeBraceCount = 0;
+			bool inString = false;
+			bool escaped = false;
 			StringBuilder formObjectBuilder = new StringBuilder();
 			while ((intChar = textReader.Read()) >= 0)
 			{
+				if (inString)
+				{
+					formObjectBuilder.Append((char)intChar);
+					if (escaped)
+						escaped = false;
+					else if (intChar == '\\')
+						escaped = true;
+					else if (intChar == '"')
+						inString = false;
+					continue;
+				}
+
+				if (intChar == '"' && openeBraceCount > 0)
+					inString = true;
+
 				if (intChar == '{')
 					openeBraceCount++;
 
