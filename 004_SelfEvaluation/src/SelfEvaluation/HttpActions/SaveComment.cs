@@ -28,7 +28,8 @@ namespace SelfEvaluation.HttpActions
 			{
 				var responseStep = responseWorkflow.FirstOrDefault(x => x.Position == response.WorkflowPosition);
 
-				commenter = user.Aliases.FirstOrDefault(x => x.Id == responseStep.StepUser.Id);
+				if (responseStep != null)
+					commenter = user.Aliases.FirstOrDefault(x => x.Id == responseStep.StepUser.Id);
 				if (commenter == null)
 				{
 					foreach (var alias in user.Aliases)
@@ -38,6 +39,8 @@ namespace SelfEvaluation.HttpActions
 							commenter = alias;
 					}
 				}
+				if (commenter == null)
+					commenter = user;
 			}
 			else
 			{
@@ -61,6 +64,8 @@ namespace SelfEvaluation.HttpActions
 				else
 				{
 					comment = commentRepo.GetById(commentDto.Id);
+					if (comment.User == null || (comment.User.Id != user.Id && (user.Aliases == null || !user.Aliases.Any(x => x.Id == comment.User.Id))))
+						return JsonHelper.Serialize(new CommentDto(comment));
 					comment.ModifiedOn = DateTime.Now;
 				}
 
