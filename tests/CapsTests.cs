@@ -1,5 +1,4 @@
 using System.Data.SqlClient;
-using System.Net;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -46,11 +45,11 @@ public class CapsTests
     }
 
     [Fact]
-    public void SearchWithNoTermFailsAsTheCodeBuildsNoCondition()
+    public void SearchWithNoTermListsEveryApplicant()
     {
-        var page = new Browser().Get("Services/SearchCAPS.aspx?first=&last=");
+        var id = Applicant("Eve", "Fox", new DateTime(1985, 5, 5));
 
-        Assert.Equal(HttpStatusCode.InternalServerError, page.Status);
+        Assert.Contains(id.ToString(), Search("", "").Select(a => (string)a["ApplicantID"]));
     }
 
     [Fact]

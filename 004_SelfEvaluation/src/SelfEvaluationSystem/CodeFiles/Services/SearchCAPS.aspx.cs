@@ -29,6 +29,11 @@ namespace SelfEvaluation.Services
                 commandText = commandText + whereAppend + " (LastName like @lastName + '%' OR LastName_other like @lastName + '%')";
             }
 
+            if (firstName.Length == 0 && lastName.Length == 0)
+            {
+                commandText = commandText + "1=1";
+            }
+
             commandText = commandText + " ORDER BY LastName, FirstName, MiddleName ";
 
             SqlConnection con = new SqlConnection(ConfigurationManager.AppSettings.Get("CAPSConnectionString"));
