@@ -87,7 +87,7 @@ namespace SelfEvaluation.Forms.Partials
                     if (rvTextArea != null)
                     {
                         Literal ltrTextArea = new Literal();
-                        ltrTextArea.Text = rvTextArea.StringValue;
+                        ltrTextArea.Text = HttpUtility.HtmlEncode(rvTextArea.StringValue);
                         panel2.Controls.Add(ltrTextArea);
                     }
 
