@@ -134,6 +134,7 @@ namespace SelfEvaluation.Domain.Repositories
             //Get users with any administrator assignments.
             var admins = this.Session.CreateCriteria<User>()
                 .CreateAlias("AdministratorAssignments", "aa")
+                .SetResultTransformer(NHibernate.Transform.Transformers.DistinctRootEntity)
                 .List<User>().ToList();
 
             return admins;
