@@ -71,6 +71,10 @@ namespace SelfEvaluation.Admin.Reports
         protected void btnRun_Click(object sender, EventArgs e)
         {
             IAdministrationPlugin plugin = PluginLoader.GetAdministrationPlugin();
+            if (!selectedYear.HasValue)
+            {
+                return;
+            }
             List<TeachingHoursReportItem> teachingHoursItems = plugin.GetTeachingHoursReportItems(currentUser, selectedDepartmentId, selectedYear.Value);
 
             HSSFWorkbook workbook = HSSFWorkbook.Create(NPOI.HSSF.Model.InternalWorkbook.CreateWorkbook());
@@ -141,7 +145,7 @@ namespace SelfEvaluation.Admin.Reports
                 Response.AddHeader("Content-Disposition", "attachment; filename=TeachingHours.xls");
                 Response.ContentEncoding = System.Text.Encoding.UTF8;
                 Response.ContentType = "application/ms-excel";
-                Response.BinaryWrite(exportData.GetBuffer());
+                Response.BinaryWrite(exportData.ToArray());
                 Response.Flush();
                 Response.End();
             }
@@ -187,12 +191,13 @@ namespace SelfEvaluation.Admin.Reports
                 ddlYear.Items.Add(new System.Web.UI.WebControls.ListItem(evaluation.Year.Value.ToString(), evaluation.Year.Value.ToString()));
             }
 
-            if (selectedYear.HasValue)
+            if (selectedYear.HasValue && ddlYear.Items.FindByValue(selectedYear.Value.ToString()) != null)
             {
                 ddlYear.SelectedValue = selectedYear.Value.ToString();
             }
             else
             {
+                selectedYear = null;
                 if (ddlYear.Items.Count > 1)
                 {
                     ddlYear.SelectedIndex = 1;
