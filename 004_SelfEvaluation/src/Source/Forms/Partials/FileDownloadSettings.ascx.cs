@@ -26,10 +26,10 @@ namespace SelfEvaluation.Forms.Partials
             {
                 if (formFile.Id == ViewModel.Properties.FormFileId)
                 {
-                    markup += "<option value=\"" + formFile.Id + "\" selected=\"true\">" + formFile.Filename + "</option>";
+                    markup += "<option value=\"" + formFile.Id + "\" selected=\"true\">" + HttpUtility.HtmlEncode(formFile.Filename) + "</option>";
                 }
                 else
-                    markup += "<option value=\"" + formFile.Id + "\">" + formFile.Filename + "</option>";
+                    markup += "<option value=\"" + formFile.Id + "\">" + HttpUtility.HtmlEncode(formFile.Filename) + "</option>";
             }
 
             return markup;
