@@ -371,9 +371,9 @@ namespace SelfEvaluation.Admin.Reports
             else
             {
                 selectedEvaluationId = null;
-                if (ddlYear.Items.Count > 1)
+                if (ddlYear.Items.Count > 0)
                 {
-                    ddlYear.SelectedIndex = 1;
+                    ddlYear.SelectedIndex = 0;
                     selectedEvaluationId = FormValue.ToNullableInt(ddlYear.SelectedValue);
                 }
             }
