@@ -36,6 +36,8 @@ namespace SelfEvaluation.HttpActions
             List<CustomReportQueryExpression> expressions = JsonConvert.DeserializeObject<List<CustomReportQueryExpression>>(requestParams["expressions"], new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
 
             // Get the raw report data from the database...
+            if (!departmentId.HasValue)
+                return JsonConvert.SerializeObject(new List<CustomReportItem>(), Formatting.None, new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
             IAdministrationPlugin administrationPlugin = PluginLoader.GetAdministrationPlugin();
             List<CustomReportItem> resultList = administrationPlugin.GetCustomReportItems(UserSession.Current.LoginUser, departmentId.Value, divisionId, subdivisionId, excludeSecondary, expressions);
                                                     
