@@ -131,7 +131,7 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries
 			sql.Append("        OR (fau.CanAssumeDelegateRole = 1 AND u.CanBeLinkedUser = 1))");
 
 			command.Parameters.Add("@userId", SqlDbType.Int).Value = _user.Id;
-			command.Parameters.Add("@yearFilter", SqlDbType.Int).Value = _yearFilter;
+			command.Parameters.Add("@yearFilter", SqlDbType.Int).Value = DBValue.FromNullableInt(_yearFilter);
 			command.Parameters.Add("@nameFilter", SqlDbType.VarChar, 50).Value = _nameFilter + "%";
 
 			command.CommandText = sql.ToString();
