@@ -141,7 +141,8 @@ namespace SelfEvaluation.Plugins.Galrovia
                         if (response.WorkflowPosition > step.Position)
                         {
                             var newUserStep = newSteps.FirstOrDefault(x => x.StepUser.Id == userBeingChanged.Id);
-                            var oldPositionStep = newSteps.FirstOrDefault(x => x.Position > newUserStep.Position && !x.StepUser.ExcludeFromWorkflow);
+                            var oldPositionStep = newUserStep == null ? null : newSteps.FirstOrDefault(x => x.Position > newUserStep.Position && !x.StepUser.ExcludeFromWorkflow);
+                            if (oldPositionStep == null) continue;
 
                             response.WorkflowPosition = oldPositionStep.Position;
                             responseRepo.Save(response);
@@ -182,7 +183,7 @@ namespace SelfEvaluation.Plugins.Galrovia
                         var taskIsAssignedToAncestor = descendants.Exists(userToCheck => userToCheck.Id == activeTask.ToUser.Id);
                         if (!taskIsAssignedToAncestor)
                         {
-                            int foundIndex = ancestors.FindIndex(x => x.Id == user.Id);
+                            int foundIndex = ancestors.FindIndex(x => x.Id == userBeingChanged.Id);
                             int startIndex = foundIndex >= 0 ? foundIndex + 1 : ancestors.Count;
 
                             while (startIndex < ancestors.Count && ancestors[startIndex].ExcludeFromWorkflow)
