@@ -33,10 +33,8 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries
                 Restrictions.Eq("UserType", "Division Chief")), Restrictions.Eq("CanBeLinkedUser", true));
             ICriterion subdivisionChief = Restrictions.And(Restrictions.Eq("PrimarySubdivision.Id", _subdivisionId),
                 Restrictions.Eq("CanBeLinkedUser", true));
-            ICriterion subdivisionChiefSecondary = Restrictions.And(
-                Restrictions.And(
-                Restrictions.And(Restrictions.Eq("SecondaryDivision.Id", _divisionId), Restrictions.IsNull("SecondarySubdivision.Id")), 
-                Restrictions.Eq("UserType", "Division Chief")), Restrictions.Eq("CanBeLinkedUser", true));
+            ICriterion subdivisionChiefSecondary = Restrictions.And(Restrictions.Eq("SecondarySubdivision.Id", _subdivisionId),
+                Restrictions.Eq("CanBeLinkedUser", true));
 
             List<User> results = session.CreateCriteria<User>()
                 .Add(Restrictions.Or(departmentChair, Restrictions.Or(Restrictions.Or(divisionChief, divisionChiefSecondary),
