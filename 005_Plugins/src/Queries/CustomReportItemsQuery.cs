@@ -227,6 +227,9 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries
             }
 
 
+            if (sbWhereExpression.Length == 0)
+                sbWhereExpression.Append("1 = 1");
+
             command.CommandText = string.Format(sbQuery.ToString(), sbJoins.ToString(), sbWhereExpression.ToString());
 
             DataTable dtData = new DataTable();
