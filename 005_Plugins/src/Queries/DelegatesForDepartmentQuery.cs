@@ -72,10 +72,10 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries
 				user.FirstName = reader["FirstName"].ToString();
 				user.LastName = reader["LastName"].ToString();
 				user.Email = reader["Email"].ToString();
-				user.Department = new Department() { Id = DBValue.ToNullableInt(reader["DepartmentId"]).Value };
-				user.PrimaryDivision = new Division() { Id = DBValue.ToNullableInt(reader["PrimaryDivisionId"]).Value };
-				user.PrimaryDelegate = new User() { Id = DBValue.ToNullableInt(reader["PrimaryDelegateId"]).Value };
-				user.SecondaryDivision = new Division() { Id = DBValue.ToNullableInt(reader["SecondaryDivisionId"]).Value };
+				user.Department = new Department() { Id = DBValue.ToNullableInt(reader["DepartmentId"]).GetValueOrDefault() };
+				user.PrimaryDivision = new Division() { Id = DBValue.ToNullableInt(reader["PrimaryDivisionId"]).GetValueOrDefault() };
+				user.PrimaryDelegate = new User() { Id = DBValue.ToNullableInt(reader["PrimaryDelegateId"]).GetValueOrDefault() };
+				user.SecondaryDivision = new Division() { Id = DBValue.ToNullableInt(reader["SecondaryDivisionId"]).GetValueOrDefault() };
 				user.UserType = reader["UserType"].ToString();
 				user.HospitalTitle = reader["HospitalTitle"].ToString();
 				user.HospitalEffectiveDate = DBValue.ToNullableDateTime(reader["HospitalEffectiveDate"]);
