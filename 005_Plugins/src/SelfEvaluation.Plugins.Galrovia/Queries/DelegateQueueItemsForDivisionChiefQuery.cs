@@ -86,7 +86,7 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries {
             command.Parameters.Add("@userId", SqlDbType.Int).Value = _user.Id;
             command.Parameters.Add("@primaryDivisionId", SqlDbType.Int).Value = _user.PrimaryDivision.Id;
             command.Parameters.Add("@secondaryDivisionId", SqlDbType.Int).Value = _user.SecondaryDivision == null ? 0 : _user.SecondaryDivision.Id;
-            command.Parameters.Add("@yearFilter", SqlDbType.Int).Value = _yearFilter;
+            command.Parameters.Add("@yearFilter", SqlDbType.Int).Value = DBValue.FromNullableInt(_yearFilter);
             command.Parameters.Add("@nameFilter", SqlDbType.VarChar, 50).Value = _nameFilter + "%";
 
             command.CommandText = sql.ToString();
