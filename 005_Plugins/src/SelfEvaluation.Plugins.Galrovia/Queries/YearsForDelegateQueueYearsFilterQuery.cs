@@ -24,12 +24,13 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries {
             sql.Append("    Year DESC ");
 
             command.CommandText = sql.ToString();
-            SqlDataReader reader = command.ExecuteReader();
-            while (reader.Read()) {
-                LookupListItem<int> item = new LookupListItem<int>();
-                item.Text = reader["Year"].ToString();
-                item.Value = DBValue.ToNullableInt(reader["Year"]).Value;
-                list.Add(item);
+            using (SqlDataReader reader = command.ExecuteReader()) {
+                while (reader.Read()) {
+                    LookupListItem<int> item = new LookupListItem<int>();
+                    item.Text = reader["Year"].ToString();
+                    item.Value = DBValue.ToNullableInt(reader["Year"]).Value;
+                    list.Add(item);
+                }
             }
 
             if (list.Count > 0) {
