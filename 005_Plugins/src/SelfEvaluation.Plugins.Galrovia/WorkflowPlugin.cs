@@ -112,13 +112,13 @@ namespace SelfEvaluation.Plugins.Galrovia
                     {
                         response.Department = user.Department != null ? user.Department.Name : string.Empty;
 
-                        var chairs = userRepository.GetDepartmentChairs(user.Department.Id);
+                        var chairs = user.Department != null ? userRepository.GetDepartmentChairs(user.Department.Id) : new List<User>();
                         response.DepartmentChairFirstName = chairs.Count > 0 ? string.Join("|", chairs.Select(u => u.FirstName).ToArray()) : string.Empty;
                         response.DepartmentChairLastName = chairs.Count > 0 ? string.Join("|", chairs.Select(u => u.LastName).ToArray()) : string.Empty;
 
                         response.Division = user.PrimaryDivision != null ? user.PrimaryDivision.Name : string.Empty;
 
-                        var chiefs = userRepository.GetDivisionChiefs(user.PrimaryDivision.Id);
+                        var chiefs = user.PrimaryDivision != null ? userRepository.GetDivisionChiefs(user.PrimaryDivision.Id) : new List<User>();
                         response.DivisionChiefFirstName = chiefs.Count > 0 ? string.Join("|", chiefs.Select(u => u.FirstName).ToArray()) : string.Empty;
                         response.DivisionChiefLastName = chiefs.Count > 0 ? string.Join("|", chiefs.Select(u => u.LastName).ToArray()) : string.Empty;
 
@@ -131,13 +131,13 @@ namespace SelfEvaluation.Plugins.Galrovia
                     {
                         response.Department = user.Department != null ? user.Department.Name : string.Empty;
 
-                        var chairs = userRepository.GetDepartmentChairs(user.Department.Id);
+                        var chairs = user.Department != null ? userRepository.GetDepartmentChairs(user.Department.Id) : new List<User>();
                         response.DepartmentChairFirstName = chairs.Count > 0 ? string.Join("|", chairs.Select(u => u.FirstName).ToArray()) : string.Empty;
                         response.DepartmentChairLastName = chairs.Count > 0 ? string.Join("|", chairs.Select(u => u.LastName).ToArray()) : string.Empty;
 
                         response.Division = user.SecondaryDivision != null ? user.SecondaryDivision.Name : string.Empty;
 
-                        var chiefs = userRepository.GetDivisionChiefs(user.SecondaryDivision.Id);
+                        var chiefs = user.SecondaryDivision != null ? userRepository.GetDivisionChiefs(user.SecondaryDivision.Id) : new List<User>();
                         response.DivisionChiefFirstName = chiefs.Count > 0 ? string.Join("|", chiefs.Select(u => u.FirstName).ToArray()) : string.Empty;
                         response.DivisionChiefLastName = chiefs.Count > 0 ? string.Join("|", chiefs.Select(u => u.LastName).ToArray()) : string.Empty;
 
