@@ -92,8 +92,7 @@ namespace SelfEvaluation.Domain.Queries
             DataTable dtDivisions = new DataTable();
             if (!reader.IsClosed)
             {
-                if (reader.HasRows) dtDivisions.Load(reader);
-                else reader.NextResult();
+                dtDivisions.Load(reader);
             }
 
             DataTable dtSubdivisions = new DataTable();
@@ -106,7 +105,7 @@ namespace SelfEvaluation.Domain.Queries
             DataTable dtUsers = new DataTable();
             if (!reader.IsClosed)
             {
-                if (reader.HasRows) dtUsers.Load(reader);
+                dtUsers.Load(reader);
             }
 
             reader.Close();
