@@ -63,8 +63,8 @@ namespace SelfEvaluation.Plugins.Priraria.Queries
                 item.Email = reader["Email"].ToString();
                 item.Department = new Department() { Id = DBValue.ToNullableInt(reader["DepartmentId"]).Value };
                 item.PrimaryDivision = new Division() { Id = DBValue.ToNullableInt(reader["PrimaryDivisionId"]).Value };
-                item.PrimaryDelegate = new User() { Id = DBValue.ToNullableInt(reader["PrimaryDelegateId"]).Value };
-                item.SecondaryDivision = new Division() { Id = DBValue.ToNullableInt(reader["SecondaryDivisionId"]).Value };
+                item.PrimaryDelegate = DBValue.ToNullableInt(reader["PrimaryDelegateId"]).HasValue ? new User() { Id = DBValue.ToNullableInt(reader["PrimaryDelegateId"]).Value } : null;
+                item.SecondaryDivision = DBValue.ToNullableInt(reader["SecondaryDivisionId"]).HasValue ? new Division() { Id = DBValue.ToNullableInt(reader["SecondaryDivisionId"]).Value } : null;
                 item.UserType = reader["UserType"].ToString();
                 item.HmsRank = reader["HmsRank"].ToString();
                 item.HospitalEffectiveDate = DBValue.ToNullableDateTime(reader["HospitalEffectiveDate"]);
