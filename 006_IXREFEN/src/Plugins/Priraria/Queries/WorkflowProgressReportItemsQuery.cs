@@ -135,8 +135,8 @@ namespace SelfEvaluation.Plugins.Priraria.Queries
             {                
                 var departmentId = Convert.ToInt32(dept["Id"]);
 
-                var deptDivRows = dtDiv.Select(string.Format("DepartmentId = {0}", departmentId));
-                if (deptDivRows.Length == 0)
+                var deptDivRows = dtDiv.Columns.Count == 0 ? new DataRow[0] : dtDiv.Select(string.Format("DepartmentId = {0}", departmentId));
+                if (deptDivRows.Length == 0 && !_divisionId.HasValue)
                 {
                     var usersNotStarted = dtAll.Select(string.Format(
                         "((DepartmentId = {0} AND PrimaryDivisionId IS NULL AND ResponseType = 'Primary') OR (DepartmentId = {0} AND SecondaryDivisionId IS NULL AND ResponseType = 'Secondary')) AND Status = 'Not Started'",
