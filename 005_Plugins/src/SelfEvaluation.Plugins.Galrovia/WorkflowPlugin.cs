@@ -27,7 +27,7 @@ namespace SelfEvaluation.Plugins.Galrovia
                 var currentStep = steps.FirstOrDefault(x => x.Position == response.WorkflowPosition);
                 var prevStep = (user.UserType == "Faculty Administrator") ? steps.FirstOrDefault(x => user.Aliases.Exists(y => y.Id == x.StepUser.Id)) : steps.FirstOrDefault(x => x.StepUser.Id == user.Id);
 
-                if (prevStep.Position == (currentStep.Position - 1))
+                if (prevStep != null && currentStep != null && prevStep.Position == (currentStep.Position - 1))
                 {
                     var action = BuildWorkflowAction(response, user, user, "Recall Response");
                     workflowActionRepository.Save(action);
@@ -83,7 +83,7 @@ namespace SelfEvaluation.Plugins.Galrovia
 
                 var steps = workflowStepRepository.GetWorkflowStepsForResponse(response.User.Id, response.ResponseType);
                 var currentStep = steps.FirstOrDefault(x => x.Position == response.WorkflowPosition);
-                var nextStep = steps.FirstOrDefault(x => x.Position == (response.WorkflowPosition + 1));
+                var nextStep = steps.FirstOrDefault(x => x.Position > response.WorkflowPosition && !x.StepUser.ExcludeFromWorkflow);
 
 
                 var action = default(WorkflowAction);
