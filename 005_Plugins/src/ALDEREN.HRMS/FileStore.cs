@@ -10,8 +10,7 @@ namespace SelfEvaluation.Plugins.Galrovia
 	{
 		public bool FileExists(UploadedFileInfo fileInfo)
 		{
-			HttpServerUtility server = HttpContext.Current.Server;
-			return File.Exists(server.MapPath(fileInfo.Url));
+			return !string.IsNullOrEmpty(fileInfo.FileName);
 		}
 
 		public UploadedFileInfo GetFormFileFileInfo(FormFile formFile)
