@@ -75,10 +75,7 @@ namespace SelfEvaluation.Domain.Queries
             DataTable divTable = new DataTable();
             if (!reader.IsClosed)
             {
-                if (reader.HasRows)
-                    divTable.Load(reader);
-                else
-                    reader.NextResult();
+                divTable.Load(reader);
             }
 
             DataTable subdivTable = new DataTable();
@@ -93,8 +90,7 @@ namespace SelfEvaluation.Domain.Queries
             DataTable userTable = new DataTable();
             if (!reader.IsClosed)
             {
-                if (reader.HasRows)
-                    userTable.Load(reader);
+                userTable.Load(reader);
             }
             reader.Close();
 
