@@ -108,7 +108,7 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries
 			// Setup the parameters.
 			command.Parameters.Add("@userId", SqlDbType.Int).Value = _user.Id;
 			command.Parameters.Add("@divisionId", SqlDbType.Int).Value = _user.PrimaryDivision.Id;
-			command.Parameters.Add("@yearFilter", SqlDbType.Int).Value = _yearFilter;
+			command.Parameters.Add("@yearFilter", SqlDbType.Int).Value = DBValue.FromNullableInt(_yearFilter);
 			command.Parameters.Add("@nameFilter", SqlDbType.VarChar, 50).Value = _nameFilter + "%";
 
 			// Run the command and get the results.

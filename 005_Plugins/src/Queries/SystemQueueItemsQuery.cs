@@ -97,7 +97,7 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries
 
 			// Setup the parameters.
 			command.Parameters.Add("@userId", SqlDbType.Int).Value = _user.Id;
-			command.Parameters.Add("@yearFilter", SqlDbType.Int).Value = _yearFilter;
+			command.Parameters.Add("@yearFilter", SqlDbType.Int).Value = DBValue.FromNullableInt(_yearFilter);
 			command.Parameters.Add("@departmentFilter", SqlDbType.Int).Value = DBValue.FromNullableInt(_departmentFilter);
 			command.Parameters.Add("@divisionFilter", SqlDbType.Int).Value = DBValue.FromNullableInt(_divisionFilter);
 			command.Parameters.Add("@nameFilter", SqlDbType.VarChar, 50).Value = "%" + _nameFilter + "%";

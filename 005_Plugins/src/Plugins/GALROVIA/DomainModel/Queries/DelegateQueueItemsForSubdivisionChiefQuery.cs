@@ -83,7 +83,7 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries
             command.Parameters.Add("@userId", SqlDbType.Int).Value = _user.Id;
             command.Parameters.Add("@primarySubdivisionId", SqlDbType.Int).Value = _user.PrimarySubdivision.Id;
             command.Parameters.Add("@secondarySubdivisionId", SqlDbType.Int).Value = _user.SecondarySubdivision != null ? _user.SecondarySubdivision.Id : 0;
-            command.Parameters.Add("@yearFilter", SqlDbType.Int).Value = _yearFilter;
+            command.Parameters.Add("@yearFilter", SqlDbType.Int).Value = DBValue.FromNullableInt(_yearFilter);
             command.Parameters.Add("@nameFilter", SqlDbType.VarChar, 50).Value = _nameFilter + "%";
             command.CommandText = query.ToString();
 

@@ -79,7 +79,7 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries
 
 			command.Parameters.Add("@userId", SqlDbType.Int).Value = _user.Id;
 			command.Parameters.Add("@departmentId", SqlDbType.Int).Value = _user.Department.Id;
-			command.Parameters.Add("@yearFilter", SqlDbType.Int).Value = _yearFilter;
+			command.Parameters.Add("@yearFilter", SqlDbType.Int).Value = DBValue.FromNullableInt(_yearFilter);
 			command.Parameters.Add("@nameFilter", SqlDbType.VarChar, 50).Value = _nameFilter + "%";
 			command.CommandText = sql.ToString();
 			DataTable dtUserResponses = new DataTable();
