@@ -45,8 +45,8 @@ start_stand_ins() {
     done
     mkdir -p "$RUN/data" "$RUN/tmp" "$RUN/mail"
     local load=()
-    [ -f "$RUN/data/SelfEvalDb.db" ] || load=(--load "SelfEvalDb=$ROOT/004_SelfEvaluation/Database/Schema.sql"
-                                              --load "SelfEvalDb=$ROOT/004_SelfEvaluation/Database/FirstAdministrator.sql")
+    [ -f "$RUN/data/SelfEvalDb.db" ] || load=(--load "SelfEvalDb=$ROOT/SelfEvaluation/Database/Schema.sql"
+                                              --load "SelfEvalDb=$ROOT/SelfEvaluation/Database/FirstAdministrator.sql")
     [ -f "$RUN/data/CAPS.db" ] || load+=(--load "CAPS=$ROOT/stubs/Caps/Schema.sql")
     dotnet "$ROOT/.run/bin/SqlServer/SqlServer.dll" --port $SQL_PORT --data "$RUN/data" "${load[@]}" > "$RUN/sqlserver.log" 2>&1 &
     PIDS+=($!)
@@ -66,7 +66,7 @@ start_stand_ins() {
 start_site() {
     local plugins="$1" environment="$2"
     rm -rf "$RUN/web"
-    cp -a "$ROOT/004_SelfEvaluation/web" "$RUN/web"
+    cp -a "$ROOT/SelfEvaluation/web" "$RUN/web"
     rm -f "$RUN/web/bin/configuration.serialized"
     sed -i -e "s/Data Source=127.0.0.1,14330;/Data Source=127.0.0.1,$SQL_PORT;/g" \
            -e "s|http://127.0.0.1:8099/|http://127.0.0.1:$SIGNIN_PORT/|" "$RUN/web/Web.config"
@@ -88,7 +88,7 @@ CONFIG
     fastcgi-mono-server4 --applications="/:$RUN/web" --socket="tcp:127.0.0.1:$FASTCGI_PORT" --printlog > "$RUN/fastcgi.log" 2>&1 &
     SITE_PIDS+=($!)
     sed -e "s|@RUN@|$RUN|g" -e "s|@SITE_PORT@|$SITE_PORT|g" -e "s|@FASTCGI_PORT@|$FASTCGI_PORT|g" \
-        "$ROOT/004_SelfEvaluation/nginx.conf" > "$RUN/nginx.conf"
+        "$ROOT/SelfEvaluation/nginx.conf" > "$RUN/nginx.conf"
     nginx -c "$RUN/nginx.conf"
     wait_for_port $SITE_PORT
     wait_for_port $FASTCGI_PORT

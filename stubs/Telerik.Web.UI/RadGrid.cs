@@ -4,7 +4,7 @@
 //
 // Callers: Admin/Evaluations/List, Admin/FormFiles/List, Admin/Reminders/Reminders, ReminderTemplates/List,
 // SelfEvaluation/Admin/Users/List, UI/DelegateQueue, FacultyProfile (.aspx.cs and designer files),
-// Source/Controls/ResponseAddenda.ascx.cs, Controls/Comments.ascx.designer.cs (all under 004_SelfEvaluation/src).
+// Source/Controls/ResponseAddenda.ascx.cs, Controls/Comments.ascx.designer.cs (all under SelfEvaluation/src).
 // Used: RadGrid.DataSource, DataBind(), Rebind(), Items, Columns[i].HeaderText, MasterTableView (.PageSize, .ClientID),
 // Visible; events NeedDataSource, ItemDataBound, PageSizeChanged; GridItemEventArgs.Item; GridItem (DataItem,
 // FindControl, Attributes, Cells, OwnerTableView); GridDataItem (indexer by column UniqueName); GridPagerItem with its
