@@ -9,7 +9,7 @@ using NHibernate.Criterion;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class WorkflowActionRepository : NHiberanteRepository<WorkflowAction>
+    public class WorkflowActionRepository : NHibernateRepository<WorkflowAction>
     {
         public List<WorkflowAction> WorkflowActionsFromUser(int userId)
         {

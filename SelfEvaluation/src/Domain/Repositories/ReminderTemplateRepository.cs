@@ -6,7 +6,7 @@ using NHibernate.Criterion;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class ReminderTemplateRepository : NHiberanteRepository<ReminderTemplate>
+    public class ReminderTemplateRepository : NHibernateRepository<ReminderTemplate>
     {
         public ReminderTemplateRepository() { }
         public ReminderTemplateRepository(NHibernate.ISession session) : base(session) { }

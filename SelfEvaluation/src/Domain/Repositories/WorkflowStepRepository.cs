@@ -12,7 +12,7 @@ namespace SelfEvaluation.Domain.Repositories
     /// <summary>
     /// An IDataRepository implementation facilitating the WorkflowStep class.
     /// </summary>
-    public class WorkflowStepRepository : NHiberanteRepository<WorkflowStep>
+    public class WorkflowStepRepository : NHibernateRepository<WorkflowStep>
     {
         #region Constructor
 

@@ -1,6 +1,6 @@
 namespace SelfEvaluation.Domain.Repositories
 {
-	public class TitleRespository : NHiberanteRepository<Entities.Title>
+	public class TitleRespository : NHibernateRepository<Entities.Title>
 	{
 		public TitleRespository()
 			: base()

@@ -6,7 +6,7 @@ using SelfEvaluation.Domain.Entities;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class DivisionRespository : NHiberanteRepository<Division>
+    public class DivisionRespository : NHibernateRepository<Division>
     {
         public override List<Division> GetAll()
         {

@@ -2,7 +2,7 @@ using SelfEvaluation.Domain.Entities.FormObjects;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class FormFieldRepository : NHiberanteRepository<FormFieldBase>
+    public class FormFieldRepository : NHibernateRepository<FormFieldBase>
     {
         public FormFieldRepository()
             : base()

@@ -7,7 +7,7 @@ using SelfEvaluation.Domain.Entities;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class EvaluationRepository : NHiberanteRepository<Evaluation>
+    public class EvaluationRepository : NHibernateRepository<Evaluation>
     {
         public EvaluationRepository() { }
         public EvaluationRepository(ISession session) : base(session) { }

@@ -6,7 +6,7 @@ using NHibernate.Linq;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class CommentRevisionRepository : NHiberanteRepository<CommentRevision>
+    public class CommentRevisionRepository : NHibernateRepository<CommentRevision>
     {
     }
 }

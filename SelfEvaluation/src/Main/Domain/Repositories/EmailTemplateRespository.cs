@@ -3,7 +3,7 @@ using SelfEvaluation.Domain.Entities;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class EmailTemplateRespository : NHiberanteRepository<EmailTemplate>
+    public class EmailTemplateRespository : NHibernateRepository<EmailTemplate>
     {
         public EmailTemplate GetByKey(string key)
         {

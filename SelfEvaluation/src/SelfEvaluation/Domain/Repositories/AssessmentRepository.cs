@@ -8,7 +8,7 @@ using NHibernate.Transform;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class AssessmentRepository : NHiberanteRepository<Assessment>
+    public class AssessmentRepository : NHibernateRepository<Assessment>
     {
         public List<Assessment> GetAssessmentsFromUser(int userId)
         {

@@ -6,7 +6,7 @@ using SelfEvaluation.Domain.Entities;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class CommentRepository : NHiberanteRepository<Comment>
+    public class CommentRepository : NHibernateRepository<Comment>
     {
         public List<Comment> CommentsFromUser (int userId)
         {

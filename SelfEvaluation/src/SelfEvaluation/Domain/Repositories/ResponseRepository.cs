@@ -8,7 +8,7 @@ using SelfEvaluation.Domain.Entities;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class ResponseRepository : NHiberanteRepository<Response>
+    public class ResponseRepository : NHibernateRepository<Response>
     {
         public ResponseRepository() : base() { }
 

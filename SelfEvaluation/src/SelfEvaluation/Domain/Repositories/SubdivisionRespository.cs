@@ -8,7 +8,7 @@ using SelfEvaluation.Domain.Entities;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class SubdivisionRespository : NHiberanteRepository<Subdivision>
+    public class SubdivisionRespository : NHibernateRepository<Subdivision>
     {
         public override List<Subdivision> GetAll()
         {

@@ -3,7 +3,7 @@ using SelfEvaluation.Domain.Entities.FormObjects;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class FormObjectRepository : NHiberanteRepository<FormObjectBase>
+    public class FormObjectRepository : NHibernateRepository<FormObjectBase>
     {
         public FormObjectRepository() : base()
         {

@@ -6,7 +6,7 @@ namespace SelfEvaluation.Domain.Repositories
     using NHibernate.Transform;
     using SelfEvaluation.Domain.Entities;
 
-    public class UserRepository : NHiberanteRepository<User>
+    public class UserRepository : NHibernateRepository<User>
     {
         public UserRepository()
         {

@@ -5,7 +5,7 @@ using SelfEvaluation.Domain.Entities;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class FormFileRepository : NHiberanteRepository<FormFile>
+    public class FormFileRepository : NHibernateRepository<FormFile>
     {
         public override List<FormFile> GetAll()
         {

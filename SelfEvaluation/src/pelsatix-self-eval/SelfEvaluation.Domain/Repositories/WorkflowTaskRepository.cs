@@ -6,7 +6,7 @@ using NHibernate;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class WorkflowTaskRepository : NHiberanteRepository<WorkflowTask>
+    public class WorkflowTaskRepository : NHibernateRepository<WorkflowTask>
     {
         public WorkflowTaskRepository()
             : base()

@@ -7,7 +7,7 @@ using NHibernate.Transform;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class DepartmentRepository : NHiberanteRepository<Department>
+    public class DepartmentRepository : NHibernateRepository<Department>
     {
         public override List<Department> GetAll()
         {

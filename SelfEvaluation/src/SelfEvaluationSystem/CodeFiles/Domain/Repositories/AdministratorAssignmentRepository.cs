@@ -6,7 +6,7 @@ using SelfEvaluation.Domain.Entities;
 
 namespace SelfEvaluation.Domain.Repositories
 {
-    public class AdministratorAssignmentRepository : NHiberanteRepository<AdministratorAssignment>
+    public class AdministratorAssignmentRepository : NHibernateRepository<AdministratorAssignment>
     {
         /// <summary>
         /// Returns a list of administrator assignments.

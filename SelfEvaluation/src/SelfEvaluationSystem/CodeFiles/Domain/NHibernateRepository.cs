@@ -12,7 +12,7 @@ using SelfEvaluation.Domain.Queries;
 
 namespace SelfEvaluation.Domain
 {
-    public class NHiberanteRepository<T>
+    public class NHibernateRepository<T>
         where T : class, IEntity
     {
         protected ISession Session { get; set; }
@@ -21,7 +21,7 @@ namespace SelfEvaluation.Domain
         /// <summary>
         /// Instantiates the repository using the NHibernateSession in the HttpContext.Items.
         /// </summary>
-        public NHiberanteRepository()
+        public NHibernateRepository()
         {
             Session = (ISession)System.Web.HttpContext.Current.Items["NHibernateSession"];
         }
@@ -30,7 +30,7 @@ namespace SelfEvaluation.Domain
         /// Instantiates the repository using a given NHibernate session.
         /// </summary>
         /// <param name="session">NHibernate session</param>
-        public NHiberanteRepository(ISession session)
+        public NHibernateRepository(ISession session)
         {
             Session = session;
         }
