@@ -1,7 +1,7 @@
 // STAND-IN for WSE 3.0 (Microsoft.Web.Services3.dll, not served here). It holds only what this project calls:
 // the base class of the generated AuthenticationService proxies
-//   SelfEvaluation.Plugins.Partners/src/SelfEvaluationSystem/SelfEvaluation.Plugins.Partners/AuthenticationService.cs
-//   SelfEvaluation.Plugins.Elrerex/src/Plugins/Elrerex3/Helpers/AuthenticationService.Designer.cs
+//   SelfEvaluation.Plugins.Partners/src/Helpers/AuthenticationService.cs
+//   SelfEvaluation.Plugins.Elrerex/src/Helpers/AuthenticationService.Designer.cs
 // and SetPolicy, called by the SecurityHelpers of 003, 005 (Galrovia) and 002 (Elrerex).
 //
 // The proxy's call goes out as SOAP 1.1 over HTTP through System.Web.Services' SoapHttpClientProtocol (Invoke,

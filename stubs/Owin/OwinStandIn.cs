@@ -1,6 +1,6 @@
 // STAND-IN for the OWIN sign-in calls (Microsoft.Owin, Microsoft.Owin.Security and Microsoft.Owin.Host.SystemWeb
 // are not served here). It holds only what this project calls, in
-// SelfEvaluation/src/SelfEvaluation/Controllers/AccountController.cs:
+// SelfEvaluation/src/Controllers/AccountController.cs:
 //     HttpContext.GetOwinContext().Authentication.Challenge("OpenIdConnect");
 //     HttpContext.GetOwinContext().Authentication.SignOut("Cookies", "OpenIdConnect");
 // (HttpContext there is System.Web.HttpContextBase; the extension method is found through `using System.Web;`).

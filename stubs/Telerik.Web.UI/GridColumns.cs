@@ -1,5 +1,5 @@
 // STAND-IN for Telerik's grid columns (Telerik.Web.UI, a paid control suite that is not served here). Own code; only
-// what this project's code calls (Columns[i].HeaderText in UI/DelegateQueue.aspx.cs, item["UniqueName"] in
+// what this project's code calls (Columns[i].HeaderText in DelegateQueue.aspx.cs, item["UniqueName"] in
 // Admin/Evaluations/List.aspx.cs) and what markup needs to declare the grids' columns (see MarkupGuide.cs).
 using System;
 using System.Collections.ObjectModel;

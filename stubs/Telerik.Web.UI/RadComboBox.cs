@@ -1,6 +1,6 @@
 // STAND-IN for Telerik's RadComboBox (Telerik.Web.UI, a paid control suite that is not served here). Own code; only
 // what this project calls: the grids' pager "PageSizeComboBox" in the ItemDataBound handlers of
-// Admin/FormFiles/List, ReminderTemplates/List, SelfEvaluation/Admin/Users/List and UI/DelegateQueue (.aspx.cs):
+// Admin/FormFiles/List, Admin/ReminderTemplates/List, Admin/Users/List and DelegateQueue (.aspx.cs):
 // Items.Clear(), Items.Add(new RadComboBoxItem(text)), FindItemByText(text), item.Attributes.Add(...),
 // item.Selected. The grid itself uses AutoPostBack, SelectedValue and SelectedIndexChanged.
 // It renders a plain <select name="{UniqueID}"> (with onchange="__doPostBack(...)" when AutoPostBack), one <option>

@@ -2,9 +2,9 @@
 // from this project's callers; it holds only what the project calls and what its markup needs to declare the grids.
 // MARKUP: see the comment at the top of MarkupGuide.cs for the tags and attributes that .aspx/.ascx files may use.
 //
-// Callers: Admin/Evaluations/List, Admin/FormFiles/List, Admin/Reminders/Reminders, ReminderTemplates/List,
-// SelfEvaluation/Admin/Users/List, UI/DelegateQueue, FacultyProfile (.aspx.cs and designer files),
-// Source/Controls/ResponseAddenda.ascx.cs, Controls/Comments.ascx.designer.cs (all under SelfEvaluation/src).
+// Callers: Admin/Evaluations/List, Admin/FormFiles/List, Admin/Reminders/Reminders, Admin/ReminderTemplates/List,
+// Admin/Users/List, DelegateQueue, FacultyProfile (.aspx.cs and designer files),
+// Controls/ResponseAddenda.ascx.cs, Controls/Comments.ascx.designer.cs (all under SelfEvaluation/src).
 // Used: RadGrid.DataSource, DataBind(), Rebind(), Items, Columns[i].HeaderText, MasterTableView (.PageSize, .ClientID),
 // Visible; events NeedDataSource, ItemDataBound, PageSizeChanged; GridItemEventArgs.Item; GridItem (DataItem,
 // FindControl, Attributes, Cells, OwnerTableView); GridDataItem (indexer by column UniqueName); GridPagerItem with its

@@ -1,6 +1,6 @@
 // STAND-IN for Telerik's RadScriptManager (Telerik.Web.UI, a paid control suite that is not served here). Own code;
 // declared by the designer files and code-behind of FacultyProfile, Admin/Evaluations/List, Admin/FormFiles/List,
-// Admin/Reminders/Reminders, ReminderTemplates/List, SelfEvaluation/Admin/Users/List, UI/DelegateQueue,
+// Admin/Reminders/Reminders, Admin/ReminderTemplates/List, Admin/Users/List, DelegateQueue,
 // EditResponse and ViewResponse (SelfEvaluation/src); the code calls none of its members. It is System.Web's
 // ScriptManager, adding nothing. See MarkupGuide.cs for markup.
 using System.Web.UI;
