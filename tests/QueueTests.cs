@@ -84,6 +84,8 @@ public class QueueTests
     [InlineData("Division Chief")]
     [InlineData("Subdivision Chief")]
     [InlineData("Faculty Administrator")]
+    [InlineData("Department Administrator")]
+    [InlineData("Division Administrator")]
     public void EachRoleSeesTheResponsesInItsPurview(string role)
     {
         int department = Department(), division = Division(department), subdivision = Subdivision(division);
@@ -92,15 +94,16 @@ public class QueueTests
         int reviewer = role == "Faculty Administrator"
             ? Db.User(reviewerLogin, role)
             : Db.User(reviewerLogin, role, departmentId: department,
-                divisionId: role is "Division Chief" or "Subdivision Chief" ? division : null,
+                divisionId: role is "Division Chief" or "Subdivision Chief" or "Division Administrator" ? division : null,
                 subdivisionId: role == "Subdivision Chief" ? subdivision : null);
-        // the step the queue acts on: the reviewer's, or for a faculty administrator the department chair's it stands in for
+        // the step the queue acts on: the reviewer's, or for an administrator the chair's (the division chief's) it stands in for
         int stepUser = reviewer;
         if (role == "Faculty Administrator")
-        {
             Db.Execute("INSERT INTO AdministratorAssignments (UserId, DepartmentId) VALUES (@reviewer, @department)", new { reviewer, department });
+        if (role == "Division Administrator")
+            stepUser = Db.User(Db.NewLogin("chief"), "Division Chief", departmentId: department, divisionId: division);
+        else if (role.EndsWith("Administrator"))
             stepUser = Db.User(Db.NewLogin("chair"), "Department Chair", departmentId: department);
-        }
         int evaluation = Evaluation(Year);
 
         string mine = Db.NewLogin("Mine"), waiting = Db.NewLogin("Waiting"), outside = Db.NewLogin("Outside");
