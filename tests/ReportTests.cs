@@ -409,6 +409,7 @@ public class ReportTests
             new { response = answers.Of["full"].Response, reviewerId });
 
         var page = Choose(SignedIn().Get("Admin/Reports/DataExport.aspx"), "ddlDepartment", answers.DepartmentId);
+        Assert.Equal(answers.Form.EvaluationId.ToString(), page.Find("ddlYear").SelectSingleNode("option[@selected]").GetAttributeValue("value", ""));
         page = Choose(page, "ddlYear", answers.Form.EvaluationId);
         var download = page.Submit("btnExport");
 
