@@ -77,6 +77,12 @@ public class TeachingHoursReportTests
 
         Assert.Single(rows);
         Assert.Equal("Name", rows[0][0]);
+
+        // a department without evaluations has no year: Run shows the page again instead of failing
+        var browser = new Browser();
+        browser.SignIn("admin", "admin");
+        var page = browser.Get("Admin/Reports/TeachingHours.aspx").PostBack("ddlDepartment", "", new() { ["ddlDepartment"] = ReportData.Department().ToString() });
+        Assert.Equal(System.Net.HttpStatusCode.OK, page.Submit("btnRun").Status);
     }
 }
 
