@@ -152,9 +152,9 @@ public class AdministrationTests
         {
             var sheet = workbook.Worksheets.Add("Users");
             string[] heading = { "Username", "Email", "Employee Number", "First Name", "Middle Name", "Last Name", "User Type", "Can Be Delegate",
-                "Exclude From Workflow", "Evaluation Required", "Not Required Reason", "Not Required Other", "Department", "Division", "Subdivision", "Rank", "Step 1" };
+                "Exclude From Workflow", "Evaluation Required", "Not Required Reason", "Not Required Other", "Department", "Division", "Subdivision", "Rank", "Step 1", "Step 2" };
             string[] faculty = { facultyLogin, "f@example.org", "E123", "Ida", "M", facultyLogin, "Faculty", "no", "no", "Yes", "", "", departmentName,
-                departmentName + " Division", departmentName + " Subdivision", "Assistant Professor", chairLogin };
+                departmentName + " Division", departmentName + " Subdivision", "Assistant Professor", chairLogin, Db.NewLogin("nobody") };
             string[] bad = { badLogin, "b@example.org", "E124", "Bad", "", badLogin, "Wizard", "no", "no", "Yes" };
             for (int c = 0; c < heading.Length; c++) sheet.Cell(1, c + 1).Value = heading[c];
             for (int c = 0; c < faculty.Length; c++) sheet.Cell(2, c + 1).Value = faculty[c];
@@ -175,6 +175,7 @@ public class AdministrationTests
         Assert.Equal("Assistant Professor", user["TorrelioRank"]);
         Assert.Equal(departmentId, user["DepartmentId"]);
         Assert.Equal(subdivisionId, user["PrimarySubdivisionId"]);
+        // the step of an unknown login is left out
         var steps = Db.Rows("SELECT StepUserId FROM WorkflowSteps WHERE WorkflowUserId = @id ORDER BY Position", new { id = user["Id"] });
         Assert.Equal(new object[] { user["Id"], chairId }, steps.Select(s => s["StepUserId"]));
         Assert.Equal(0, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM Users WHERE Login = @badLogin", new { badLogin })));
