@@ -284,6 +284,20 @@ public class ReportTests
 
         Assert.Equal(progress.At.Select(a => (a.Value.Name, a.Key)).OrderBy(x => x.Name), all.Select(r => (r["Name"], r["Status"])).OrderBy(x => x.Item1));
         Assert.Equal(new[] { (progress.At["Not Started"].Name, "Not Started") }, notStarted.Select(r => (r["Name"], r["Status"])));
+
+        // a chosen subdivision leaves out the members of the division's other subdivisions
+        var members = new[] { Subdivision(progress.DivisionId), Subdivision(progress.DivisionId) }.Select(subdivision =>
+        {
+            string login = Db.NewLogin("Fac");
+            int member = Db.User(login, "Faculty", departmentId: progress.DepartmentId, divisionId: progress.DivisionId, subdivisionId: subdivision);
+            Workflow(member);
+            Response(member, progress.EvaluationId, "Not Started");
+            return (Subdivision: subdivision, Name: login + ", Test");
+        }).ToArray();
+        var bySubdivision = Choose(Choose(page, "ddlDivision", progress.DivisionId), "ddlSubdivision", members[0].Subdivision);
+        var names = Rows(Sheet(bySubdivision.Submit("btnRun", new() { ["ddlYear"] = Year.ToString(), ["ddlStatus"] = "All" }), "Responses")).Select(r => r["Name"]).ToList();
+        Assert.Contains(members[0].Name, names);
+        Assert.DoesNotContain(members[1].Name, names);
     }
 
     /// <summary>The faculty of a department with responses to its form, each with the given values.</summary>
