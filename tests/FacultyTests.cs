@@ -194,6 +194,11 @@ public class FacultyTests
         Assert.Equal(data, download.Body);
         Assert.Equal("application/pdf", download.Response.Content.Headers.ContentType.MediaType);
         Assert.Contains("publications.pdf", download.Response.Content.Headers.ContentDisposition.ToString());
+        var outsider = Db.NewLogin("other");
+        Db.User(outsider, "Faculty");
+        var otherBrowser = new Browser();
+        otherBrowser.SignIn(outsider);
+        Assert.EndsWith("/Error.aspx", otherBrowser.Get(link).Url.AbsolutePath); // another member may not download it
 
         edit.Submit("btnSaveTop", new() { [editing.Field("SingleLineText")] = "Professor" });
 
@@ -228,6 +233,7 @@ public class FacultyTests
         var download = editing.Browser.Get(link);
         Assert.Equal(data, download.Body);
         Assert.Equal("application/vnd.openxmlformats-officedocument.wordprocessingml.document", download.Response.Content.Headers.ContentType.MediaType);
+        Assert.EndsWith("/Error.aspx", new Browser().Get(link).Url.AbsolutePath); // nor may anyone not signed in
         var profileLink = editing.Browser.Get("FacultyProfile.aspx").Document.DocumentNode.SelectSingleNode("//a[@title='CV Uploaded']");
         Assert.Equal(data, editing.Browser.Get(profileLink.GetAttributeValue("href", null)).Body);
     }

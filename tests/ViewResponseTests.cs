@@ -311,6 +311,7 @@ public class ViewResponseTests
         Assert.Equal(data, download.Body);
         Assert.Equal("application/pdf", download.Response.Content.Headers.ContentType.MediaType);
         Assert.Equal(System.Net.HttpStatusCode.NotFound, missing.Status);
+        Assert.EndsWith("/Error.aspx", new Browser().Get($"ResponseAddendumDownload.ashx?responseId={scenario.ResponseId}&addendumId={addendumId}").Url.AbsolutePath);
     }
 
     [Fact]
@@ -333,6 +334,11 @@ public class ViewResponseTests
 
         Assert.Equal(data, download.Body);
         Assert.Contains("evidence.bin", download.Response.Content.Headers.ContentDisposition.ToString());
+        var outsider = Db.NewLogin("other");
+        Db.User(outsider, "Faculty");
+        var otherBrowser = new Browser();
+        otherBrowser.SignIn(outsider);
+        Assert.EndsWith("/Error.aspx", otherBrowser.Get($"AssessmentAttachmentDownload.ashx?assessmentId={assessmentId}&fieldId={fieldId}").Url.AbsolutePath);
         Assert.Equal(System.Net.HttpStatusCode.NotFound, missing.Status);
     }
 }

@@ -1,12 +1,15 @@
+using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Repositories;
 using SelfEvaluation.Helpers;
+using SelfEvaluation.Plugins;
 using System;
 using System.Linq;
 using System.Web;
+using System.Web.SessionState;
 
 namespace SelfEvaluation
 {
-    public class AssessmentAttachmentDownload : IHttpHandler
+    public class AssessmentAttachmentDownload : IHttpHandler, IRequiresSessionState
     {
         public void ProcessRequest(HttpContext context)
         {
@@ -15,6 +18,12 @@ namespace SelfEvaluation
 
             var repository = new AssessmentRepository();
             var assessment = assessmentId.HasValue ? repository.GetById(assessmentId.Value) : null;
+            var currentUser = UserSession.Current.LoginUser;
+            if (assessment != null && (currentUser == null || (!currentUser.Aliases.Any(u => u.Id == assessment.User.Id)
+                && !PluginLoader.GetPrivilegeManagerPlugin().GetUserPrivilegesForResponse(currentUser.AliasOrSelf, assessment.Response).Has(ResponsePrivilege.ViewAssessments))))
+            {
+                context.Response.Redirect("~/Error.aspx?errorKey=permissionError");
+            }
 
             var assessmentValue = assessment == null ? null : assessment.AssessmentValues.FirstOrDefault(av => av.Field.Id == fieldId);
             if (assessmentValue == null || assessmentValue.FileValue == null)

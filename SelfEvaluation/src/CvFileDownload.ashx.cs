@@ -1,18 +1,25 @@
 using System;
 using System.Web;
+using System.Web.SessionState;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Repositories;
 using SelfEvaluation.Helpers;
+using SelfEvaluation.Plugins;
 
 namespace SelfEvaluation
 {
-    public class CvFileDownload : IHttpHandler
+    public class CvFileDownload : IHttpHandler, IRequiresSessionState
     {
         public void ProcessRequest(HttpContext context)
         {
             int? responseId = FormValue.ToNullableInt(context.Request.QueryString, "responseId");
             ResponseRepository responseRepo = new ResponseRepository();
             Response response = responseRepo.GetById(responseId.Value);
+            User currentUser = UserSession.Current.LoginUser;
+            if (response != null && (currentUser == null || !PluginLoader.GetPrivilegeManagerPlugin().GetUserPrivilegesForResponse(currentUser.AliasOrSelf, response).Has(ResponsePrivilege.View)))
+            {
+                context.Response.Redirect("~/Error.aspx?errorKey=permissionError");
+            }
             if (response == null || response.CvFile == null)
             {
                 context.Response.ContentType = "text/plain";

@@ -1,13 +1,15 @@
 using System;
 using System.Linq;
 using System.Web;
+using System.Web.SessionState;
 using SelfEvaluation.Domain.Entities;
 using SelfEvaluation.Domain.Repositories;
 using SelfEvaluation.Helpers;
+using SelfEvaluation.Plugins;
 
 namespace SelfEvaluation
 {
-    public class ResponseAttachmentDownload : IHttpHandler
+    public class ResponseAttachmentDownload : IHttpHandler, IRequiresSessionState
     {
         public void ProcessRequest(HttpContext context)
         {
@@ -15,6 +17,11 @@ namespace SelfEvaluation
             int? fieldId = FormValue.ToNullableInt(context.Request.QueryString, "fieldId");
             ResponseRepository responseRepo = new ResponseRepository();
             Response response = responseRepo.GetById(responseId.Value);
+            User currentUser = UserSession.Current.LoginUser;
+            if (currentUser == null || !PluginLoader.GetPrivilegeManagerPlugin().GetUserPrivilegesForResponse(currentUser.AliasOrSelf, response).Has(ResponsePrivilege.View))
+            {
+                context.Response.Redirect("~/Error.aspx?errorKey=permissionError");
+            }
             ResponseValue rv = response.ResponseValues.FirstOrDefault(x => x.Field.Id == fieldId);
             if (rv == null || rv.FileValue == null)
             {
