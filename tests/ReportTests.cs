@@ -224,6 +224,8 @@ public class ReportTests
     public void WorkflowProgressShowsTheStepEachResponseIsAt()
     {
         var progress = new Progress();
+        int memberWithoutDivision = Db.User(Db.NewLogin("Fac"), "Faculty", departmentId: progress.DepartmentId);
+        Response(memberWithoutDivision, progress.EvaluationId, "Not Started");
 
         var page = WorkflowProgress(progress);
 
@@ -233,6 +235,7 @@ public class ReportTests
             Assert.StartsWith(at.Name + " - ", Assert.Single(steps[step]));
         Assert.Contains(progress.At["At Delegate"].Response.ToString(), page.Find("tblResponseCounts").Descendants("tr")
             .Select(r => r.GetAttributeValue("data-id", "")));
+        Assert.Equal("7", page.Find("tblResponseCounts").SelectSingleNode(".//tr[@data-type='department']/td[@class='count']").InnerText);
     }
 
     [Fact]
@@ -461,6 +464,13 @@ public class ReportTests
         var sheet = Sheet(export, "Users");
         Assert.Equal(ExportColumns, Cells(sheet.Row(1)));
         Assert.Equal("Cardiology", Assert.Single(sheet.RowsUsed().Skip(1)).Cell(5).GetString());
+
+        // An administrator of the other division exports none of this division's responses
+        string divisionAdministrator = Db.NewLogin("fa");
+        Db.Execute("INSERT INTO AdministratorAssignments (UserId, DepartmentId, DivisionId) VALUES (@id, @department, @division)",
+            new { id = Db.User(divisionAdministrator, "Faculty Administrator"), department = answers.DepartmentId, division = answers.SecondDivision });
+        var divisionExport = Choose(SignedIn(divisionAdministrator).Get("Admin/Reports/DataExport.aspx"), "ddlYear", answers.Form.EvaluationId).Submit("btnExport");
+        Assert.Empty(Sheet(divisionExport, "Users").RowsUsed().Skip(1));
     }
 
     [Fact]

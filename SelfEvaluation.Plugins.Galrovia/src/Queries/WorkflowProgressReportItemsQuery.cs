@@ -121,6 +121,28 @@ namespace SelfEvaluation.Plugins.Galrovia.Queries
             {
                 int deptId = Convert.ToInt32(dr["Id"]);
 
+                if (!_divisionId.HasValue)
+                {
+                    // users with no division
+                    DataRow[] notStarted = responses.Select(string.Format("((DepartmentId = {0} AND PrimaryDivisionId IS NULL AND ResponseType = 'Primary') OR (DepartmentId = {0} AND SecondaryDivisionId IS NULL AND ResponseType = 'Secondary')) AND Status = 'Not Started'", deptId));
+                    list.AddRange(BuildWorkflowProgressReportItem(notStarted, deptId, dr["Name"].ToString(), null, null, null, null, "Not Started"));
+
+                    DataRow[] started = responses.Select(string.Format("((DepartmentId = {0} AND PrimaryDivisionId IS NULL AND ResponseType = 'Primary') OR (DepartmentId = {0} AND SecondaryDivisionId IS NULL AND ResponseType = 'Secondary')) AND Status = 'In Progress' AND UserId = StepUserId", deptId));
+                    list.AddRange(BuildWorkflowProgressReportItem(started, deptId, dr["Name"].ToString(), null, null, null, null, "Started"));
+
+                    DataRow[] delegate_ = responses.Select(string.Format("((DepartmentId = {0} AND PrimaryDivisionId IS NULL AND ResponseType = 'Primary') OR (DepartmentId = {0} AND SecondaryDivisionId IS NULL AND ResponseType = 'Secondary')) AND StepUserType = 'Faculty' AND UserId <> StepUserId", deptId));
+                    list.AddRange(BuildWorkflowProgressReportItem(delegate_, deptId, dr["Name"].ToString(), null, null, null, null, "At Delegate"));
+
+                    DataRow[] divisionChief = responses.Select(string.Format("((DepartmentId = {0} AND PrimaryDivisionId IS NULL AND ResponseType = 'Primary') OR (DepartmentId = {0} AND SecondaryDivisionId IS NULL AND ResponseType = 'Secondary')) AND StepUserType = 'Division Chief' AND UserId <> StepUserId", deptId));
+                    list.AddRange(BuildWorkflowProgressReportItem(divisionChief, deptId, dr["Name"].ToString(), null, null, null, null, "At Division Chief"));
+
+                    DataRow[] departmentChair = responses.Select(string.Format("((DepartmentId = {0} AND PrimaryDivisionId IS NULL AND ResponseType = 'Primary') OR (DepartmentId = {0} AND SecondaryDivisionId IS NULL AND ResponseType = 'Secondary')) AND StepUserType = 'Department Chair' AND UserId <> StepUserId", deptId));
+                    list.AddRange(BuildWorkflowProgressReportItem(departmentChair, deptId, dr["Name"].ToString(), null, null, null, null, "At Department Chair"));
+
+                    DataRow[] completed = responses.Select(string.Format("((DepartmentId = {0} AND PrimaryDivisionId IS NULL AND ResponseType = 'Primary') OR (DepartmentId = {0} AND SecondaryDivisionId IS NULL AND ResponseType = 'Secondary')) AND Status = 'Completed'", deptId));
+                    list.AddRange(BuildWorkflowProgressReportItem(completed, deptId, dr["Name"].ToString(), null, null, null, null, "Completed"));
+                }
+
                 DataRow[] divs = divisions.Select(string.Format("DepartmentId = {0}", deptId));
                 foreach (DataRow div in divs)
                 {

@@ -155,7 +155,7 @@ namespace SelfEvaluation.Plugins.Partners.Queries
                 int departmentId = Convert.ToInt32(dr["Id"]);
                 DataRow[] departmentDivisions = dtDivisions.Columns.Count == 0 ? new DataRow[0] : dtDivisions.Select(string.Format("DepartmentId = {0}", departmentId));
 
-                if (departmentDivisions.Length == 0)
+                if (!_divisionId.HasValue)
                 {
                     // Select users with no divisions
                     DataRow[] usersDoesNotStartedAtDivision = dtResponses.Select(string.Format("((DepartmentId = {0} AND PrimaryDivisionId IS NULL AND ResponseType = 'Primary') OR (DepartmentId = {0} AND SecondaryDivisionId IS NULL AND ResponseType = 'Secondary')) AND Status = 'Not Started'", departmentId));
@@ -176,7 +176,7 @@ namespace SelfEvaluation.Plugins.Partners.Queries
                     DataRow[] usersComplete = dtResponses.Select(string.Format("((DepartmentId = {0} AND PrimaryDivisionId IS NULL AND ResponseType = 'Primary') OR (DepartmentId = {0} AND SecondaryDivisionId IS NULL AND ResponseType = 'Secondary')) AND Status = 'Completed'", departmentId));
                     items.AddRange(BuildWorkflowProgressReportItem(usersComplete, departmentId, dr["Name"].ToString(), null, null, null, null, "Completed"));
                 }
-                else
+                if (departmentDivisions.Length > 0)
                 {
                     foreach (DataRow padr in departmentDivisions)
                     {

@@ -136,7 +136,7 @@ namespace SelfEvaluation.Plugins.Priraria.Queries
                 var departmentId = Convert.ToInt32(dept["Id"]);
 
                 var deptDivRows = dtDiv.Columns.Count == 0 ? new DataRow[0] : dtDiv.Select(string.Format("DepartmentId = {0}", departmentId));
-                if (deptDivRows.Length == 0 && !_divisionId.HasValue)
+                if (!_divisionId.HasValue)
                 {
                     var usersNotStarted = dtAll.Select(string.Format(
                         "((DepartmentId = {0} AND PrimaryDivisionId IS NULL AND ResponseType = 'Primary') OR (DepartmentId = {0} AND SecondaryDivisionId IS NULL AND ResponseType = 'Secondary')) AND Status = 'Not Started'",
@@ -168,7 +168,7 @@ namespace SelfEvaluation.Plugins.Priraria.Queries
                         departmentId));
                     items.AddRange(BuildWorkflowProgressReportItem(usersCompleted, departmentId, dept["Name"].ToString(), null, null, null, null, "Completed"));
                 }
-                else
+                if (deptDivRows.Length > 0)
                 {
                     foreach (var div in deptDivRows)
                     {

@@ -108,6 +108,10 @@ namespace SelfEvaluation.Admin.Reports
             Evaluation evaluation = evaluationRepo.GetById(selectedEvaluationId.Value);
             ResponseRepository responseRepo = new ResponseRepository();
             List<Response> responses = responseRepo.GetResponsesForEvaluation(evaluation.Id);
+            if (selectedDivisionId.HasValue)
+            {
+                responses = responses.FindAll(x => (x.ResponseType == "Secondary" ? x.User.SecondaryDivision : x.User.PrimaryDivision)?.Id == selectedDivisionId);
+            }
 
             var wb = new XLWorkbook();
             var sheet = wb.Worksheets.Add("Users");
