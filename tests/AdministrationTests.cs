@@ -64,6 +64,11 @@ public class AdministrationTests
         var list = UserForm(browser, "Department Chair", departmentId)
             .Submit("btnSaveUser", new() { ["tbLogin"] = chairLogin, ["tbFirstName"] = "Carla", ["tbLastName"] = chairLogin, ["cbCanBeDelegate"] = "on" });
         var chairId = Convert.ToInt32(Db.Scalar("SELECT Id FROM Users WHERE Login = @chairLogin", new { chairLogin }));
+        // The chair's own delegates: the secondary one, in the member's division, is the closer and follows the chair
+        int otherDivisionDelegate = Db.User(Db.NewLogin("primary"), "Division Chief", departmentId: departmentId, divisionId: Division("Other", departmentId));
+        int sameDivisionDelegate = Db.User(Db.NewLogin("secondary"), "Division Chief", departmentId: departmentId, divisionId: divisionId);
+        Db.Execute("UPDATE Users SET PrimaryDelegateId = @otherDivisionDelegate, SecondaryDelegateId = @sameDivisionDelegate WHERE Id = @chairId",
+            new { otherDivisionDelegate, sameDivisionDelegate, chairId });
         var form = UserForm(browser, "Faculty", departmentId, divisionId);
         Assert.Contains(form.Find("ddlRelatedUser").Descendants("option"), o => o.GetAttributeValue("value", "") == chairId.ToString());
         list = form.Submit("btnSaveUser", new()
@@ -76,7 +81,7 @@ public class AdministrationTests
         var faculty = Db.Rows("SELECT * FROM Users WHERE Login = @facultyLogin", new { facultyLogin }).Single();
         Assert.Equal(subdivisionId, faculty["PrimarySubdivisionId"]);
         var steps = Db.Rows("SELECT StepUserId FROM WorkflowSteps WHERE WorkflowUserId = @id AND WorkflowType = 'Primary' ORDER BY Position", new { id = faculty["Id"] });
-        Assert.Equal(new object[] { faculty["Id"], chairId }, steps.Select(s => s["StepUserId"]));
+        Assert.Equal(new object[] { faculty["Id"], chairId, sameDivisionDelegate }, steps.Select(s => s["StepUserId"]));
 
         var edited = browser.Get("Admin/Users/AddOrEdit.aspx?id=" + faculty["Id"]);
         Assert.Equal(subdivisionId.ToString(), edited.Find("ddlPrimarySubdivision").Descendants("option").Single(o => o.Attributes.Contains("selected")).GetAttributeValue("value", ""));
@@ -108,6 +113,7 @@ public class AdministrationTests
 
         var chairLogin = Db.NewLogin("chair");
         Db.User(chairLogin, "Department Chair", departmentId: departmentId);
+        Db.User(Db.NewLogin("chair"), "Department Chair", departmentId: departmentId); // two chairs already, as an import may leave
         var secondChair = UserForm(browser, "Department Chair", departmentId)
             .Submit("btnSaveUser", new() { ["tbLogin"] = Db.NewLogin("chair"), ["tbFirstName"] = "Second", ["tbLastName"] = "Chair" });
 

@@ -425,11 +425,11 @@ namespace SelfEvaluation.Plugins.Galrovia
                     int delegate_to_primary_matchLevel = this.GetUnitMatchLevel(user.Department, division, subdivision, del.SecondaryDelegate.Department, del.SecondaryDelegate.PrimaryDivision, del.SecondaryDelegate.PrimarySubdivision);
                     int delegate_to_secondary_matchLevel = this.GetUnitMatchLevel(user.Department, division, subdivision, del.SecondaryDelegate.Department, del.SecondaryDelegate.SecondaryDivision, del.SecondaryDelegate.SecondarySubdivision);
 
-                    if (user_to_primary_matchlevel <= delegate_to_primary_matchLevel || user_to_primary_matchlevel <= delegate_to_secondary_matchLevel)
+                    if (user_to_primary_matchlevel <= delegate_to_primary_matchLevel && user_to_primary_matchlevel <= delegate_to_secondary_matchLevel)
                     {
                         del = del.PrimaryDelegate;
                     }
-                    else if (user_to_secondary_matchLevel <= delegate_to_primary_matchLevel || user_to_secondary_matchLevel <= delegate_to_secondary_matchLevel)
+                    else if (user_to_secondary_matchLevel <= delegate_to_primary_matchLevel && user_to_secondary_matchLevel <= delegate_to_secondary_matchLevel)
                     {
                         del = del.PrimaryDelegate;
                     }

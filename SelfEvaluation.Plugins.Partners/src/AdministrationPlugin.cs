@@ -583,11 +583,11 @@ namespace SelfEvaluation.Plugins.Partners
                     int primarySecondaryMatch = GetUnitMatchLevel(user.Department, division, subdivision, del.PrimaryDelegate.Department, del.PrimaryDelegate.SecondaryDivision, del.PrimaryDelegate.SecondarySubdivision);
                     int secondaryPrimaryMatch = GetUnitMatchLevel(user.Department, division, subdivision, del.SecondaryDelegate.Department, del.SecondaryDelegate.PrimaryDivision, del.SecondaryDelegate.PrimarySubdivision);
                     int secondaryScondaryMatch = GetUnitMatchLevel(user.Department, division, subdivision, del.SecondaryDelegate.Department, del.SecondaryDelegate.SecondaryDivision, del.SecondaryDelegate.SecondarySubdivision);
-                    if (primaryPrimaryMatch <= secondaryPrimaryMatch || primaryPrimaryMatch <= secondaryScondaryMatch)
+                    if (primaryPrimaryMatch <= secondaryPrimaryMatch && primaryPrimaryMatch <= secondaryScondaryMatch)
                     {
                         del = del.PrimaryDelegate;
                     }
-                    else if (primarySecondaryMatch <= secondaryPrimaryMatch || primarySecondaryMatch <= secondaryScondaryMatch)
+                    else if (primarySecondaryMatch <= secondaryPrimaryMatch && primarySecondaryMatch <= secondaryScondaryMatch)
                     {
                         del = del.PrimaryDelegate;
                     }

@@ -90,7 +90,8 @@ namespace SelfEvaluation.Domain.Repositories
                 .Add(Restrictions.And(Restrictions.Eq("Department.Id", departmentId), Restrictions.Eq("UserType", "Department Chair")))
                 .SetFetchMode("PrimaryDelegate", NHibernate.FetchMode.Eager)
                 .SetFetchMode("SecondaryDelegate", NHibernate.FetchMode.Eager)
-                .UniqueResult<User>();
+                .List<User>()
+                .FirstOrDefault();
 
             return chair;
         }
